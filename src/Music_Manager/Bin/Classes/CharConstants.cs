@@ -1,0 +1,7 @@
+namespace MusicManager.Classes
+{
+	class CharConstants
+	{
+		internal const char ItemSeparator = '<';
+	}
+}
