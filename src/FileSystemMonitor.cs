@@ -7,7 +7,7 @@ namespace MusicManager.BackgroundWorkers
 	using System.Threading;
 	using System.Windows.Forms;
 	using Extensions.System.IO;
-	using MusicManager.Classes;
+	using global::MusicManager.Classes;
 	using IxlaNex.Controls;
 
 	internal class FileSystemMonitor : BackgroundWorker
@@ -34,6 +34,7 @@ namespace MusicManager.BackgroundWorkers
 		private List<string> FilesToSkip = new List<string>();
 		private Semaphore PrivateAccessSemaphore = new Semaphore(1, 1);
 		private Semaphore PublicAccessSemaphore = new Semaphore(1, 1);
+		private AutoResetEvent StopRequested = new AutoResetEvent(false); // the message loop of Application.Run can't be quit from another thread under Mono
 
 		internal FileSystemMonitor(MusicExplorerCtrl musicExplorer)
 		{
@@ -213,7 +214,7 @@ namespace MusicManager.BackgroundWorkers
 					ProgressMonitor.RunWorkerAsync();
 					Watcher.EnableRaisingEvents = true;
 					AppContext = new ApplicationContext();
-					Application.Run(AppContext);
+					StopRequested.WaitOne();
 				}
 				catch (Exception ex)
 				{
@@ -572,6 +573,7 @@ namespace MusicManager.BackgroundWorkers
 
 				ChangeStatus = FileSystemChangeStatus.NoChange;
 				AppContext.ExitThread();
+				StopRequested.Set();
 			}
 			catch (Exception ex)
 			{

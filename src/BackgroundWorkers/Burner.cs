@@ -39,6 +39,7 @@ namespace MusicManager.BackgroundWorkers
 
         internal List<string> pFilesToBurn { set { FilesToBurn = value; } }
         internal IWMPPlaylist pBurnPlaylist { set { BurnPlaylist = value; } }
+        internal IWMPCdromBurn pCDBurner { set { CDBurner = value; } }
         internal string pCDLabel { set { CDLabel = value; } }
         internal WMPBurnFormat pBurnFormat { get { return BurnFormat; } set { BurnFormat = value; } }
 

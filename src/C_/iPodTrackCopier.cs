@@ -11,7 +11,7 @@ using MusicManager.Controls;
 using MusicManager.Extensions.System.IO;
 using SharePodLib.Export;
 using SharePodLib.Parsers.iTunesDB;
-using ID3Base;
+using static MusicManager.BackgroundWorkers.ID3Base;
 using ErrorLogger;
 
 namespace MusicManager.BackgroundWorkers
@@ -324,7 +324,7 @@ namespace MusicManager.BackgroundWorkers
                         }
 
                         String DestinationFile = IPodExporter.Result.TracksCopied[track];
-                        ID3Base.ID3Base.WriteTagsToFile(new FileInfo(DestinationFile), tags);
+                        ID3Base.WriteTagsToFile(new FileInfo(DestinationFile), tags);
                     }
                     catch (Exception ex)
                     {

@@ -66,7 +66,7 @@ namespace MusicManager.Classes
                     Ctrl.TopLevelControl is Form &&
                     e.Button == MouseButtons.Right)
                 {
-                    if (MusicManager.SType == SetupType.MagicNumber && Ctrl is ExPanel && PanelDockedInAForm(Ctrl) == false)
+                    if (MusicManager.SType == MusicManager.SkinType.Custom && Ctrl is ExPanel && PanelDockedInAForm(Ctrl) == false)
                     {
                         return;
                     }
@@ -259,7 +259,7 @@ namespace MusicManager.Classes
                     return;
                 }
 
-                if (MusicManager.SType == SetupType.MagicNumber)
+                if (MusicManager.SType == MusicManager.SkinType.Custom)
                 {
                     Forms.MessageBoxForm frmParent = new Forms.MessageBoxForm((Form)ctrl.TopLevelControl);
                     frmParent.Show(BackgroundWorkers.AuthorizationHelper.GetLabel(329), BackgroundWorkers.AuthorizationHelper.GetLabel(330), MessageBoxButtons.OK, Properties.Resources.CustomizeImage);

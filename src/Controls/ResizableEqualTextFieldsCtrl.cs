@@ -68,6 +68,7 @@ namespace IxlaNex.Controls
                     pnlMain.Controls.Add(df.LBL);
                     pnlMain.Controls.Add(df.TXT);
                 }
+                RePositionControls();
             }
             catch (Exception ex)
             {

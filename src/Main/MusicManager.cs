@@ -219,7 +219,7 @@ namespace MusicManager
             {
                 if (Controls.Contains(MiniPlayerCtr)) { return; }
 
-                if (MusicManager.SType == SkinType.Popup)
+                if (MusicManager.SType == SkinType.Custom)
                 {
                     MiniPlayerCtr.Dock = DockStyle.Top;
                     mainTab.Dock = DockStyle.Fill;
@@ -251,7 +251,7 @@ namespace MusicManager
 
                 MiniPlayerCtr.Visible = false;
                 Controls.Remove(MiniPlayerCtr);
-                if (MusicManager.SType == SkinType.Popup)
+                if (MusicManager.SType == SkinType.Custom)
                 {
                     mainTab.Dock = DockStyle.Fill;
                 }

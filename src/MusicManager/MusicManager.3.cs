@@ -4,7 +4,7 @@ using System.IO;
 using System.Web;
 using System.Windows.Forms;
 using MusicManager.BackgroundWorkers;
-using MusicManager.BackgroundWorkers.ID3Base;
+using static MusicManager.BackgroundWorkers.ID3Base;
 using MusicManager.Controls;
 using MusicManager.Forms;
 using IxlaNex.Controls;

@@ -511,9 +511,9 @@ namespace MusicManager
                 btnFindIPodTracks.SetToolTip(AuthorizationHelper.GetLabel(406));
                 btnSaveIPod.SetToolTip(AuthorizationHelper.GetLabel(676));
 
-                if (cq != null)
+                if (OnSetToolTips != null)
                 {
-                    cq(this, new EventArgs());
+                    OnSetToolTips(this, new EventArgs());
                 }
             }
             catch (Exception ex)

@@ -12,7 +12,6 @@ using System.Security.Cryptography;
 
 using MusicManager.Classes;
 using MusicManager.Objects;
-using MusicManager.Handlers;
 using MusicManager.BackgroundWorkers;
 using MusicManager.Forms;
 using MusicManager.Extensions.System.Windows.Forms;

@@ -5,21 +5,12 @@ using System.Windows.Forms;
 using Microsoft.VisualBasic;
 using Microsoft.Win32;
 using IxlaNex.Controls;
-using MusicManager.Util;
 using MusicManager.Controls;
 using MusicManager.BackgroundWorkers;
 using MusicManager.Classes;
-using MusicManager.Config;
-using MusicManager.Data;
-using MusicManager.Enums;
 using MusicManager.Forms;
-using MusicManager.DataTypes;
 using MusicManager.Objects;
-using MusicManager.EventHandlers;
-using MusicManager.Settings;
-using MusicManager.Settings.XmlNodes;
 using MusicManager.Properties;
-using IxlaNex.UtilityClasses;
 using ErrorLogger;
 
 namespace MusicManager

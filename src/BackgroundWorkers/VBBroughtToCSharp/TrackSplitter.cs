@@ -120,8 +120,8 @@ namespace MusicManager.BackgroundWorkers
                     Helper.DeleteFile(LeftSideFilePath);
                     Helper.DeleteFile(RightSideFilePath);
 
-                    MemManager.AddFile(LeftSideFilePath);
-                    MemManager.AddFile(RightSideFilePath);
+                    MusicManager.MemManager.AddFile(LeftSideFilePath);
+                    MusicManager.MemManager.AddFile(RightSideFilePath);
                 }
             }
         }

@@ -319,7 +319,7 @@ namespace MusicManager
             try
             {
                 if (!this.iPodMonitor.pConnected) return;
-                if (this.iPodHelper.pAction == IPodHelper.iPodAction.LoadDatabase)
+                if (this.iPodHelper.pAction == IPodHelper.iPodAction.LoadIPod)
                 {
                     if (this.iPodMonitor.pLoadStatus == IPodMonitor.IPodLoadStatus.Locked)
                     {

@@ -76,7 +76,7 @@ namespace IxlaNex.Controls
 
         void ExTabControl_VisibleChanged(object sender, EventArgs e) {
             try {
-                if (MusicManager.MusicManager.SType != SkinType.Default) {
+                if (MusicManager.MusicManager.SType != MusicManager.MusicManager.SkinType.Classic) {
                     if (this.InitializedBackColor)
                         return;
 

@@ -13,7 +13,7 @@ using MusicManager.Classes;
 
 namespace MusicManager.BackgroundWorkers
 {
-  class AuthorizationHelper : BackgroundWorker
+  partial class AuthorizationHelper : BackgroundWorker
   {
     internal DateTime pServerTime
     {
@@ -100,7 +100,7 @@ namespace MusicManager.BackgroundWorkers
     }
     #region Main
 
-    internal AuthorizationHelper(BackgroundWorkers.MusicManager mm)
+    internal AuthorizationHelper(MusicManager mm)
     {
       try
       {

@@ -1209,7 +1209,7 @@ namespace IxlaNex.Controls
                     return;
                 }
 
-                if (MusicManager.SType == Skin.SkinType.Custom)
+                if (MusicManager.SType == MusicManager.SkinType.Custom)
                 {                    
                     this.SetCustomSkinSortArrow(0 /*column index*/, 
                                                 SortOrder.None);
@@ -1920,7 +1920,7 @@ namespace IxlaNex.Controls
                     return;
                 }
 
-                if (MusicManager.SType == Skin.SkinType.Custom)
+                if (MusicManager.SType == MusicManager.SkinType.Custom)
                 {
                     this.SetCustomSkinSortArrow(columnIndex, order);
                 }

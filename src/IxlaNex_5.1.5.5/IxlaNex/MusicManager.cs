@@ -28,8 +28,6 @@ namespace MusicManager
     /// </summary>
     partial class MusicManager : ExForm
     {
-        internal delegate void InsertNewIPodPlaylistDelegate();
-        internal delegate void OnCalibrationPart1CompletedHanlder(AdjustableControl[] pControls, bool RenderTextOnly, bool ExitSkinChange, bool InitialCalibration);
 
         #region Private and public methods, properties and variables
 
@@ -56,6 +54,7 @@ namespace MusicManager
         private const int SPI_GETSCREENSAVERRUNNING = 114;
 
         internal string NewName = string.Empty;
+        internal string pID { get; set; }
 
         private bool StoppedListeningForIPodDeviceChanges = false;
         private bool EnableExplorerIntegration = true;
@@ -71,8 +70,8 @@ namespace MusicManager
         private int OriginalWidth = 0;
         private int OriginalHeight = 0;
 
-        private ProgressBarState CurrentIPodTabProgressBarState = ProgressBarState.NoProgress;
-        private ProgressBarState NeededIPodTabProgressBarState = ProgressBarState.NoProgress;
+        private ProgressBarState CurrentIPodTabProgressBarState = ProgressBarState.Hidden;
+        private ProgressBarState NeededIPodTabProgressBarState = ProgressBarState.Hidden;
 
         private Form HelpHostForm = new Form();
 

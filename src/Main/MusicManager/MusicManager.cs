@@ -7,15 +7,13 @@ using System.Drawing;
 using System.IO;
 using System.Diagnostics;
 using Cryptography;
-using IFLogger = Logger.Logger;
+using IFLogger = IxlaNex.Logging.Logger;
 
 using MusicManager.BackgroundWorkers;
 using MusicManager.Controls;
 using MusicManager.Classes;
 using MusicManager.Forms;
-using MusicManager.Interfaces;
 using MusicManager.Objects;
-using MusicManager.Dialogs;
 using MusicManager.Extensions;
 using MusicManager.Extensions.Custom;
 using MusicManager.Extensions.System.Collections;
@@ -391,7 +389,7 @@ namespace MusicManager
                 {
                     EnsureFavoritesExist(BackgroundWorkers.AuthorizationHelper.GetLabel(495));
                 }
-                this.AdFreeEnabled = SettingsCtr.pRadioPlayerCtrl.pChbEnableAdFree.Checked;
+                AdFreeEnabled = SettingsCtr.pRadioPlayerCtrl.pChbEnableAdFree.Checked;
             }
             catch (Exception ex)
             {
@@ -407,7 +405,7 @@ namespace MusicManager
                 {
                     EnsureFavoritesExist(BackgroundWorkers.AuthorizationHelper.GetLabel(660));
                 }
-                this.ThumbDownEnabled = SettingsCtr.pRadioPlayerCtrl.pChbEnableThumbDown.Checked;
+                ThumbDownEnabled = SettingsCtr.pRadioPlayerCtrl.pChbEnableThumbDown.Checked;
             }
             catch (Exception ex)
             {
@@ -680,11 +678,11 @@ namespace MusicManager
                 CustHelper.Save();
                 if (ApplicationStart.LaunchAutoRepair && !ApplicationStart.LaunchedByAutoRepair)
                 {
-                    this.UpdatorArguments = "{A1CB52D3-78A2-4426-8592-5044FF0B4FCD}";
-                    this.UpdatorArguments += Settings.pDB.WebServiceUrl;
-                    this.UpdatorArguments += "@#%#@" + Cryption.Encrypt(this.ClassName, Helper.Get128Bytes(this.ClassName));
-                    this.UpdatorArguments += "@#%#@" + Path.GetDirectoryName(Application.ExecutablePath);
-                    this.UpdatorArguments += "@#%#@" + this.ClassName + "@#%#@";
+                    UpdatorArguments = "{A1CB52D3-78A2-4426-8592-5044FF0B4FCD}";
+                    UpdatorArguments += Settings.pDB.WebServiceUrl;
+                    UpdatorArguments += "@#%#@" + Cryption.Encrypt(ClassName, Helper.Get128Bytes(ClassName));
+                    UpdatorArguments += "@#%#@" + Path.GetDirectoryName(Application.ExecutablePath);
+                    UpdatorArguments += "@#%#@" + ClassName + "@#%#@";
                     LaunchUpdator();
                     return;
                 }
@@ -694,7 +692,7 @@ namespace MusicManager
                     return;
                 }
 
-                if (!string.IsNullOrEmpty(this.UpdatorArguments))
+                if (!string.IsNullOrEmpty(UpdatorArguments))
                 {
                     LaunchUpdator();
                     CanDeleteTempFolder = false;

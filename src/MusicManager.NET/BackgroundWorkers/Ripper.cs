@@ -9,7 +9,6 @@ using MusicManager;
 using MusicManager.Delegates;
 using MusicManager.Classes;
 using MusicManager.Extensions.System;
-using MusicManager.Extensions.System.Collections.Generic.List;
 using MusicManager.Objects;
 
 namespace MusicManager.BackgroundWorkers

@@ -122,11 +122,11 @@ namespace MusicManager.Classes
         {
             get
             {
-                return Convert.ToBoolean(Settings.GetValue(ChangedDefaultAudioDeviceKey, false));
+                return Convert.ToBoolean(MusicManager.Settings.GetValue(ChangedDefaultAudioDeviceKey, false));
             }
             private set
             {
-                Settings.SetValue(ChangedDefaultAudioDeviceKey, value);
+                MusicManager.Settings.SetValue(ChangedDefaultAudioDeviceKey, value);
             }
         }
 
@@ -134,7 +134,7 @@ namespace MusicManager.Classes
         {
             get
             {
-                var obj = Settings.GetValue(RequestedVACInstallTimeKey, null);
+                var obj = MusicManager.Settings.GetValue(RequestedVACInstallTimeKey, null);
                 if (obj == null)
                 {
                     return (DateTime?)null;
@@ -143,18 +143,18 @@ namespace MusicManager.Classes
             }
             set
             {
-                Settings.SetValue(RequestedVACInstallTimeKey, value);
+                MusicManager.Settings.SetValue(RequestedVACInstallTimeKey, value);
             }
         }
         private static String pSavedPlaybackDevice
         {
             get
             {
-                return (String)Settings.GetValue(CurrentPlaybackDeviceKey, AuthorizationHelper.GetLabel(361));
+                return (String)MusicManager.Settings.GetValue(CurrentPlaybackDeviceKey, AuthorizationHelper.GetLabel(361));
             }
             set
             {
-                Settings.SetValue(CurrentPlaybackDeviceKey, value);
+                MusicManager.Settings.SetValue(CurrentPlaybackDeviceKey, value);
             }
         }
         private static int pDefAudioKey

@@ -6,28 +6,16 @@ using System.Windows.Forms;
 using System.Xml.Serialization;
 using MusicManager.BackgroundWorkers;
 using MusicManager.Classes;
-using MusicManager.Classes.Drm;
-using MusicManager.Classes.Skinning;
-using MusicManager.Collections;
 using MusicManager.Controls;
 using MusicManager.Delegates;
-using MusicManager.Enums;
-using MusicManager.Exceptions;
-using MusicManager.Extensions.IxlaNex.Controls;
 using MusicManager.Extensions.System;
 using MusicManager.Extensions.System.Windows.Forms;
 using MusicManager.Forms;
-using MusicManager.MemManager;
 using MusicManager.Objects;
 using MusicManager.Properties;
-using MusicManager.Threads;
-using MusicManager.Tools.NDTag;
-using MultiSelectTreeview;
 using IxlaNex;
 using IxlaNex.Controls;
-using IxlaNex.Messages;
 using WMPLib;
-using Settings = MusicManager.Classes.Settings;
 
 namespace MusicManager
 {

@@ -14,8 +14,6 @@
   using MusicManager.Extensions.System;
   using MusicManager.Extensions.System.Windows.Forms;
   using MusicManager.Forms;
-  using SoundRecorder.CaptureDevice;
-  using SoundRecorder.Interfaces;
   using SoundRecorder.Sound;
   using WMPLib;
   using SoundRecorder.Formats;

@@ -3,10 +3,8 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using ZenteTro;
 
 using IxlaNex.Controls;
-using IxlaNex.Utils;
 using IxlaNex.Logging;
 
 using MusicManager.Classes;

@@ -8,32 +8,17 @@ using Microsoft.VisualBasic.FileIO;
 
 using WMPLib;
 
-using WinAudio = WinAudio.AudioAPI;
 
 using SharePodLib;
 using SharePodLib.Parsers.iTunesDB;
 using IxlaNex.Controls;
-using IxlaNex.Controls.DataGridViewColumns;
 
 using MusicManager.Classes;
-using MusicManager.Classes.Podcasts;
-using MusicManager.Classes.Radio;
 using MusicManager.Controls;
 using MusicManager.BackgroundWorkers;
-using MusicManager.BackgroundCtrlWorkers;
 using MusicManager.Forms;
-using MusicManager.Extensions.DataGridView;
-using MusicManager.Extensions.ListView;
-using MusicManager.Extensions.IxlaNex;
-using MusicManager.Extensions.SharePodLib;
 using MusicManager.Extensions.Sharepod;
 using MusicManager.Extensions.System;
-using MusicManager.Extensions.WMPLib;
-using MusicManager.Controls.Burn;
-using MusicManager.Interfaces.Burn;
-using MusicManager.Interfaces;
-using MusicManager.Events;
-using MusicManager.BackgroundCtrlWorkers.Burn;
 
 namespace MusicManager
 {

@@ -1,10 +1,6 @@
 using IxlaNex.Controls;
-using IxlaNex.Controls.Objects;
-using IxlaNex.Controls.Extensions;
-using IxlaNex.Controls.FolderBrowserDialog;
 using MusicManager.Forms;
 using MusicManager.Classes;
-using WinAudioAPI;
 using MusicManager.Objects;
 using System;
 using System.Collections.Generic;
@@ -14,7 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Management;
 using MusicManager.BackgroundWorkers;
-using MusicManager.BackgroundWorkers.ID3Base;
+using static MusicManager.BackgroundWorkers.ID3Base;
 
 namespace MusicManager
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using System.Drawing;
-using MusicManager.Cryptography;
+using Cryptography;
 using System.Threading;
 using System.IO;
 using MusicManager.Extensions.System.IO;
@@ -122,7 +122,7 @@ namespace MusicManager.Classes
                 {
                     if (!usedImages.Contains(file.Name.ToLower()))
                     {
-                        MemManager.AddFile(file.FullName);
+                        MusicManager.MemManager.AddFile(file.FullName);
                     }
                 }
             }

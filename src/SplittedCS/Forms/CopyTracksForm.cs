@@ -10,7 +10,6 @@ using IxlaNex.Controls;
 using MusicManager.Classes;
 using MusicManager.Extensions.System.Windows.Forms;
 using MusicManager.BackgroundWorkers;
-using MusicManager.Log;
 
 namespace MusicManager.Forms
 {
@@ -284,7 +283,7 @@ namespace MusicManager.Forms
 
         private PanelTracksState CurrentPanelTracksState;
         private PanelTracksState NeededPanelTracksState;
-        private MusicManager.BackgroundWorkers.IPodHelper iPodHelper;
+        private global::MusicManager.BackgroundWorkers.IPodHelper iPodHelper;
 
         internal bool Cancelled = false;
 
@@ -312,7 +311,7 @@ namespace MusicManager.Forms
                 StrickeoutFont = new System.Drawing.Font(Font, FontStyle.Strikeout);
 
                 MM = (MusicManager)parentForm;
-                iPodHelper = new MusicManager.BackgroundWorkers.IPodHelper(MM);
+                iPodHelper = new global::MusicManager.BackgroundWorkers.IPodHelper(MM);
 
                 InitTrackListView();
                 lblSummary.Text = AuthorizationHelper.GetLabel(374);
@@ -326,7 +325,7 @@ namespace MusicManager.Forms
                 else if (selectedItems != null)
                     PreloadTrackList(selectedItems);
 
-                iPodHelper.pAction = MusicManager.BackgroundWorkers.IPodHelper.iPodAction.CopyToPC;
+                iPodHelper.pAction = global::MusicManager.BackgroundWorkers.IPodHelper.iPodAction.CopyToPC;
                 iPodHelper.ProgressChanged += new ProgressChangedEventHandler(iPodHelper_ProgressChanged);
                 iPodHelper.RunWorkerCompleted += new RunWorkerCompletedEventHandler(iPodHelper_RunWorkerCompleted);
 
@@ -440,7 +439,7 @@ namespace MusicManager.Forms
             {
                 iPodHelper.ProgressChanged -= new ProgressChangedEventHandler(iPodHelper_ProgressChanged);
                 iPodHelper.RunWorkerCompleted -= new RunWorkerCompletedEventHandler(iPodHelper_RunWorkerCompleted);
-                iPodHelper.pAction = MusicManager.BackgroundWorkers.IPodHelper.iPodAction.None;
+                iPodHelper.pAction = global::MusicManager.BackgroundWorkers.IPodHelper.iPodAction.None;
             }
             catch (Exception ex)
             {
@@ -483,7 +482,7 @@ namespace MusicManager.Forms
                 foreach (int fID in iPodHelper.pCopyToPCFiles.Keys) fileIDs.Add(fID);
                 totalCopyFileCount = iPodHelper.pCopyToPCFiles.Count;
 
-                MusicManager.BackgroundWorkers.IPodHelper.CopyToPCFile cpFile;
+                global::MusicManager.BackgroundWorkers.IPodHelper.CopyToPCFile cpFile;
                 foreach (int fileID in fileIDs)
                 {
                     cpFile = iPodHelper.pCopyToPCFiles[fileID];
@@ -744,7 +743,7 @@ namespace MusicManager.Forms
         {
             try
             {
-                if (iPodHelper.pAction != MusicManager.BackgroundWorkers.IPodHelper.iPodAction.CopyToPC) return;
+                if (iPodHelper.pAction != global::MusicManager.BackgroundWorkers.IPodHelper.iPodAction.CopyToPC) return;
 
                 ListViewItem lvItem = lvTracks.Items[iPodHelper.pCopiedFileIndex];
                 if (e.ProgressPercentage == 100)
@@ -801,7 +800,7 @@ namespace MusicManager.Forms
             ImageList imageList = new ImageList();
             imageList.ColorDepth = ColorDepth.Depth32Bit;
             imageList.ImageSize = new System.Drawing.Size(32, 32);
-            imageList.Images.Add(MusicManager.Properties.Resources.Customize);
+            imageList.Images.Add(global::MusicManager.Properties.Resources.Customize);
             
             IxlaNex.Controls.MenuExtender menuExtender = new IxlaNex.Controls.MenuExtender();
             menuExtender.ImageList = imageList;
@@ -978,7 +977,7 @@ namespace MusicManager.Forms
                             item.Tag = item.Font = this.Font;
                         }
                         //create an item in pCopyToPCFiles dictionary
-                        MusicManager.BackgroundWorkers.IPodHelper.CopyToPCFile cpFile = new MusicManager.BackgroundWorkers.IPodHelper.CopyToPCFile();
+                        global::MusicManager.BackgroundWorkers.IPodHelper.CopyToPCFile cpFile = new global::MusicManager.BackgroundWorkers.IPodHelper.CopyToPCFile();
                         int fileID = Convert.ToInt32(item.Name);
                         cpFile.ListViewItemIndex = item.Index;
                         cpFile.DestinationPath = Path.Combine(basePath, fileName);

@@ -13,7 +13,7 @@ namespace MusicManager.Forms {
 	/// <summary>
 	/// Form to let the user select a disk that they would like to apply renaming/retagging to
 	/// </summary>
-	internal class SelectDiskPromptForm : MusicManager.ExForm {
+	internal class SelectDiskPromptForm : ExForm {
 		#region Designer Variables
 		private System.ComponentModel.IContainer components;
 		private IxlaNex.Controls.ExListView lvAvailableDisks;

@@ -5,8 +5,8 @@ namespace MusicManager.Classes
     using System.ComponentModel;
     using System.IO;
     using System.Net;
-    using MusicManager.BackgroundWorkers;
-    using MusicManager.Objects;
+    using global::MusicManager.BackgroundWorkers;
+    using global::MusicManager.Objects;
 
     /// <summary>
     /// Class contains methods to extract playlist file and to test URLs
@@ -351,7 +351,7 @@ namespace MusicManager.Classes
                         while (!st.EndOfStream)
                         {
                             text = st.ReadLine();
-                            if (text.Replace(" ", string.Empty).ToLower().StartsWith("file"))
+                            if (text.Replace(" ", string.Empty).ToLower().StartsWith("file") || text.Trim().ToLower().StartsWith("http"))
                             {
                                 int i = text.ToLower().IndexOf("http");
                                 if (i < 0)

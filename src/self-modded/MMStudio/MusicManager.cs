@@ -14,12 +14,10 @@ namespace MusicManager
 	using global::MusicManager.Forms;
     using global::MusicManager.Classes;
     using global::MusicManager.Controls;
-    using global::MusicManager.Extensions.Skin;
     using global::MusicManager.BackgroundWorkers;
 	using SharePodLib.Parsers.Artwork;
 	using global::MusicManager.Extensions.Sharepod;
 	using SharePodLib.Parsers.iTunesDB;
-    using global::MusicManager.Extensions.Sharepod.LowLevel;
 
     internal partial class MusicManager : ExForm
     {

@@ -6,9 +6,7 @@ using MusicManager;
 using MusicManager.BackgroundWorkers;
 using MusicManager.Classes;
 using MusicManager.Controls;
-using MusicManager.Logging.LogModel;
 using MusicManager.Properties;
-using IxlaNex.Classes;
 using IxlaNex.Constants;
 using PlayerCtrl = MusicManager.Controls.PlayerCtrl;
 

@@ -1,4 +1,4 @@
-using MusicManager.BackgroundWorkers.ID3Base;
+using static MusicManager.BackgroundWorkers.ID3Base;
 using SharePodLib.Parsers.iTunesDB;
 using System;
 using System.IO;

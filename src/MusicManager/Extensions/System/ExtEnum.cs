@@ -1,6 +1,6 @@
 using System;
 
-using MusicManager.Classes.Attributes;
+using System.ComponentModel;
 using System.Globalization;
 
 namespace MusicManager.Extensions.System

@@ -196,9 +196,9 @@ namespace MusicManager
                     return;
                 }
 
-                if (cn != null)
+                if (CalibrationReset != null)
                 {
-                    cn(this, new EventArgs());
+                    CalibrationReset(this, new EventArgs());
                 }
 
                 Visible = false;
@@ -242,9 +242,9 @@ namespace MusicManager
 
                 ExcludeFromSkinning(PlayerCtr);
 
-                if (co != null)
+                if (SkinChanged != null)
                 {
-                    co(this, new EventArgs());
+                    SkinChanged(this, new EventArgs());
                 }
             }
             catch (Exception ex)
@@ -322,7 +322,7 @@ namespace MusicManager
         {
             try
             {
-                if (SType != SkinType.Complex)
+                if (SType != SkinType.Custom)
                 {
                     return;
                 }
@@ -344,7 +344,7 @@ namespace MusicManager
         {
             try
             {
-                if (SType != SkinType.Complex)
+                if (SType != SkinType.Custom)
                 {
                     return;
                 }
@@ -410,7 +410,7 @@ namespace MusicManager
                     return;
                 }
 
-                if (SType != SkinType.Complex || Calibrator.pPart1CalibrationPerformed)
+                if (SType != SkinType.Custom || Calibrator.pPart1CalibrationPerformed)
                 {
                     ColorCalibrationTimer.StopSafe();
                     return;
@@ -435,7 +435,7 @@ namespace MusicManager
         {
             try
             {
-                if (SType != SkinType.Complex || Calibrator.pPart1CalibrationPerformed)
+                if (SType != SkinType.Custom || Calibrator.pPart1CalibrationPerformed)
                 {
                     return;
                 }
@@ -457,9 +457,9 @@ namespace MusicManager
 
                 Calibrator.pPart1CalibrationPerformed = true;
 
-                if (cm != null)
+                if (CalibrationPart1Completed != null)
                 {
-                    cm(this, Calibrator);
+                    CalibrationPart1Completed(this, Calibrator);
                 }
             }
             catch (Exception ex)
@@ -496,7 +496,7 @@ namespace MusicManager
         {
             try
             {
-                if (SType != SkinType.Complex ||
+                if (SType != SkinType.Custom ||
                     sender == null ||
                     !(sender is ExListView))
                 {
@@ -526,9 +526,9 @@ namespace MusicManager
                 Calibrator.DoScreenShot(p, rs);
                 Calibrator.pHighlightBackColor = Calibrator.GetColor(29, 1);
                 Calibrator.pPart2CalibrationPerformed = true;
-                if (cp != null)
+                if (CalibrationPart2Completed != null)
                 {
-                    cp(this, Calibrator);
+                    CalibrationPart2Completed(this, Calibrator);
                 }
                 return true;
             }
@@ -571,7 +571,7 @@ namespace MusicManager
         {
             try
             {
-                if (SType != SkinType.Complex)
+                if (SType != SkinType.Custom)
                 {
                     return;
                 }

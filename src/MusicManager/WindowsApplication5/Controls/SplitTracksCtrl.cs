@@ -9,7 +9,7 @@ using MusicManager.Extensions.System.IO;
 
 namespace MusicManager.Controls
 {
-    internal class SplitTracksCtrl : ExUserControl
+    internal partial class SplitTracksCtrl : ExUserControl
     {
         #region Overrides
 

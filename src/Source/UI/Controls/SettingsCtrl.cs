@@ -3,7 +3,7 @@ using System.ComponentModel;
 
 using System.Windows.Forms;
 
-using ExControls;
+using ExControls = IxlaNex.Controls;
 
 using MusicManager;
 using MusicManager.BackgroundWorkers;

@@ -10,7 +10,6 @@ using MusicManager.Classes;
 using MusicManager.BackgroundWorkers;
 using SharePodLib;
 using MusicManager.Extensions;
-using MusicManager.Periphery.DiskInfo;
 using System.Threading;
 using IxlaNex.Controls;
 using System.Windows.Forms.VisualStyles;
@@ -67,6 +66,54 @@ namespace MusicManager.Forms
         {
             set { FilesToAdd = value; }
         }
+
+        #region Constructor
+        internal AddTracksForm(string playlistName, MusicManager mm)
+            : base(mm)
+        {
+            try
+            {
+                InitializeComponent();
+
+                MM = mm;
+                ItalicFont = new Font(Font, FontStyle.Italic | FontStyle.Underline);
+                StrickeoutFont = new Font(Font, FontStyle.Strikeout);
+                UnderlineFont = new Font(Font, FontStyle.Underline);
+                DisableItemCheck = true;
+                CopyStatus = Status.Ready;
+                CurrentPanelTracksState = NeededPanelTracksState = PanelTracksState.Maximized;
+                FilesToDeleteAfterRipFromCD = new List<FileInfo>();
+
+                PlaylistToEdit = IPodHelper.iPod.GetPlaylistByName(playlistName);
+                this.Text += " - " + playlistName;
+                this.WindowState = MM.WindowState;
+                this.MinimumSize = MM.MinimumSize;
+
+                InitListView();
+                lblSummary.Text = AuthorizationHelper.GetLabel(374);
+
+                FolderBrowser = new ExFolderBrowserDialog();
+                string folderPath = Convert.ToString(MusicManager.Settings.GetValue(AuthorizationHelper.GetLabel(326), string.Empty));
+                FolderBrowser.SelectedPath = Directory.Exists(folderPath) ? folderPath : Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
+                string filesPath = Convert.ToString(MusicManager.Settings.GetValue(AuthorizationHelper.GetLabel(327), string.Empty));
+                openFileDialog.InitialDirectory = Directory.Exists(filesPath) ? filesPath : Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
+
+                iPodHelper = new IPodHelper(MM);
+                iPodHelper.ProgressChanged += new ProgressChangedEventHandler(iPodHelper_ProgressChanged);
+                iPodHelper.RunWorkerCompleted += new RunWorkerCompletedEventHandler(iPodHelper_RunWorkerCompleted);
+
+                RipFromCDTimer = new CustomTimer(1000);
+                RipFromCDTimer.ProgressChanged += new ProgressChangedEventHandler(RipFromCDTimer_ProgressChanged);
+
+                WMP = new WindowsMediaPlayer();
+                WMP.MediaChange += WMP_MediaChange;
+                WMP.MediaCollectionMediaAdded += WMP_MediaCollectionMediaAdded;
+                WMP.CdromRipMediaError += WMP_CdromRipMediaError;
+                WMP.CdromRipStateChange += WMP_CdromRipStateChange;
+            }
+            catch (Exception ex) { Logger.LogException("22ac6701-f0bd-4674-affa-8b42e3fafe01", ex); }
+        }
+        #endregion Constructor
 
         #region Events
         #region Control events

@@ -8,7 +8,7 @@ using MusicManager;
 using MusicManager.Classes;
 using MusicManager.Controls;
 using MusicManager.BackgroundWorkers;
-using MusicManager.BackgroundWorkers.ID3Base;
+using static MusicManager.BackgroundWorkers.ID3Base;
 
 using IxlaNex.Controls.MiniPlayer;
 

@@ -1,0 +1,73 @@
+using System.ComponentModel;
+using System.Windows.Forms;
+using MusicManager.Classes;
+
+namespace IxlaNex.Controls
+{
+    /// <summary>
+    /// The base of the program's user controls: customizable, with the ids of the control family.
+    /// </summary>
+    public class ExUserControl : UserControl, ICustomizableControl, IBaseControl
+    {
+        #region IBaseControl
+        public string pID
+        {
+            get { return Wrapper.pID; }
+            set { Wrapper.pID = value; }
+        }
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public string pUniqueID
+        {
+            get { return Wrapper.pUniqueID; }
+        }
+        [Browsable(false)]
+        [DesignerSerializationVisibility(DesignerSerializationVisibility.Hidden)]
+        public Form pParentForm
+        {
+            get { return Wrapper.pParentForm; }
+        }
+        public string pClassName
+        {
+            get { return "User Control"; }
+        }
+        #endregion
+        #region ICustomizableControl
+        public bool pCustomizable
+        {
+            get { return Wrapper.pCustomizable; }
+            set { Wrapper.pCustomizable = value; }
+        }
+        public bool pEnableContextMenu
+        {
+            set { Wrapper.pEnableContextMenu = value; }
+        }
+        public string pTooltipID { get; set; }
+        #endregion
+
+        private CustomizableControlWrapper Wrapper;
+
+        public ExUserControl()
+        {
+            Wrapper = new CustomizableControlWrapper(this);
+        }
+
+        public void ApplyCustomization()
+        {
+            Wrapper.ApplyCustomization();
+        }
+
+        public void ResetCustomization()
+        {
+            Wrapper.ResetCustomization();
+        }
+        public void ShowCustomizationForm()
+        {
+            Wrapper.ShowCustomizationForm();
+        }
+        public void SetToolTip(string caption)
+        {
+            Wrapper.SetToolTip(caption);
+        }
+    }
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Raised by ExEditableListView when an in-place edit ends.
+/// </summary>
+public delegate void SubItemEndEditingEventHandler(object sender, SubItemEndEditingEventArgs e);

@@ -1,0 +1,62 @@
+// Part of the stand-in servers (see Program.cs): a stand-in Shoutcast station and its programme,
+// an endless list of titles ('Artist N - Title N', with ad breaks on some stations), each lasting some seconds.
+using System.Collections.Generic;
+
+namespace StandInServer
+{
+    internal class StandInStation
+    {
+        internal const string AdTitleSuffix = " - Advertisement";
+
+        internal string Id { get; private set; }
+        internal string Name { get; private set; }
+        internal string Genre { get; private set; }
+
+        /// <summary>Seconds of the songs, in turn (song N lasts SongSeconds[(N - 1) % length])</summary>
+        private readonly double[] SongSeconds;
+
+        /// <summary>An ad break after every AdEvery songs (0: no ads)</summary>
+        private readonly int AdEvery;
+        private readonly double AdSeconds;
+
+        internal StandInStation(string id, string name, string genre, double[] songSeconds, int adEvery, double adSeconds)
+        {
+            this.Id = id;
+            this.Name = name;
+            this.Genre = genre;
+            this.SongSeconds = songSeconds;
+            this.AdEvery = adEvery;
+            this.AdSeconds = adSeconds;
+        }
+
+        internal string FirstTitle
+        {
+            get { return SongTitle(1); }
+        }
+
+        internal string AdTitle
+        {
+            get { return this.Name + AdTitleSuffix; }
+        }
+
+        private static string SongTitle(int song)
+        {
+            return "Artist " + song + " - Title " + song;
+        }
+
+        /// <summary>
+        /// The programme from its start: each title with the seconds it lasts.
+        /// </summary>
+        internal IEnumerable<KeyValuePair<string, double>> Programme()
+        {
+            for (int song = 1; ; song++)
+            {
+                yield return new KeyValuePair<string, double>(
+                    SongTitle(song), this.SongSeconds[(song - 1) % this.SongSeconds.Length]);
+
+                if (this.AdEvery > 0 && song % this.AdEvery == 0)
+                    yield return new KeyValuePair<string, double>(this.AdTitle, this.AdSeconds);
+            }
+        }
+    }
+}
