@@ -830,7 +830,7 @@ namespace IxlaNex.Controls
                 // Can rename if file is currently not in use
                 ListViewItem lvi = this.lvTracks.Items[lviName];
 
-                if (!System.IO.File.Exists(lvi.Name))
+                if (!System.IO.File.Exists(lvi.SubItems[AuthorizationHelper.GetLabel(184)].Text))
                 {
                     CustomMessageBox.Show(AuthorizationHelper.GetLabel(667), AuthorizationHelper.GetLabel(37), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     this.RemoveTracksFromLV(new System.Collections.Generic.List<ListViewItem> { lvi });
@@ -1564,7 +1564,7 @@ namespace IxlaNex.Controls
                         if (!itemsToRemove.Contains(itemOut))
                         {
                             // Double check that the file really is deleted
-                            if (!System.IO.File.Exists(itemOut.Name))
+                            if (!System.IO.File.Exists(itemOut.SubItems[AuthorizationHelper.GetLabel(184)].Text))
                             {
                                 itemsToRemove.Add(itemOut);
                             }
@@ -2421,7 +2421,7 @@ namespace IxlaNex.Controls
                 string subItemName = e.Item.SubItems[e.SubItemIndex].Name;
                 string enteredValue = e.DisplayText;
 
-                if (!System.IO.File.Exists(e.Item.Name))
+                if (!System.IO.File.Exists(e.Item.SubItems[AuthorizationHelper.GetLabel(184)].Text))
                 {
                     CustomMessageBox.Show(AuthorizationHelper.GetLabel(667), AuthorizationHelper.GetLabel(37), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     this.RemoveTracksFromLV(new System.Collections.Generic.List<ListViewItem> { e.Item });
@@ -2622,7 +2622,7 @@ namespace IxlaNex.Controls
             // NOTE: Its not definite that ensures this is file name because it could be file extension that's changing.  
             //       This way also validates the directory exists.
             return !string.IsNullOrEmpty(key) &&    // Item should not be empty
-                System.IO.Directory.Exists(Path.GetDirectoryName(key));  // Item's directory should exist
+                Path.IsPathRooted(key);  // Item should be a path (its name is the lower case path: a case-sensitive file system has no such directory)
         }
         
         internal void EnsureTagsAreLoaded(string lviKey)

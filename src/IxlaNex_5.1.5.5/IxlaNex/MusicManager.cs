@@ -17,7 +17,6 @@ using MusicManager.Classes;
 using MusicManager.Forms;
 using IxlaNex;
 using IxlaNex.Controls;
-using IxlaNex.Controls.Customization;
 using IxlaNex.Controls.MiniPlayer;
 using SharePodLib;
 

@@ -311,8 +311,8 @@ namespace MusicManager.Forms
             this.lblArtist.Text = AuthorizationHelper.GetLabel(388);   // ID3Tag_Artist
             this.lblGenre.Text = AuthorizationHelper.GetLabel(389);    // ID3Tag_Genre
             this.lblYear.Text = AuthorizationHelper.GetLabel(390);     // ID3Tag_Year
-            this.btnOK.Text = AuthorizationHelper.GetLabel(322);
-            this.btnCancel.Text = AuthorizationHelper.GetLabel(323);
+            this.btnOK.Text = AuthorizationHelper.GetLabel(324);      // Apply
+            this.btnCancel.Text = AuthorizationHelper.GetLabel(199);  // Cancel
         }
 
         private void ShowFileInfo()

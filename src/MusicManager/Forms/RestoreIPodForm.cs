@@ -172,6 +172,7 @@ namespace MusicManager.Forms
                 lvBackups.Columns.Add("Backup", 250, HorizontalAlignment.Left);
                 lvBackups.Columns.Add(AuthorizationHelper.GetLabel(185), 90, HorizontalAlignment.Center);
                 lvBackups.pAutoResizeColumnIndex = 0;
+                lvBackups.pUseCustomSort = true; // newest first, as listed
                 lvBackups.Initialize();
             }
             catch (Exception ex)

@@ -67,6 +67,7 @@ namespace MusicManager.Controls
         private bool SettingVolume;
         private bool Playing;
         private bool ShuffleOn;
+        private bool ProgressShown = true;
 
         #endregion
 
@@ -413,7 +414,12 @@ namespace MusicManager.Controls
                 this.btnThumbDown.Enabled = radio && canThumbDown;
                 this.btnThumbDown.Visible = this.btnSave.Visible = radio;
 
-                this.tbSeek.Visible = this.lblTimeLeft.Visible = !radio;
+                this.ProgressShown = !radio;
+                this.tbSeek.Visible = this.ProgressShown;
+                if (!this.ProgressShown)
+                {
+                    this.lblTimeLeft.Visible = false;
+                }
                 this.tbSeek.Enabled = online;
                 if (!online)
                 {
@@ -433,13 +439,21 @@ namespace MusicManager.Controls
             }
         }
 
-        /// <summary>Shows how far the track played (seconds) and how long it is (0: unknown).</summary>
+        /// <summary>Shows how far the track played (seconds) and how long it is (0: unknown, a stream).</summary>
         internal void UpdateProgress(int position, int duration)
         {
             try
             {
                 duration = Math.Max(0, duration);
-                position = Math.Max(0, Math.Min(position, duration));
+                position = Math.Max(0, position);
+                if (duration > 0)
+                {
+                    position = Math.Min(position, duration);
+                }
+                else
+                {
+                    duration = position;    // a stream: only the time it played
+                }
 
                 this.tbSeek.Maximum = Math.Max(1, duration);
                 this.tbSeek.Value = position;
@@ -465,7 +479,7 @@ namespace MusicManager.Controls
         /// <summary>Shows the time left where the track's length is known.</summary>
         internal void ShowSecondsRemaining(bool show)
         {
-            this.lblTimeLeft.Visible = show && this.tbSeek.Visible;
+            this.lblTimeLeft.Visible = show && this.ProgressShown;
         }
 
         /// <summary>Shows the volume (0 to 100) and tells the mini player.</summary>

@@ -682,7 +682,7 @@ namespace MusicManager.Controls
             try
             {
                 ListViewItem lvi = new ListViewItem();
-                lvi.Name = path.ToLower();
+                lvi.Name = path;
                 lvi.Text = Convert.ToString(lvTracks.Items.Count + 1) + ".  " + System.IO.Path.GetFileName(path);
 
                 string time = Helper.GetTimeStringFromSeconds((long)duration);
