@@ -157,25 +157,9 @@ namespace MusicManager.Forms
             this.pnlMain.Size = new Size(330, 232);
             this.pnlMain.TabIndex = 0;
             // 
-            // lblName, txtName
+            // fields
             // 
-            this.lblName.Location = new Point(8, 10);
-            this.lblName.Name = "lblName";
-            this.lblName.pCustomizable = true;
-            this.lblName.pID = "lblName.pnlMain.PCTrackPropertiesForm..";
-            this.lblName.Size = new Size(70, 20);
-            this.lblName.TextAlign = ContentAlignment.MiddleLeft;
-            this.txtName.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            this.txtName.Location = new Point(80, 10);
-            this.txtName.Name = "txtName";
-            this.txtName.pID = "txtName.pnlMain.PCTrackPropertiesForm..";
-            this.txtName.pSaveSettings = false;
-            this.txtName.pCanResetSettings = false;
-            this.txtName.Size = new Size(240, 20);
-            this.txtName.TabIndex = 0;
-            // 
-            // lblFile
-            // 
+            this.SetUpField(this.lblName, this.txtName, "Name", 10, 0);
             this.lblFile.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
             this.lblFile.AutoEllipsis = true;
             this.lblFile.Location = new Point(80, 34);
@@ -183,74 +167,13 @@ namespace MusicManager.Forms
             this.lblFile.pCustomizable = true;
             this.lblFile.pID = "lblFile.pnlMain.PCTrackPropertiesForm..";
             this.lblFile.Size = new Size(240, 30);
-            // 
-            // lblAlbum, txtAlbum
-            // 
-            this.lblAlbum.Location = new Point(8, 70);
-            this.lblAlbum.Name = "lblAlbum";
-            this.lblAlbum.pCustomizable = true;
-            this.lblAlbum.pID = "lblAlbum.pnlMain.PCTrackPropertiesForm..";
-            this.lblAlbum.Size = new Size(70, 20);
-            this.lblAlbum.TextAlign = ContentAlignment.MiddleLeft;
-            this.txtAlbum.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            this.txtAlbum.Location = new Point(80, 70);
-            this.txtAlbum.Name = "txtAlbum";
-            this.txtAlbum.pID = "txtAlbum.pnlMain.PCTrackPropertiesForm..";
-            this.txtAlbum.pSaveSettings = false;
-            this.txtAlbum.pCanResetSettings = false;
-            this.txtAlbum.Size = new Size(240, 20);
-            this.txtAlbum.TabIndex = 1;
-            // 
-            // lblArtist, txtArtist
-            // 
-            this.lblArtist.Location = new Point(8, 98);
-            this.lblArtist.Name = "lblArtist";
-            this.lblArtist.pCustomizable = true;
-            this.lblArtist.pID = "lblArtist.pnlMain.PCTrackPropertiesForm..";
-            this.lblArtist.Size = new Size(70, 20);
-            this.lblArtist.TextAlign = ContentAlignment.MiddleLeft;
-            this.txtArtist.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            this.txtArtist.Location = new Point(80, 98);
-            this.txtArtist.Name = "txtArtist";
-            this.txtArtist.pID = "txtArtist.pnlMain.PCTrackPropertiesForm..";
-            this.txtArtist.pSaveSettings = false;
-            this.txtArtist.pCanResetSettings = false;
-            this.txtArtist.Size = new Size(240, 20);
-            this.txtArtist.TabIndex = 2;
-            // 
-            // lblGenre, txtGenre
-            // 
-            this.lblGenre.Location = new Point(8, 126);
-            this.lblGenre.Name = "lblGenre";
-            this.lblGenre.pCustomizable = true;
-            this.lblGenre.pID = "lblGenre.pnlMain.PCTrackPropertiesForm..";
-            this.lblGenre.Size = new Size(70, 20);
-            this.lblGenre.TextAlign = ContentAlignment.MiddleLeft;
-            this.txtGenre.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
-            this.txtGenre.Location = new Point(80, 126);
-            this.txtGenre.Name = "txtGenre";
-            this.txtGenre.pID = "txtGenre.pnlMain.PCTrackPropertiesForm..";
-            this.txtGenre.pSaveSettings = false;
-            this.txtGenre.pCanResetSettings = false;
-            this.txtGenre.Size = new Size(240, 20);
-            this.txtGenre.TabIndex = 3;
-            // 
-            // lblYear, txtYear
-            // 
-            this.lblYear.Location = new Point(8, 154);
-            this.lblYear.Name = "lblYear";
-            this.lblYear.pCustomizable = true;
-            this.lblYear.pID = "lblYear.pnlMain.PCTrackPropertiesForm..";
-            this.lblYear.Size = new Size(70, 20);
-            this.lblYear.TextAlign = ContentAlignment.MiddleLeft;
-            this.txtYear.Location = new Point(80, 154);
+            this.SetUpField(this.lblAlbum, this.txtAlbum, "Album", 70, 1);
+            this.SetUpField(this.lblArtist, this.txtArtist, "Artist", 98, 2);
+            this.SetUpField(this.lblGenre, this.txtGenre, "Genre", 126, 3);
+            this.SetUpField(this.lblYear, this.txtYear, "Year", 154, 4);
+            this.txtYear.Anchor = AnchorStyles.Top | AnchorStyles.Left;
             this.txtYear.MaxLength = 4;
-            this.txtYear.Name = "txtYear";
-            this.txtYear.pID = "txtYear.pnlMain.PCTrackPropertiesForm..";
-            this.txtYear.pSaveSettings = false;
-            this.txtYear.pCanResetSettings = false;
             this.txtYear.Size = new Size(60, 20);
-            this.txtYear.TabIndex = 4;
             this.txtYear.KeyPress += new KeyPressEventHandler(this.txtYear_KeyPress);
             // 
             // btnOK
@@ -292,6 +215,24 @@ namespace MusicManager.Forms
             this.pnlMain.ResumeLayout(false);
             this.pnlMain.PerformLayout();
             this.ResumeLayout(false);
+        }
+
+        private void SetUpField(ExLabel label, ExTextBox textBox, string name, int y, int tabIndex)
+        {
+            label.Location = new Point(8, y);
+            label.Name = "lbl" + name;
+            label.pCustomizable = true;
+            label.pID = "lbl" + name + ".pnlMain.PCTrackPropertiesForm..";
+            label.Size = new Size(70, 20);
+            label.TextAlign = ContentAlignment.MiddleLeft;
+            textBox.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
+            textBox.Location = new Point(80, y);
+            textBox.Name = "txt" + name;
+            textBox.pID = "txt" + name + ".pnlMain.PCTrackPropertiesForm..";
+            textBox.pSaveSettings = false;
+            textBox.pCanResetSettings = false;
+            textBox.Size = new Size(240, 20);
+            textBox.TabIndex = tabIndex;
         }
 
         #endregion

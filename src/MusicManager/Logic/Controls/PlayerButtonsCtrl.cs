@@ -190,83 +190,14 @@ namespace MusicManager.Controls
             this.lblTimeLeft.Text = "0:00";
             this.lblTimeLeft.TextAlign = ContentAlignment.MiddleCenter;
             // 
-            // btnPrevious
+            // buttons
             // 
-            this.btnPrevious.DisabledImage = Resources.MiniPlayerPreviousDisabled;
-            this.btnPrevious.HoverImage = Resources.MiniPlayerPreviousHover;
-            this.btnPrevious.Location = new Point(0, 22);
-            this.btnPrevious.Name = "btnPrevious";
-            this.btnPrevious.NormalImage = Resources.MiniPlayerPreviousNormal;
-            this.btnPrevious.pID = "573d92d3-e4ef-497e-b5e1-65c22a194d6b";
-            this.btnPrevious.PushedImage = Resources.MiniPlayerPreviousPressed;
-            this.btnPrevious.Size = new Size(30, 30);
-            this.btnPrevious.TabIndex = 3;
-            this.btnPrevious.MouseClick += new MouseEventHandler(this.btnPrevious_MouseClick);
-            // 
-            // btnPlay
-            // 
-            this.btnPlay.DisabledImage = Resources.MiniPlayerPlayDisabled;
-            this.btnPlay.HoverImage = Resources.MiniPlayerPlayHover;
-            this.btnPlay.Location = new Point(31, 22);
-            this.btnPlay.Name = "btnPlay";
-            this.btnPlay.NormalImage = Resources.MiniPlayerPlayNormal;
-            this.btnPlay.pID = "db2334b7-84a8-4485-b5ec-7bf3dcb58499";
-            this.btnPlay.PushedImage = Resources.MiniPlayerPlayPressed;
-            this.btnPlay.Size = new Size(30, 30);
-            this.btnPlay.TabIndex = 4;
-            this.btnPlay.MouseClick += new MouseEventHandler(this.btnPlay_MouseClick);
-            // 
-            // btnNext
-            // 
-            this.btnNext.DisabledImage = Resources.MiniPlayerNextDisabled;
-            this.btnNext.HoverImage = Resources.MiniPlayerNextHover;
-            this.btnNext.Location = new Point(62, 22);
-            this.btnNext.Name = "btnNext";
-            this.btnNext.NormalImage = Resources.MiniPlayerNextNormal;
-            this.btnNext.pID = "994c12f8-e9de-4942-8dff-3981f7c295b9";
-            this.btnNext.PushedImage = Resources.MiniPlayerNextPressed;
-            this.btnNext.Size = new Size(30, 30);
-            this.btnNext.TabIndex = 5;
-            this.btnNext.MouseClick += new MouseEventHandler(this.btnNext_MouseClick);
-            // 
-            // btnShuffle
-            // 
-            this.btnShuffle.DisabledImage = Resources.MiniPlayerShuffleDisabled;
-            this.btnShuffle.HoverImage = Resources.MiniPlayerShuffleHover;
-            this.btnShuffle.Location = new Point(98, 22);
-            this.btnShuffle.Name = "btnShuffle";
-            this.btnShuffle.NormalImage = Resources.MiniPlayerShuffleNormal;
-            this.btnShuffle.pID = "de0d2d4b-a454-4e90-9b84-a3fa20902ca5";
-            this.btnShuffle.PushedImage = Resources.MiniPlayerShuffleNormalPressed;
-            this.btnShuffle.Size = new Size(30, 30);
-            this.btnShuffle.TabIndex = 6;
-            this.btnShuffle.MouseClick += new MouseEventHandler(this.btnShuffle_MouseClick);
-            // 
-            // btnThumbDown
-            // 
-            this.btnThumbDown.DisabledImage = Resources.MiniPlayerThumbdownDisabled;
-            this.btnThumbDown.HoverImage = Resources.MiniPlayerThumbdownHover;
-            this.btnThumbDown.Location = new Point(134, 22);
-            this.btnThumbDown.Name = "btnThumbDown";
-            this.btnThumbDown.NormalImage = Resources.MiniPlayerThumbdownNormal;
-            this.btnThumbDown.pID = "c7882dec-9716-4b2e-8811-b5aed37b0713";
-            this.btnThumbDown.PushedImage = Resources.MiniPlayerThumbdownPressed;
-            this.btnThumbDown.Size = new Size(30, 30);
-            this.btnThumbDown.TabIndex = 7;
-            this.btnThumbDown.MouseClick += new MouseEventHandler(this.btnThumbDown_MouseClick);
-            // 
-            // btnSave
-            // 
-            this.btnSave.DisabledImage = Resources.MiniPlayerSaveRadioTrackDisabled;
-            this.btnSave.HoverImage = Resources.MiniPlayerSaveRadioTrackHover;
-            this.btnSave.Location = new Point(165, 22);
-            this.btnSave.Name = "btnSave";
-            this.btnSave.NormalImage = Resources.MiniPlayerSaveRadioTrackNormal;
-            this.btnSave.pID = "1d733717-6999-4529-b87f-1dfb7e510dcc";
-            this.btnSave.PushedImage = Resources.MiniPlayerSaveRadioTrackPressed;
-            this.btnSave.Size = new Size(30, 30);
-            this.btnSave.TabIndex = 8;
-            this.btnSave.MouseClick += new MouseEventHandler(this.btnSave_MouseClick);
+            this.SetUpButton(this.btnPrevious, "btnPrevious", new Point(0, 22), Resources.MiniPlayerPreviousNormal, Resources.MiniPlayerPreviousHover, Resources.MiniPlayerPreviousPressed, Resources.MiniPlayerPreviousDisabled, "573d92d3-e4ef-497e-b5e1-65c22a194d6b", 3, this.btnPrevious_MouseClick);
+            this.SetUpButton(this.btnPlay, "btnPlay", new Point(31, 22), Resources.MiniPlayerPlayNormal, Resources.MiniPlayerPlayHover, Resources.MiniPlayerPlayPressed, Resources.MiniPlayerPlayDisabled, "db2334b7-84a8-4485-b5ec-7bf3dcb58499", 4, this.btnPlay_MouseClick);
+            this.SetUpButton(this.btnNext, "btnNext", new Point(62, 22), Resources.MiniPlayerNextNormal, Resources.MiniPlayerNextHover, Resources.MiniPlayerNextPressed, Resources.MiniPlayerNextDisabled, "994c12f8-e9de-4942-8dff-3981f7c295b9", 5, this.btnNext_MouseClick);
+            this.SetUpButton(this.btnShuffle, "btnShuffle", new Point(98, 22), Resources.MiniPlayerShuffleNormal, Resources.MiniPlayerShuffleHover, Resources.MiniPlayerShuffleNormalPressed, Resources.MiniPlayerShuffleDisabled, "de0d2d4b-a454-4e90-9b84-a3fa20902ca5", 6, this.btnShuffle_MouseClick);
+            this.SetUpButton(this.btnThumbDown, "btnThumbDown", new Point(134, 22), Resources.MiniPlayerThumbdownNormal, Resources.MiniPlayerThumbdownHover, Resources.MiniPlayerThumbdownPressed, Resources.MiniPlayerThumbdownDisabled, "c7882dec-9716-4b2e-8811-b5aed37b0713", 7, this.btnThumbDown_MouseClick);
+            this.SetUpButton(this.btnSave, "btnSave", new Point(165, 22), Resources.MiniPlayerSaveRadioTrackNormal, Resources.MiniPlayerSaveRadioTrackHover, Resources.MiniPlayerSaveRadioTrackPressed, Resources.MiniPlayerSaveRadioTrackDisabled, "1d733717-6999-4529-b87f-1dfb7e510dcc", 8, this.btnSave_MouseClick);
             // 
             // tbVolume
             // 
@@ -290,16 +221,8 @@ namespace MusicManager.Controls
             // 
             // btnSwitchToMiniPlayer
             // 
+            this.SetUpButton(this.btnSwitchToMiniPlayer, "btnSwitchToMiniPlayer", new Point(470, 22), Resources.MiniPlayerPlayPCNormal, Resources.MiniPlayerPlayPCHover, Resources.MiniPlayerPlayPCPressed, Resources.MiniPlayerPlayPCDisabled, "6e068b98-6ab3-474a-a8ba-fbc4daf8eff9", 10, null);
             this.btnSwitchToMiniPlayer.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            this.btnSwitchToMiniPlayer.DisabledImage = Resources.MiniPlayerPlayPCDisabled;
-            this.btnSwitchToMiniPlayer.HoverImage = Resources.MiniPlayerPlayPCHover;
-            this.btnSwitchToMiniPlayer.Location = new Point(470, 22);
-            this.btnSwitchToMiniPlayer.Name = "btnSwitchToMiniPlayer";
-            this.btnSwitchToMiniPlayer.NormalImage = Resources.MiniPlayerPlayPCNormal;
-            this.btnSwitchToMiniPlayer.pID = "6e068b98-6ab3-474a-a8ba-fbc4daf8eff9";
-            this.btnSwitchToMiniPlayer.PushedImage = Resources.MiniPlayerPlayPCPressed;
-            this.btnSwitchToMiniPlayer.Size = new Size(30, 30);
-            this.btnSwitchToMiniPlayer.TabIndex = 10;
             // 
             // PlayerButtonsCtrl
             // 
@@ -311,6 +234,23 @@ namespace MusicManager.Controls
             ((ISupportInitialize)(this.pnlMain)).EndInit();
             this.pnlMain.ResumeLayout(false);
             this.ResumeLayout(false);
+        }
+
+        private void SetUpButton(ImageButton button, string name, Point location, Image normalImage, Image hoverImage, Image pushedImage, Image disabledImage, string id, int tabIndex, MouseEventHandler mouseClick)
+        {
+            button.Location = location;
+            button.Name = name;
+            button.NormalImage = normalImage;
+            button.HoverImage = hoverImage;
+            button.PushedImage = pushedImage;
+            button.DisabledImage = disabledImage;
+            button.pID = id;
+            button.Size = new Size(30, 30);
+            button.TabIndex = tabIndex;
+            if (mouseClick != null)
+            {
+                button.MouseClick += mouseClick;
+            }
         }
 
         #endregion
