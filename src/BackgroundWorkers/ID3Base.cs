@@ -124,7 +124,8 @@ namespace MusicManager.BackgroundWorkers
         #region Tags reading and writing
 
         /// <summary>
-        /// Reads the tags and the audio properties of a file; null if the file is missing or can't be read.
+        /// Reads the tags and the audio properties of a file (the tags alone if it holds no audio); null if the file is
+        /// missing or can't be read.
         /// </summary>
         internal static ID3Tags? LoadFileTags(FileInfo fi)
         {
@@ -141,7 +142,17 @@ namespace MusicManager.BackgroundWorkers
                     return null;
                 }
 
-                using (TagLib.File file = TagLib.File.Create(fi.FullName))
+                TagLib.File tagFile;
+                try
+                {
+                    tagFile = TagLib.File.Create(fi.FullName);
+                }
+                catch (TagLib.CorruptFileException)
+                {
+                    tagFile = TagLib.File.Create(fi.FullName, TagLib.ReadStyle.None);    // no audio (an empty recorded track): its tags alone
+                }
+
+                using (TagLib.File file = tagFile)
                 {
                     ID3Tags tags = new ID3Tags();
                     tags.Album = file.Tag.Album ?? string.Empty;
@@ -189,7 +200,7 @@ namespace MusicManager.BackgroundWorkers
                     return false;
                 }
 
-                using (TagLib.File file = TagLib.File.Create(fi.FullName))
+                using (TagLib.File file = TagLib.File.Create(fi.FullName, TagLib.ReadStyle.None))    // the tags need no audio: an empty track takes them too
                 {
                     if (tags.Album != null)
                     {

@@ -49,6 +49,8 @@ namespace MusicManager.Classes
             FolderConstants.LogsFolder, FolderConstants.IPodBackupsFolder, FolderConstants.VACFolder, FolderConstants.MFCFolder, FolderConstants.CRTFolder };
         private static readonly string[] SettingsFiles = { "SDB.MM", "LDB.MM", "CDB.MM", "ADB.MM" };
         private static readonly Random pRandom = new Random();
+        // the characters a Windows (or iPod) file name can't have, which the message names: not only this system's own
+        private static readonly char[] IllegalNameChars = "\\/:*?\"<>|".ToCharArray();
 
         //labels shown by the checks below
         private const int NoNameLabel = 175;
@@ -722,7 +724,7 @@ namespace MusicManager.Classes
         {
             if (!ValidateNewName(name))
                 return false;
-            if (name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0)
+            if (name.IndexOfAny(IllegalNameChars) < 0 && name.IndexOfAny(Path.GetInvalidFileNameChars()) < 0)
                 return true;
             CustomMessageBox.Show(AuthorizationHelper.GetMessage(IllegalCharactersMessage, "\\ / : * ? \" < > |"),
                 AuthorizationHelper.GetLabel(InvalidNameLabel), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);

@@ -117,10 +117,8 @@ namespace MusicManager.Classes
                 FavoriteRadioStation existingStation = this[station.PlaylistFileId];
                 if (existingStation != null)
                 {
-                    int matchingPlaylistCountBeforeUnion = station.PlaylistSets.Count;
+                    // the station keeps the sets it was in: it is modified, not added
                     station.PlaylistSets.Union(existingStation.PlaylistSets);
-
-                    isAddingNewStation = (matchingPlaylistCountBeforeUnion != station.PlaylistSets.Count);
                 }
                 else
                 {
@@ -128,11 +126,10 @@ namespace MusicManager.Classes
                 }
                 
                 _stationList[station.PlaylistFileId] = station;
+                _playlistSetsCache = null;
 
                 if (isAddingNewStation)
                 {
-                    _playlistSetsCache = null;
-
                     if (OnStationAdded != null)
                         OnStationAdded(this, station, playlistSet);
                 }
@@ -154,15 +151,21 @@ namespace MusicManager.Classes
 
                 _playlistSetsCache = null;
 
-                existingStation.PlaylistSets.RemoveAll(s => s.Equals(playlistSet));
+                // every favorite is in the default set (the settings put it back there on load): leaving it leaves the favorites
+                if (playlistSet.Equals(DefaultPlaylistSet))
+                    existingStation.PlaylistSets.Clear();
+                else
+                    existingStation.PlaylistSets.RemoveAll(s => s.Equals(playlistSet));
 
                 if (existingStation.PlaylistSets.Count == 0)
                 {
                     _stationList.Remove(playlistFileId);
-                }
 
-                if (OnStationRemoved != null)
-                    OnStationRemoved(this, existingStation, playlistSet);
+                    if (OnStationRemoved != null)
+                        OnStationRemoved(this, existingStation, playlistSet);
+                }
+                else if (OnStationModified != null)
+                    OnStationModified(this, existingStation, playlistSet);
             }
         }
 

@@ -627,7 +627,7 @@ namespace IxlaNex.Controls
                 AuthorizationHelper.GetLabel(294) + ": " + empty + Environment.NewLine +    // AuthorizationHelper.GetLabel("ID3Tag_Bitrate") + ": "
                 AuthorizationHelper.GetLabel(29) + ": " + fi.CreationTime.ToLongDateString() + ", " + fi.CreationTime.ToShortTimeString() + Environment.NewLine +    // AuthorizationHelper.GetLabel("Date_Created") + ": "
                 AuthorizationHelper.GetLabel(268) + ": " + fi.DirectoryName;   // AuthorizationHelper.GetLabel("Track_Folder") + ": "
-            lvi.Name = fi.FullName.ToLower();
+            lvi.Name = lvi.SubItems[0].Name = fi.FullName;    // the path (named in either case: lookups by name ignore case); Mono keeps the first sub item's name apart
 
             // Set sub item values
             ListViewItem.ListViewSubItem lvsi = new ListViewItem.ListViewSubItem();
@@ -803,7 +803,7 @@ namespace IxlaNex.Controls
                         lvi.SetTrackMedia(media);
                     }
                     lvi.Text = newfi.Name;
-                    lvi.Name = newfi.FullName.ToLower();
+                    lvi.Name = lvi.SubItems[0].Name = newfi.FullName;
                     lvi.SubItems[AuthorizationHelper.GetLabel(184)].Text = newfi.FullName;    // AuthorizationHelper.GetLabel("Track_Path")
                     lvi.ToolTipText = lvi.ToolTipText.Replace(fi.Name, newfi.Name);
                     this.lvTracks.ReplaceItem(lvi, originalName);
@@ -830,7 +830,7 @@ namespace IxlaNex.Controls
                 // Can rename if file is currently not in use
                 ListViewItem lvi = this.lvTracks.Items[lviName];
 
-                if (!System.IO.File.Exists(lvi.SubItems[AuthorizationHelper.GetLabel(184)].Text))
+                if (!System.IO.File.Exists(lvi.Name))
                 {
                     CustomMessageBox.Show(AuthorizationHelper.GetLabel(667), AuthorizationHelper.GetLabel(37), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     this.RemoveTracksFromLV(new System.Collections.Generic.List<ListViewItem> { lvi });
@@ -1564,7 +1564,7 @@ namespace IxlaNex.Controls
                         if (!itemsToRemove.Contains(itemOut))
                         {
                             // Double check that the file really is deleted
-                            if (!System.IO.File.Exists(itemOut.SubItems[AuthorizationHelper.GetLabel(184)].Text))
+                            if (!System.IO.File.Exists(itemOut.Name))
                             {
                                 itemsToRemove.Add(itemOut);
                             }
@@ -1780,7 +1780,7 @@ namespace IxlaNex.Controls
             {
                 string original = lvi.Name;
                 lvi.Text = fi.Name;
-                lvi.Name = fi.FullName.ToLower();
+                lvi.Name = lvi.SubItems[0].Name = fi.FullName;
                 WMPLib.IWMPMedia media = this.pLocalPlaylist.RenameTrack(this.MM.pPlayerCtr.pWMP, lvi.GetTrackMedia(), fi.FullName);
                 if (media != null)
                 {
@@ -2421,7 +2421,7 @@ namespace IxlaNex.Controls
                 string subItemName = e.Item.SubItems[e.SubItemIndex].Name;
                 string enteredValue = e.DisplayText;
 
-                if (!System.IO.File.Exists(e.Item.SubItems[AuthorizationHelper.GetLabel(184)].Text))
+                if (!System.IO.File.Exists(e.Item.Name))
                 {
                     CustomMessageBox.Show(AuthorizationHelper.GetLabel(667), AuthorizationHelper.GetLabel(37), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                     this.RemoveTracksFromLV(new System.Collections.Generic.List<ListViewItem> { e.Item });
@@ -2622,7 +2622,7 @@ namespace IxlaNex.Controls
             // NOTE: Its not definite that ensures this is file name because it could be file extension that's changing.  
             //       This way also validates the directory exists.
             return !string.IsNullOrEmpty(key) &&    // Item should not be empty
-                Path.IsPathRooted(key);  // Item should be a path (its name is the lower case path: a case-sensitive file system has no such directory)
+                System.IO.Directory.Exists(Path.GetDirectoryName(key));  // Item's directory should exist
         }
         
         internal void EnsureTagsAreLoaded(string lviKey)

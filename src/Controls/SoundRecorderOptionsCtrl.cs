@@ -264,6 +264,7 @@ namespace IxlaNex.Controls
                 }
 
                 this.volumeMeterCtr.Visible = this.RecordingInProgress;
+                this.volumeMeterCtr.Location = new Point(this.Width - this.volumeMeterCtr.Width - SoundRecorderOptionsCtrl.HorizontalSpacing, this.volumeMeterCtr.Location.Y);    // Mono doesn't anchor a hidden control
 
                 int NewWidth = TotalWidth / 2;
 

@@ -607,7 +607,7 @@ namespace MusicManager
                         RadioPlaylistStore.Instance.AddStation(RadioPlaylistStore.Instance.DefaultPlaylistSet, frs);
                     }
                 }
-                else if (mnuItm.Parent.Name.ToLower() == AuthorizationHelper.GetLabel(167).ToLower()) /*Add To Playlist*/
+                else if ((mnuItm.Parent.Name ?? string.Empty).ToLower() == AuthorizationHelper.GetLabel(167).ToLower()) /*Add To Playlist*/
                 {
                     if (!Helper.ConnectedToInternet(true) || !AuthorizeControlUsage() || !IPodWritable(true))
                     {

@@ -1,9 +1,12 @@
 // Part of the stand-in servers (see Program.cs): stands in for Shoutcast. It serves a few stations:
 //   /sbin/tunein-station.pls?id=N   the station's tune-in playlist (PLS), pointing at its stream
 //   /sbin/tunein-station.m3u?id=N   the same as an M3U playlist
-//   /stream/N                       the station's stream: MP3 frames (silence) sent at the stream's bit rate;
+//   /stream/N                       the station's stream, at the station's own address 127.0.2.N (as each Shoutcast
+//                                   station is a server of its own: HttpWebRequest keeps to two connections a host,
+//                                   and streams of one host would hold back a third ripper or player):
+//                                   MP3 frames (silence) sent at the stream's bit rate;
 //                                   with the request header Icy-MetaData: 1, an ICY stream (icy-metaint) whose
-//                                   StreamTitle changes at each title of the programme ('Artist N - Title N')
+//                                   StreamTitle changes at each title of the programme ('Artist A1 - Title A1', see StandInStation)
 //   /  /Internet-Radio/<keyword>  /radio/<genre>
 //                                   the directory's search pages (HTML as the Shoutcast site had it, which the
 //                                   program's ShoutcastSearcher reads): every station, or those whose name or
@@ -32,10 +35,12 @@ namespace StandInServer
 
         internal ShoutcastStandIn()
         {
-            // 1: songs of 8 s; 2: songs of 20 s and 4 s in turn (track size thresholds); 3: songs of 10 s, an ad break after every 2 songs
-            this.Add(new StandInStation("1", "Stand-in Radio One", "Pop", new double[] { 8 }, 0, 0));
-            this.Add(new StandInStation("2", "Stand-in Radio Two", "Rock", new double[] { 20, 4 }, 0, 0));
-            this.Add(new StandInStation("3", "Stand-in Radio Three", "Jazz", new double[] { 10 }, 2, 5));
+            // At 128 kbps a second is 16 000 bytes; the smallest minimum track size the program offers is 0.5 MB (about 33 s).
+            // 1: songs of 40 s (kept); 2: songs of 40 s and 20 s in turn (kept, dropped: the track size thresholds);
+            // 3: songs of 40 s, an ad of 36 s (big enough to be kept but for the ads DB) after every 2 songs
+            this.Add(new StandInStation("1", "Stand-in Radio One", "Pop", new double[] { 40 }, 0, 0));
+            this.Add(new StandInStation("2", "Stand-in Radio Two", "Rock", new double[] { 40, 20 }, 0, 0));
+            this.Add(new StandInStation("3", "Stand-in Radio Three", "Jazz", new double[] { 40 }, 2, 36));
         }
 
         private void Add(StandInStation station)
@@ -48,9 +53,24 @@ namespace StandInServer
             get { return "http://127.0.0.1:" + Program.Port.ToString(CultureInfo.InvariantCulture); }
         }
 
+        /// <summary>The stations' own addresses, where their streams are served</summary>
+        internal IEnumerable<IPAddress> StationAddresses
+        {
+            get
+            {
+                foreach (StandInStation station in this.Stations.Values)
+                    yield return StationAddress(station);
+            }
+        }
+
+        private static IPAddress StationAddress(StandInStation station)
+        {
+            return IPAddress.Parse("127.0.2." + station.Id);
+        }
+
         private static string StreamUrl(StandInStation station)
         {
-            return BaseUrl + StreamPath + station.Id;
+            return "http://" + StationAddress(station) + ":" + Program.Port.ToString(CultureInfo.InvariantCulture) + StreamPath + station.Id;
         }
 
         #region Handlers

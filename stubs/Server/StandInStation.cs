@@ -1,5 +1,5 @@
 // Part of the stand-in servers (see Program.cs): a stand-in Shoutcast station and its programme,
-// an endless list of titles ('Artist N - Title N', with ad breaks on some stations), each lasting some seconds.
+// an endless list of titles ('Artist A1 - Title A1'..., with ad breaks on some stations), each lasting some seconds.
 using System.Collections.Generic;
 
 namespace StandInServer
@@ -39,9 +39,11 @@ namespace StandInServer
             get { return this.Name + AdTitleSuffix; }
         }
 
-        private static string SongTitle(int song)
+        /// <summary>The stations play songs of their own: 'Artist A1 - Title A1' on station 1, 'Artist B1 - Title B1' on station 2...</summary>
+        private string SongTitle(int song)
         {
-            return "Artist " + song + " - Title " + song;
+            string number = (char)('A' + (int.Parse(this.Id) - 1) % 26) + song.ToString();
+            return "Artist " + number + " - Title " + number;
         }
 
         /// <summary>

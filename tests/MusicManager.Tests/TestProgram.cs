@@ -42,6 +42,35 @@ namespace MusicManager.Tests
             return path;
         }
 
+        /// <summary>
+        /// Runs show, which may open the program's message box (MessageBoxForm, modal), and answers the box as a user
+        /// would: ticks "do not show again" if asked, presses the button named buttonName ("btnOK", "btnYes", ...).
+        /// Returns "caption|text" of the box shown, or null when none was.
+        /// </summary>
+        internal static string AnswerMessageBox(Action show, string buttonName, bool tickDoNotShowAgain = false)
+        {
+            string shown = null;
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+            timer.Interval = 100;
+            timer.Tick += delegate
+            {
+                foreach (System.Windows.Forms.Form form in System.Windows.Forms.Application.OpenForms)
+                {
+                    if (!(form is global::MusicManager.Forms.MessageBoxForm) || !form.Visible) { continue; }
+                    timer.Stop();
+                    System.Collections.Generic.List<System.Windows.Forms.Control> controls = Helper.GetControls(form);
+                    shown = form.Text + "|" + controls.Find(c => c.Name == "lblText").Text;
+                    if (tickDoNotShowAgain) { ((System.Windows.Forms.CheckBox)controls.Find(c => c.Name == "chbDoNotShowAgain")).Checked = true; }
+                    ((System.Windows.Forms.Button)controls.Find(c => c.Name == buttonName)).PerformClick();
+                    return;
+                }
+            };
+            timer.Start();
+            try { show(); }
+            finally { timer.Stop(); timer.Dispose(); }
+            return shown;
+        }
+
         /// <summary>Loads settings, labels, customization and the ads DB once, as MusicManager's constructor and the Loader do.</summary>
         internal static void LoadSysFiles()
         {

@@ -28,6 +28,7 @@ namespace MusicManager.BackgroundWorkers
         private int PercentComplete;
         private double LeftSideTrackDuration;
         private double RightSideTrackDuration;
+        private bool OutputStarted;    // the sides are the splitter's own: Initialize found no file of their names
 
         internal TrackSplitter()
         {
@@ -86,6 +87,7 @@ namespace MusicManager.BackgroundWorkers
                 if (!Initialize())
                     return;
 
+                OutputStarted = true;
                 if (!SplitFile())
                 {
                     Status = SplitStatus.Error;
@@ -115,7 +117,7 @@ namespace MusicManager.BackgroundWorkers
             }
             finally
             {
-                if (Status != SplitStatus.Success)
+                if (Status != SplitStatus.Success && OutputStarted)
                 {
                     Helper.DeleteFile(LeftSideFilePath);
                     Helper.DeleteFile(RightSideFilePath);
@@ -132,6 +134,7 @@ namespace MusicManager.BackgroundWorkers
             {
                 PercentComplete = 0;
                 Status = SplitStatus.Error;
+                OutputStarted = false;
 
                 if (LeftSideFileLenght == 0)
                 {

@@ -2610,7 +2610,7 @@ namespace IxlaNex.Controls
 
         public class ListViewItemKeyedCollection : KeyedCollection<string, ListViewItem>
         {
-            public ListViewItemKeyedCollection() 
+            public ListViewItemKeyedCollection() : base(StringComparer.CurrentCultureIgnoreCase)    // as the ListView's own lookups by key
             { 
             }
 

@@ -115,7 +115,7 @@ namespace IxlaNex.Controls
             }
 
             DateTime dateX, dateY;
-            if (DateTime.TryParse(x, out dateX) && DateTime.TryParse(y, out dateY))
+            if (TryGetDate(x, out dateX) && TryGetDate(y, out dateY))
             {
                 return dateX.CompareTo(dateY);
             }
@@ -132,6 +132,18 @@ namespace IxlaNex.Controls
             int dot = text.IndexOf('.');
 
             return dot > 0 && int.TryParse(text.Substring(0, dot), NumberStyles.Integer, CultureInfo.InvariantCulture, out number);
+        }
+
+        /// <summary>
+        /// Reads a date, also as the Music tab writes it ("date-time", which DateTime.TryParse would read as a date
+        /// with a time zone offset).
+        /// </summary>
+        private static bool TryGetDate(string text, out DateTime date)
+        {
+            DateTimeFormatInfo format = CultureInfo.CurrentCulture.DateTimeFormat;
+
+            return DateTime.TryParseExact(text, format.ShortDatePattern + "-" + format.ShortTimePattern, format, DateTimeStyles.None, out date) ||
+                DateTime.TryParse(text, out date);
         }
 
         /// <summary>

@@ -1150,11 +1150,12 @@ namespace MusicManager.BackgroundWorkers
                     return;
 
                 FileInfo track = new FileInfo(fileName);
-                if (CurrentAd == null)
-                    CurrentAd = CreateAd(fileName);
+                Ad ad = CurrentAd; // the core may have started the next track already: CurrentAd is then that track's
+                if (ad == null || ad.RipperFilePath != track.FullName)
+                    ad = CreateAd(fileName);
 
-                CurrentAd.Size = track.Length;
-                AllTracksQueue.Add(CurrentAd);
+                ad.Size = track.Length;
+                AllTracksQueue.Add(ad);
 
                 RunFlipFlopDetection();
 
@@ -1165,11 +1166,11 @@ namespace MusicManager.BackgroundWorkers
                 if (track.Length < pMinTrackSize && trackdurationInSeconds >= MinValidAdSizeInSeconds)
                 {
                     if (MusicManager.SaveFilteredFiles)
-                        CurrentAd.FilePath = SaveFilteredFile(fileName);
+                        ad.FilePath = SaveFilteredFile(fileName);
                     else
-                        CurrentAd.FilePath = string.Empty;
+                        ad.FilePath = string.Empty;
 
-                    AdsQueue.Add(CurrentAd);
+                    AdsQueue.Add(ad);
                 }
             }
             catch (Exception ex)

@@ -900,6 +900,7 @@ namespace MusicManager.BackgroundWorkers
 
                 //0
                 lvi.Name = tr.Id.ToString();
+                lvi.SubItems[0].Name = lvi.Name; // one name in .NET; Mono keeps the item's apart from its first sub-item's
 
                 //1 
                 ListViewItem.ListViewSubItem sli = new ListViewItem.ListViewSubItem();

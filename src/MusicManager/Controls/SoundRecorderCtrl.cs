@@ -473,6 +473,7 @@
         if (show)
         {
           volumeCtrl.Visible = true;
+          volumeCtrl.Location = new Point(viewTipsCtrl.Location.X - volumeCtrl.Width - 3, viewTipsCtrl.Location.Y + 5); // Mono doesn't anchor a hidden control
           cmbMusicSource.Location = new Point(volumeCtrl.Location.X - cmbMusicSource.Width - 2, cmbMusicSource.Location.Y);
           lblMusicSource.Location = new Point(cmbMusicSource.Location.X - lblMusicSource.Width, lblMusicSource.Location.Y); 
         }
@@ -667,6 +668,7 @@
 
           RecentlyRecordedTracksMusicExplorerCtr.pFileMonitor.pEnableRaisingEvents = false;
           bool failedToSetTags = !ID3Base.WriteTagsToFile(new FileInfo(lviKey), tags);
+          RecentlyRecordedTracksMusicExplorerCtr.UpdateCurrentlyRecordedTrack(lviKey); // the track is complete: its final size and length
           bool failedToRenameTrack = false;
           string newFilePath = string.Empty;
           if (!string.IsNullOrEmpty(renameKey))

@@ -168,6 +168,7 @@ namespace MusicManager
                 {
                     if (mainTab.TabPages.Contains(tab))
                     {
+                        if (tab.Contains(ActiveControl)) ActiveControl = mainTab; // Mono: removing the page of the active control can leave the selected index past the last page
                         mainTab.TabPages.Remove(tab);
                     }
                 }

@@ -650,7 +650,7 @@ namespace MusicManager.Controls
                 }
 
                 lvi.ToolTipText = musicLVI.Text + Environment.NewLine + AuthorizationHelper.GetLabel(391) + ": " + time;
-                lvi.Name = musicLVI.Name;
+                lvi.Name = musicLVI.SubItems[AuthorizationHelper.GetLabel(184)].Text;    // the track's path as on disk
                 lvi.Text = Convert.ToString(lvTracks.Items.Count + 1) + ".  " + musicLVI.Text;
 
                 ListViewItem.ListViewSubItem lvsi = new ListViewItem.ListViewSubItem();
@@ -825,7 +825,7 @@ namespace MusicManager.Controls
                 {
                     return Convert.ToUInt32(lvi.SubItems[AuthorizationHelper.GetLabel(391)].Text);
                 }
-                ID3Base.ID3Tags? tags = ID3Base.LoadFileTags(new System.IO.FileInfo(lvi.Name));
+                ID3Base.ID3Tags? tags = ID3Base.LoadFileTags(new System.IO.FileInfo(lvi.SubItems[AuthorizationHelper.GetLabel(184)].Text));
                 if (tags.HasValue)
                 {                 
                     lvi.SubItems[AuthorizationHelper.GetLabel(391)].Text = tags.Value.Duration.ToString();

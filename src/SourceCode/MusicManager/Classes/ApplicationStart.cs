@@ -33,15 +33,9 @@ namespace MusicManager.Classes
 
             try
             {
-                Logger.Initialize(Path.Combine(Paths.AppDataLogs, "MM.log"), Path.Combine(Paths.AppDataLogs, "MMPrev.log"));
-                
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
                 Application.ThreadException += new ThreadExceptionEventHandler(Application_ThreadException);
-
-                MusicManager.WMPConfigurator.SetVisualizationSettings();
-                MusicManager.WMPConfigurator.SetPrivacySettings();
-                MusicManager.SetTempPaths();
 
                 if (args.Length == 1 && args[0] == "{A1CB52D3-78A2-4426-8592-5044FF0B4FCD}")
                 {
@@ -52,6 +46,11 @@ namespace MusicManager.Classes
                 {
                     return;
                 }
+                // after: a second start must not start the running one's log anew, nor empty its temp folders
+                Logger.Initialize(Path.Combine(Paths.AppDataLogs, "MM.log"), Path.Combine(Paths.AppDataLogs, "MMPrev.log"));
+                MusicManager.WMPConfigurator.SetVisualizationSettings();
+                MusicManager.WMPConfigurator.SetPrivacySettings();
+                MusicManager.SetTempPaths();
 
                 if (!WMP11Installed())
                 {
@@ -72,7 +71,9 @@ namespace MusicManager.Classes
                 SplashAnimator.RunWorkerAsync();
 
                 mm = new MusicManager(args);
+                ProcessMessenger.Listen(mm);
                 Application.Run(mm);
+                ProcessMessenger.StopListening();
 
                 Logger.Exit();
                 MusicManager.MemManager.PerformUnitOfWork();
@@ -143,7 +144,7 @@ namespace MusicManager.Classes
             {
                 Process current = Process.GetCurrentProcess();
                 List<Process> allProcess = new List<Process>();
-                foreach (Process pp in Process.GetProcessesByName(MusicManager.ClassName))
+                foreach (Process pp in ProcessMessenger.GetProcessesByName(MusicManager.ClassName))
                 {
                     if (pp.Id != current.Id)
                     {
@@ -155,7 +156,7 @@ namespace MusicManager.Classes
                 {
                     Process another = allProcess[0];
 
-                    if (another.Responding)
+                    if (ProcessMessenger.Responding(another))
                     {
                         ProcessMessenger.MessageType messageType = ProcessMessenger.MessageType.BringToFront;
                         string file = string.Empty;
