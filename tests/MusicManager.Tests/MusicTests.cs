@@ -8,6 +8,7 @@ using System.Windows.Forms;
 using IxlaNex.Controls;
 using MusicManager.BackgroundWorkers;
 using MusicManager.Classes;
+using Microsoft.Win32;
 using Xunit;
 using MM = global::MusicManager.MusicManager;
 
@@ -228,8 +229,11 @@ namespace MusicManager.Tests
     {
         internal readonly MM MM;
         internal readonly MusicExplorerCtrl Explorer;
+        private const string TrialKey = "Software\\IxlaNex\\MusicManager";
         private readonly string SettingName;
         private readonly object SavedFolder;
+        private readonly object SavedTrialFlag;
+        private readonly bool SavedTrialExpired;
 
         internal MusicWindow(string musicFolder)
         {
@@ -243,6 +247,15 @@ namespace MusicManager.Tests
                 MM.MemManager.CancelAsync();
                 Assert.True(Pump.Until(() => !MM.MemManager.IsBusy, 10));
             }
+            // a user whose trial runs, as on a fresh install (the start asks an expired trial's user to buy, in a modal box)
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(TrialKey))
+            {
+                SavedTrialFlag = key.GetValue(AuthorizationHelper.GetLabel(143));
+                key.DeleteValue(AuthorizationHelper.GetLabel(143), false);
+            }
+            SavedTrialExpired = MM.Settings.pDB.TrialExpired;
+            MM.Settings.pDB.TrialExpired = false;
+
             MM = new MM(new string[0]);
             Explorer = Get<MusicExplorerCtrl>("MusicExplorerCtr");
             if (musicFolder == null)
@@ -336,13 +349,22 @@ namespace MusicManager.Tests
             {
                 Explorer.CleanUp();
                 MM.pPlayerCtr.Exit();
-                MM.Dispose();
-                return;
             }
-
-            Call("PreCloseApplication");
+            else
+            {
+                Call("PreCloseApplication");
+                MM.Settings.SetValue(SettingName, SavedFolder);
+            }
             MM.Dispose();
-            MM.Settings.SetValue(SettingName, SavedFolder);
+
+            MM.Settings.pDB.TrialExpired = SavedTrialExpired;
+            if (SavedTrialFlag != null)
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(TrialKey))
+                {
+                    key.SetValue(AuthorizationHelper.GetLabel(143), SavedTrialFlag);
+                }
+            }
         }
     }
 }

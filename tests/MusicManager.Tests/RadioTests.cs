@@ -131,18 +131,26 @@ namespace MusicManager.Tests
             store.AddStation(store.DefaultPlaylistSet, favorite);
             store.AddStation(Set("Evening"), favorite);
 
-            MM.Settings.Save();
-            store.Clear();
-            Assert.True(MM.Settings.Load());
+            try
+            {
+                MM.Settings.Save();
+                store.Clear();
+                Assert.True(MM.Settings.Load());
 
-            FavoriteRadioStation loaded = store["1"];
-            Assert.NotSame(favorite, loaded);
-            Assert.Equal(new object[] { "My One", "Stand-in Radio One", favorite.LastPlayedUrl, 3, 4, true, true },
-                new object[] { loaded.StationName, loaded.OriginalStationName, loaded.LastPlayedUrl, loaded.MinTrackSize, loaded.Rating, loaded.OverrideDefaultRipperSettings, loaded.SmartReplace });
-            Assert.Equal(favorite.PlaylistUrLs, loaded.PlaylistUrLs);
-            Assert.Equal(favorite.Tags, loaded.Tags);
-            Assert.Equal(new[] { "Default", "Evening" }, Sets(loaded));
-            Assert.Same(loaded, store.GetStations(store.GetPlaylist("Evening")).Single());
+                FavoriteRadioStation loaded = store["1"];
+                Assert.NotSame(favorite, loaded);
+                Assert.Equal(new object[] { "My One", "Stand-in Radio One", favorite.LastPlayedUrl, 3, 4, true, true },
+                    new object[] { loaded.StationName, loaded.OriginalStationName, loaded.LastPlayedUrl, loaded.MinTrackSize, loaded.Rating, loaded.OverrideDefaultRipperSettings, loaded.SmartReplace });
+                Assert.Equal(favorite.PlaylistUrLs, loaded.PlaylistUrLs);
+                Assert.Equal(favorite.Tags, loaded.Tags);
+                Assert.Equal(new[] { "Default", "Evening" }, Sets(loaded));
+                Assert.Same(loaded, store.GetStations(store.GetPlaylist("Evening")).Single());
+            }
+            finally
+            {
+                store.Clear();
+                MM.Settings.Save(); // the other tests' settings hold no favorite
+            }
         }
 
         [Theory]

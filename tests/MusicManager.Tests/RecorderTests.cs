@@ -103,6 +103,8 @@ namespace MusicManager.Tests
             }
             Assert.Equal(99, seconds.Value);
             Assert.Equal("9.9", settings.Controls.Find("txtSecondsOfSilence", true).Single().Text);
+            // any window's closing saves this control's settings too: not left at the end of the range
+            typeof(SoundRecorderSettingsCtrl).GetMethod("btnReset_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(settings, new object[] { null, EventArgs.Empty });
         }
 
         /// <summary>
@@ -144,9 +146,16 @@ namespace MusicManager.Tests
             internal readonly SoundRecorderCtrl Recorder;
             private readonly SoundRecorderSettingsCtrl Settings;
             private readonly string Folder;
+            private readonly bool TrialExpired;
 
             internal RecordTab(string folder)
             {
+                // a user within the trial (the program stops recording once it has expired; another test may have expired it)
+                AuthorizationHelper account = new AuthorizationHelper(null);
+                TrialExpired = account.GetTrialExpired(false);
+                account.SetTrialExpired(false);
+                global::MusicManager.MusicManager.Settings.Save();    // the main window reads the settings file anew
+
                 Window = new StartedWindow();
                 Recorder = Window.MM.pSoundRecorderCtr;
                 Settings = Window.MM.pSettingsCtr.pSoundRecorderCtrl;
@@ -155,6 +164,8 @@ namespace MusicManager.Tests
                 Settings.pCmbAudioDevice.SelectedIndex = 0;
                 Settings.pTxtOutputFolder.Text = folder;
                 Get<TextBox>("txtMinTrackSize").Text = "0.02";
+                Get<CheckBox>("chbAutoSplit").Checked = true;
+                ResetSplitting();    // the Split tab's Reset: 0.1 s of silence at level 10 (other tests' windows save theirs)
                 Control options = Recorder.Controls.Find("soundRecorderOptionsCtr", true).Single();
                 options.Controls.Find("cmbSource", true).Single().Text = "Radio";
                 ((SoundRecorderOptionsCtrl)options).pTrackName = "Show";
@@ -164,6 +175,11 @@ namespace MusicManager.Tests
             internal T Get<T>(string field)
             {
                 return (T)typeof(SoundRecorderSettingsCtrl).GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Settings);
+            }
+
+            private void ResetSplitting()
+            {
+                typeof(SoundRecorderSettingsCtrl).GetMethod("btnReset_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(Settings, new object[] { null, EventArgs.Empty });
             }
 
             private void ClickRecord()
@@ -217,7 +233,10 @@ namespace MusicManager.Tests
 
             public void Dispose()
             {
+                ResetSplitting();
                 Window.Dispose();
+                new AuthorizationHelper(null).SetTrialExpired(TrialExpired);
+                global::MusicManager.MusicManager.Settings.Save();
             }
         }
     }
