@@ -165,33 +165,36 @@ namespace MusicManager.Tests
             File.WriteAllBytes(Path.Combine(music, "Loud.WMA"), new byte[16]);
             File.WriteAllBytes(Path.Combine(music, "Sub Folder", "Clip.m4v"), new byte[16]);    // an iPod video: not the player's
 
-            MusicExplorerCtrl explorer = new MusicExplorerCtrl();
-            FileSearcher searcher = explorer.pFileSearcher;
-            searcher.Initialize(explorer);
-            Func<bool, string[], string> search = (subfolders, arguments) =>
+            using (new ThreadContext())
             {
-                explorer.SetSearchPath(music, "Music Folder");
-                searcher.pIncludeSubfolders = subfolders;
-                searcher.pCommandLineArguments = arguments;
-                searcher.RunWorkerAsync();
-                Assert.True(Pump.Until(() => !searcher.IsBusy, 10));
-                return string.Join(",", searcher.pSearchItems.Select(i => i.SubItems[AuthorizationHelper.GetLabel(184)].Text.Substring(music.Length + 1)));
-            };
+                MusicExplorerCtrl explorer = new MusicExplorerCtrl();
+                FileSearcher searcher = explorer.pFileSearcher;
+                searcher.Initialize(explorer);
+                Func<bool, string[], string> search = (subfolders, arguments) =>
+                {
+                    explorer.SetSearchPath(music, "Music Folder");
+                    searcher.pIncludeSubfolders = subfolders;
+                    searcher.pCommandLineArguments = arguments;
+                    searcher.RunWorkerAsync();
+                    Assert.True(Pump.Until(() => !searcher.IsBusy, 10));
+                    return string.Join(",", searcher.pSearchItems.Select(i => i.SubItems[AuthorizationHelper.GetLabel(184)].Text.Substring(music.Length + 1)));
+                };
 
-            Assert.Equal("Alpha.mp3,Beta.mp3,Loud.WMA", search(false, null));
-            Assert.Equal(FileSearcher.SearchMode.ForListedTracks, searcher.pSearchMode);
-            Assert.Equal("Alpha.mp3,Sub Folder/Alpha.mp3,Beta.mp3,Sub Folder/Gamma.mp3,Loud.WMA", search(true, null));
+                Assert.Equal("Alpha.mp3,Beta.mp3,Loud.WMA", search(false, null));
+                Assert.Equal(FileSearcher.SearchMode.ForListedTracks, searcher.pSearchMode);
+                Assert.Equal("Alpha.mp3,Sub Folder/Alpha.mp3,Beta.mp3,Sub Folder/Gamma.mp3,Loud.WMA", search(true, null));
 
-            // files and folders given on the command line: those (a folder with its subfolders), the folder searched next
-            string gamma = Path.Combine(music, "Sub Folder", "Gamma.mp3");
-            Assert.Equal("Sub Folder/Gamma.mp3", search(false, new[] { gamma, Path.Combine(music, "notes.txt") }));
-            Assert.Equal(Path.Combine(music, "Sub Folder"), searcher.pSearchPath);
-            Assert.Null(searcher.pCommandLineArguments);
+                // files given on the command line (a second start, the file manager's menu): the music files, their folder searched next
+                string gamma = Path.Combine(music, "Sub Folder", "Gamma.mp3");
+                Assert.Equal("Sub Folder/Gamma.mp3", search(false, new[] { gamma, Path.Combine(music, "notes.txt") }));
+                Assert.Equal(Path.Combine(music, "Sub Folder"), searcher.pSearchPath);
+                Assert.Null(searcher.pCommandLineArguments);
 
-            Directory.Delete(Path.Combine(music, "Sub Folder"), true);
-            foreach (string file in Directory.GetFiles(music)) File.Delete(file);
-            Assert.Equal(string.Empty, search(true, null));
-            Assert.Equal(FileSearcher.SearchMode.ForSearchPath, searcher.pSearchMode);
+                Directory.Delete(Path.Combine(music, "Sub Folder"), true);
+                foreach (string file in Directory.GetFiles(music)) File.Delete(file);
+                Assert.Equal(string.Empty, search(true, null));
+                Assert.Equal(FileSearcher.SearchMode.ForSearchPath, searcher.pSearchMode);
+            }
         }
 
         [Fact]
@@ -234,19 +237,15 @@ namespace MusicManager.Tests
         private readonly object SavedFolder;
         private readonly object SavedTrialFlag;
         private readonly bool SavedTrialExpired;
+        private readonly ThreadContext Context;
 
         internal MusicWindow(string musicFolder)
         {
-            if (!(SynchronizationContext.Current is WindowsFormsSynchronizationContext))
-            {
-                SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-            }
-            if (MM.MemManager.IsBusy)
-            {
-                // one main window at a time: the last one's memory manager (static, as the program has one window) stops first
-                MM.MemManager.CancelAsync();
-                Assert.True(Pump.Until(() => !MM.MemManager.IsBusy, 10));
-            }
+            Context = new ThreadContext();
+            // one main window a process: this one gets the memory manager (static) a new process has, the last one's stops
+            MM.MemManager.CancelAsync();
+            MM.MemManager = new global::MusicManager.Classes.MemoryManager();
+
             // a user whose trial runs, as on a fresh install (the start asks an expired trial's user to buy, in a modal box)
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(TrialKey))
             {
@@ -356,6 +355,9 @@ namespace MusicManager.Tests
                 MM.Settings.SetValue(SettingName, SavedFolder);
             }
             MM.Dispose();
+            MM.MemManager.CancelAsync();
+            MM.MemManager = new global::MusicManager.Classes.MemoryManager();    // stopped: its end can't come back through this thread any more
+            Context.Dispose();
 
             MM.Settings.pDB.TrialExpired = SavedTrialExpired;
             if (SavedTrialFlag != null)
@@ -365,6 +367,46 @@ namespace MusicManager.Tests
                     key.SetValue(AuthorizationHelper.GetLabel(143), SavedTrialFlag);
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// While it is used, what the program's background workers report comes back through this thread's window messages,
+    /// as they come back to the program's one thread (Mono's WindowsFormsSynchronizationContext posts to the first thread
+    /// that made one; the tests may run on other threads).
+    /// </summary>
+    internal sealed class ThreadContext : SynchronizationContext, IDisposable
+    {
+        private readonly Control Marshal = new Control();
+        private readonly SynchronizationContext Saved = Current;
+
+        internal ThreadContext()
+        {
+            Marshal.CreateControl();
+            WindowsFormsSynchronizationContext.AutoInstall = false;    // the controls made now keep this context
+            SetSynchronizationContext(this);
+        }
+
+        public override void Post(SendOrPostCallback d, object state)
+        {
+            Marshal.BeginInvoke(d, state);
+        }
+
+        public override void Send(SendOrPostCallback d, object state)
+        {
+            Marshal.Invoke(d, state);
+        }
+
+        public override SynchronizationContext CreateCopy()
+        {
+            return this;
+        }
+
+        public void Dispose()
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = true;
+            SetSynchronizationContext(Saved);
+            Marshal.Dispose();
         }
     }
 }

@@ -119,7 +119,7 @@ namespace MusicManager.Tests
             }
         }
 
-        [Fact(Skip = "fails in the suite since the radio favorites changed; open on issue 7")]
+        [Fact]
         public void AFavoriteOfTheStandInServerPlaysAndNextPlaysTheNextFavorite()
         {
             bool started = true;
@@ -157,7 +157,7 @@ namespace MusicManager.Tests
             }
         }
 
-        [Fact(Skip = "fails in the suite since the radio favorites changed; open on issue 7")]
+        [Fact]
         public void NextAndPreviousGoRoundTheFavoritesAndShuffleNeverRepeatsButGoesBack()
         {
             using (MusicWindow window = new MusicWindow(OneTrack()))
