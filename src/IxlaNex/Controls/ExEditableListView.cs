@@ -103,13 +103,13 @@ namespace IxlaNex.Controls
 
                 this.EndEditing(true);
 
-                if (editControl.Parent != this)
+                if (editControl.Parent != this.Parent)    // laid over the list from its parent: Mono draws the list's items over the list's own child controls
                 {
-                    this.Controls.Add(editControl);
+                    this.Parent.Controls.Add(editControl);
                 }
 
                 item.EnsureVisible();
-                editControl.Bounds = this.GetSubItemBounds(item, subItemIndex);
+                editControl.Bounds = this.Parent.RectangleToClient(this.RectangleToScreen(this.GetSubItemBounds(item, subItemIndex)));
                 editControl.Text = item.SubItems[subItemIndex].Text;
 
                 this.EditControl = editControl;

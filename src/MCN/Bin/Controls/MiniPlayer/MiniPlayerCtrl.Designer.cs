@@ -90,6 +90,7 @@ namespace IxlaNex.Controls.MiniPlayer
 			this.volumeCtrl.Location = new System.Drawing.Point(0, 34);
 			this.volumeCtrl.Name = "volumeCtrl";
 			this.volumeCtrl.pID = "5f2be383-5bd7-47d2-8261-23863b7bc41b";
+			this.volumeCtrl.pSaveSettings = false;	// the player's volume is kept as "Volume" (label 493); this bar's key is shared by every VolumeCtrl
 			this.volumeCtrl.Size = new System.Drawing.Size(98, 14);
 			this.volumeCtrl.TabIndex = 2;
 			this.volumeCtrl.pVolume = 50;
