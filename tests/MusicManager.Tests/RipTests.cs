@@ -174,6 +174,7 @@ namespace MusicManager.Tests
         public void TrackListedInTheAdsDatabaseIsNotKept()
         {
             const string adTitle = "Stand-in Radio Three - Advertisement";
+            foreach (string title in MM.AdsDB.pAdsDB.Keys.ToList()) MM.AdsDB.Remove(title);    // what an earlier rip's end may have listed late
             MM.AdsDB.Update(new Ad { OriginalName = adTitle, AdName = adTitle + ".mp3", StationName = "Stand-in Radio Three" });
             try
             {
