@@ -191,13 +191,10 @@ namespace MusicManager.Tests
         private sealed class MainWindow : IDisposable
         {
             internal MM MM;
+            private readonly ThreadContext Context = new ThreadContext();
 
             internal MainWindow(bool loadTab)
             {
-                if (!(SynchronizationContext.Current is WindowsFormsSynchronizationContext))
-                {
-                    SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-                }
                 // the memory manager is shared by the main windows of a process; one that an earlier test's window left
                 // running (its end posted to a thread that no longer handles messages) would stop this one's start
                 if (MM.MemManager.IsBusy)
@@ -273,6 +270,7 @@ namespace MusicManager.Tests
                 Pump.Until(() => !MM.pIPodMonitor.IsBusy && !MM.MemManager.IsBusy && !authorization.IsBusy, 10);
                 if (IPodHelper.iPod != null) IPodHelper.iPod.ReleaseLock();
                 MM.Dispose();
+                Context.Dispose();
             }
         }
     }

@@ -141,13 +141,13 @@ namespace MusicManager.Tests
                     Favorite("Stand-in Three", "3");
 
                     player.LaunchFavoriteWMP(one);
-                    Assert.True(Pump.Until(() => player.pWMP.playState == WMPPlayState.wmppsPlaying, 15));
+                    Assert.True(Pump.Until(() => player.pWMP.playState == WMPPlayState.wmppsPlaying, 15), player.pWMP.playState + " " + player.pWMP.URL + " " + Status(window));
                     Assert.StartsWith("http://", player.pWMP.URL);
                     Assert.Equal(PlayerCtrl.PlaybackMode.Favorite, player.pCurrentPlaybackMode);
                     Assert.Equal("|Stand-in One mini Stand-in One|", Status(window));
 
                     Click(player.pPlayerButtonsCtr.pBtnNext);
-                    Assert.True(Pump.Until(() => player.pWMP.playState == WMPPlayState.wmppsPlaying && Status(window).StartsWith("|Stand-in Three"), 15));
+                    Assert.True(Pump.Until(() => player.pWMP.playState == WMPPlayState.wmppsPlaying && Status(window).StartsWith("|Stand-in Three"), 15), player.pWMP.playState + " " + player.pWMP.URL + " " + Status(window));
                     Assert.EndsWith("/stream/3", player.pWMP.URL);
                 }
             }

@@ -25,7 +25,10 @@ namespace MusicManager.Tests
         [Fact]
         public void ChangedSettingsAndACustomizationAreKeptFromOneStartToTheNext()
         {
+            // a folder with music: where the music folder is empty and the start has never set it (the flag of
+            // Loader.PreSetDefaultMusicPath, which the other tests' settings may lack), the start looks for one itself
             string songs = TestProgram.NewFolder("My Songs");
+            TestMp3.Write(songs, "Alpha", "Artist A", 1);
             using (new KeptSettings())
             {
                 bool smartReplace;

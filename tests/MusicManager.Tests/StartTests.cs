@@ -26,11 +26,11 @@ namespace MusicManager.Tests
         }
 
         /// <summary>
-        /// The program, from ApplicationStart.Main to its main window, in an application domain of its own: its state is
-        /// static, so it runs once in a domain, and it leaves the other tests' state alone (its close ends the ripper
-        /// pool, ...). While it runs, a second start with a track (as Explorer's "open with" does) hands the track to
-        /// it, which lists it on its Music tab, and ends. Then a user types a radio keyword and chooses Options > Exit:
-        /// the settings are saved on disk, and the temp folder the start made is removed.
+        /// The program, from ApplicationStart.Main to its main window, in a process of its own, as a user starts it (its
+        /// state is static, and a run that doesn't end is stopped and fails here). While it runs, a second start with a
+        /// track (as Explorer's "open with" does) hands the track to it, which lists it on its Music tab, and ends. Then a
+        /// user types a radio keyword and chooses Options > Exit: the settings are saved on disk, and the temp folder the
+        /// start made is removed.
         /// </summary>
         [Fact]
         public void SecondStartHandsItsFileOverAndTheCloseSavesTheSettingsAndRemovesTheTempFolder()
@@ -44,28 +44,50 @@ namespace MusicManager.Tests
             }
             string keyword = "jazz " + Guid.NewGuid().ToString("N").Substring(0, 6);
 
-            AppDomain domain = AppDomain.CreateDomain("MusicManager", null, AppDomain.CurrentDomain.SetupInformation);
-            string[] seen;
-            try
+            string output;
+            ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + typeof(ProgramRun).Assembly.Location + "\" \"" + track + "\" \"" + keyword + "\"")
             {
-                ProgramRun run = (ProgramRun)domain.CreateInstanceAndUnwrap(typeof(ProgramRun).Assembly.FullName, typeof(ProgramRun).FullName);
-                seen = run.Run(track, keyword);
-            }
-            finally
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            };
+            using (Process run = Process.Start(start))
             {
-                AppDomain.Unload(domain); // and the workers the program leaves behind with it
+                System.Threading.Tasks.Task<string> read = run.StandardOutput.ReadToEndAsync();
+                if (!run.WaitForExit(240000))
+                {
+                    run.Kill();
+                }
+                Assert.True(run.HasExited && read.Wait(10000), "the program didn't end");
+                output = read.Result;
             }
 
             Assert.Equal(new[] { "second start's exit code: 0", "listed: Handed.mp3", "temp folder made: True", "temp folder removed: True",
-                "keyword saved: " + keyword }, seen);
+                "keyword saved: " + keyword }, output.Split('\n').Where(line => line.StartsWith(ProgramRun.Seen)).Select(line => line.Substring(ProgramRun.Seen.Length)));
         }
 
-        /// <summary>The program's run, in its own application domain; says what it saw.</summary>
-        private sealed class ProgramRun : MarshalByRefObject
+        /// <summary>The program's run, in the process of its own that the test starts; says what it saw (or why it failed).</summary>
+        internal static class ProgramRun
         {
+            internal const string Seen = "seen: ";
             private const BindingFlags Private = BindingFlags.Instance | BindingFlags.NonPublic;
 
-            public string[] Run(string track, string keyword)
+            /// <summary>The tests' assembly run as a program: the track to hand over and the keyword to type.</summary>
+            [STAThread]
+            private static int Main(string[] args)
+            {
+                try
+                {
+                    foreach (string line in Run(args[0], args[1])) { Console.WriteLine(Seen + line); }
+                    return 0;
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine(Seen + ex.ToString().Replace('\n', ' '));
+                    return 1;
+                }
+            }
+
+            private static string[] Run(string track, string keyword)
             {
                 string keywordSetting = null, listed = null;
                 int exitCode = -1;
@@ -129,11 +151,15 @@ namespace MusicManager.Tests
                                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f != window && f.Modal).ToArray()) { box.Close(); }
                                 loaded = (bool)typeof(MM).GetField("FormLoaded", Private).GetValue(window) &&
                                     !((BackgroundWorker)typeof(MM).GetField("MMLoader", Private).GetValue(window)).IsBusy;
+                                // Exit once used, while the account check (every 10 s) isn't calling the service: Mono's
+                                // shutdown may hang on a web request still going (README, Limits)
+                                if (used && (DateTime.Now - exitChosen).TotalSeconds >= 5 && !((BackgroundWorker)typeof(MM).GetField("AuthorizeHelper", Private).GetValue(window)).IsBusy)
+                                {
+                                    exitChosen = DateTime.Now;
+                                    typeof(MM).GetMethod("tsmiExit_Click", Private).Invoke(window, new object[] { window, EventArgs.Empty });
+                                }
                             }));
-                            if (!loaded || (DateTime.Now - exitChosen).TotalSeconds < 5) { continue; }
-                            if (!used) { used = true; user(window); }
-                            exitChosen = DateTime.Now;
-                            window.Invoke(new MethodInvoker(delegate { typeof(MM).GetMethod("tsmiExit_Click", Private).Invoke(window, new object[] { window, EventArgs.Empty }); }));
+                            if (loaded && !used) { used = true; user(window); }
                         }
                     }
                     catch (Exception ex)

@@ -22,6 +22,8 @@ namespace MusicManager.Tests
 
         static TestProgram()
         {
+            Directory.CreateDirectory(Environment.GetEnvironmentVariable("HOME"));
+            Directory.CreateDirectory(Path.GetTempPath());
             string bin = Path.GetDirectoryName(typeof(MM).Assembly.Location);
             SetPath("ProgramFilesBin", bin);
             SetPath("ProgramFilesSys", Path.Combine(bin, FolderConstants.SysFolder));
