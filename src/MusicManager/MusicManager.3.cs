@@ -518,9 +518,8 @@ namespace MusicManager
                         return;
                     }
                     System.Windows.Forms.ListViewItem selectedItem = EListView.SelectedItems[0];
-                    int minTrackSize = SettingsCtr.pStreamRipperCtrl.pCmbMinTrackSize.SelectedIndex;
-                    bool smartReplace = SettingsCtr.pStreamRipperCtrl.pChbSmartReplace.Checked;
-                    AddToDownloadList(selectedItem.Name, false, null, false, minTrackSize, smartReplace);
+                    RipperSettings rs = RadioPlaylistStore.Instance.HasStation(selectedItem.Name) ? CreateRipperSettings(RadioPlaylistStore.Instance[selectedItem.Name]) : CreateRipperSettings();
+                    AddToDownloadList(selectedItem.Name, false, null, false, rs.MinTrackSize, rs.SmartReplace);
                 }
                 else if (mnuItm.Text.ToLower() == AuthorizationHelper.GetLabel(407).ToLower()) /*Rip and Add to Burn List*/
                 {
@@ -538,9 +537,8 @@ namespace MusicManager
                         return;
                     }
                     System.Windows.Forms.ListViewItem selectedItem = EListView.SelectedItems[0];
-                    int minTrackSize = SettingsCtr.pStreamRipperCtrl.pCmbMinTrackSize.SelectedIndex;
-                    bool smartReplace = SettingsCtr.pStreamRipperCtrl.pChbSmartReplace.Checked;
-                    AddToDownloadList(selectedItem.Name, false, null, true, minTrackSize, smartReplace);
+                    RipperSettings rs = RadioPlaylistStore.Instance.HasStation(selectedItem.Name) ? CreateRipperSettings(RadioPlaylistStore.Instance[selectedItem.Name]) : CreateRipperSettings();
+                    AddToDownloadList(selectedItem.Name, false, null, true, rs.MinTrackSize, rs.SmartReplace);
                     DisplayBurnTab(true);
                     BurnCtr.AddFilesComplete();                    
                 }
@@ -636,9 +634,8 @@ namespace MusicManager
                     }
                     if (NewPlaylist)
                     {
-                        int minTrackSize = SettingsCtr.pStreamRipperCtrl.pCmbMinTrackSize.SelectedIndex;
-                        bool smartReplace = SettingsCtr.pStreamRipperCtrl.pChbSmartReplace.Checked;
-                        AddToDownloadList(selectedItem.Name, false, SelectedPlaylistName, false, minTrackSize, smartReplace);
+                        RipperSettings rs = RadioPlaylistStore.Instance.HasStation(selectedItem.Name) ? CreateRipperSettings(RadioPlaylistStore.Instance[selectedItem.Name]) : CreateRipperSettings();
+                        AddToDownloadList(selectedItem.Name, false, SelectedPlaylistName, false, rs.MinTrackSize, rs.SmartReplace);
                     }
                 }
                 else if (mnuItm.Text.Equals(AuthorizationHelper.GetLabel(161), StringComparison.CurrentCultureIgnoreCase))//Remove

@@ -215,5 +215,107 @@ namespace MusicManager.Tests
                 MM.AdsDB.Remove("Artist C3 - Title C3");
             }
         }
+
+        [Fact]
+        public void ARipperJoiningAStationAlreadyReadShowsTheSavesOnlyItsWholeFolder()
+        {
+            // a ripper joining a station already read sets its folder (RunWorkerAsync) on the joining thread, while the saves of
+            // the station's tracks read it on the pool's threads (pRipToPath + name): a reader there may only ever see the whole
+            // folder. The favorite's long name (cut to 50 characters for the folder) makes the folder's making last long enough
+            // for the reader to look in while it is made.
+            FavoriteRadioStation frs = new FavoriteRadioStation { PlaylistFileId = "1", StationName = string.Concat(Enumerable.Repeat("Stand-in Radio One / ", 1000000)) };
+            string libPath = TestProgram.NewFolder("rip");
+            bool reading = false;
+            List<string> seen = new List<string>();
+            ManualResetEventSlim looking = new ManualResetEventSlim();
+            ManualResetEventSlim joined = new ManualResetEventSlim();
+            SynchronizationContext.SetSynchronizationContext(null); // no message loop here: the core's events come on its threads
+            Ripper first = new Ripper(TestProgram.NewFolder("riptemp") + Path.DirectorySeparatorChar, frs);
+            Ripper joining = null;
+            try
+            {
+                first.OnTrackCreated += (sender, file) => reading = true;
+                first.pMoveToLib = false;
+                first.RunWorkerAsync();
+                Assert.True(WaitFor(() => reading, 30));
+
+                joining = new Ripper(TestProgram.NewFolder("riptemp") + Path.DirectorySeparatorChar, frs);
+                joining.pLibPath = libPath;
+                Thread save = new Thread(() =>
+                {
+                    looking.Set();
+                    for (bool last = false; !last; )
+                    {
+                        last = joined.IsSet;
+                        string path = joining.pRipToPath;
+                        if (path != null && !seen.Contains(path)) seen.Add(path);
+                    }
+                });
+                save.Start();
+                looking.Wait();
+                joining.RunWorkerAsync();
+                joined.Set();
+                save.Join();
+
+                Assert.Equal(new[] { Path.Combine(libPath, "Stand-in Radio One  Stand-in Radio One  Stand-in") + Path.DirectorySeparatorChar }, seen);
+            }
+            finally
+            {
+                first.CancelAsync();
+                if (joining != null) { joining.pMoveToLib = false; joining.CancelAsync(); }
+                RipperPool.Instance.Exit();
+                WaitFor(() => RipperPool.Instance.HasExited(), 15);
+            }
+        }
+
+        [Fact]
+        public void TheRipItemOfTheRadioPlaylistRipsAFavoriteWithItsOwnMinimumSize()
+        {
+            List<FavoriteRadioStation> savedFavorites = RadioPlaylistStore.Instance.ToList();
+            RadioPlaylistStore.Instance.Clear();
+            try
+            {
+                using (StartedWindow window = new StartedWindow())
+                {
+                    StreamRipperSettingsCtrl settings = window.MM.pSettingsCtr.pStreamRipperCtrl;
+                    int savedMinTrackSize = settings.pCmbMinTrackSize.SelectedIndex;
+                    string savedLibPath = settings.pTxtLibPath.Text;
+                    settings.pCmbMinTrackSize.SelectedIndex = 0;    // 0.5 MB for all stations, 0.6 MB for this favorite
+                    settings.pTxtLibPath.Text = TestProgram.NewFolder("rip");
+                    try
+                    {
+                        RadioPlaylistStore.Instance.AddStation(RadioPlaylistStore.Instance.DefaultPlaylistSet, new FavoriteRadioStation
+                            { PlaylistFileId = "3", StationName = "Radio Three", OverrideDefaultRipperSettings = true, MinTrackSize = 1, SmartReplace = true });
+
+                        // the Radio tab, a click on the favorite in the radio playlist, its menu's Rip > Rip to Music Folder
+                        Func<string, object> field = name => typeof(MM).GetField(name, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(window.MM);
+                        ((System.Windows.Forms.TabControl)field("mainTab")).SelectedTab = (System.Windows.Forms.TabPage)field("tabRadio");
+                        ExListView playlist = (ExListView)field("lvRadioPlaylist");
+                        IntPtr handle = playlist.Handle;    // Mono's list gives its selection once it has its window
+                        playlist.Items["3"].Selected = true;
+                        window.Call("listViewRadio_MouseClick", playlist, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, 1, 1, 0));
+                        window.Call("contextMnuItem_Click", new System.Windows.Forms.MenuItem(AuthorizationHelper.GetLabel(166)), EventArgs.Empty);
+
+                        Ripper ripper = ((Dictionary<string, Ripper>)field("DownloadList"))["3"];
+                        Assert.Equal(settings.MapMinTrackSize(1, false), ripper.pMinTrackSize);
+                    }
+                    finally
+                    {
+                        window.Call("TerminateAllRippers");
+                        Pump.Until(() => RipperPool.Instance.HasExited(), 15);
+                        settings.pCmbMinTrackSize.SelectedIndex = savedMinTrackSize;
+                        settings.pTxtLibPath.Text = savedLibPath;
+                    }
+                }
+            }
+            finally
+            {
+                RadioPlaylistStore.Instance.Clear();
+                foreach (FavoriteRadioStation station in savedFavorites)
+                {
+                    RadioPlaylistStore.Instance.AddStation(RadioPlaylistStore.Instance.DefaultPlaylistSet, station);
+                }
+            }
+        }
     }
 }

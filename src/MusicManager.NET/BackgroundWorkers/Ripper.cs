@@ -592,9 +592,9 @@ namespace MusicManager.BackgroundWorkers
 
         private void SetRipToPath()
         {
+            string ripToPath = pLibPath; // pRipToPath is set once, whole: a save on another thread reads it
             try
             {
-                pRipToPath = pLibPath;
                 if (pRipToIPod || pRipToCD)
                     return;
 
@@ -610,12 +610,12 @@ namespace MusicManager.BackgroundWorkers
                 if (subFolder.Length > 50)
                     subFolder = Helper.TrimToFirstWordOccurenceWithinRange(subFolder, " ", 50, MinBufferSizeInSeconds, MinBufferSizeInSeconds);
 
-                pRipToPath = Path.Combine(pLibPath, subFolder);
-                pRipToPath += Path.DirectorySeparatorChar;
+                ripToPath = Path.Combine(pLibPath, subFolder);
+                ripToPath += Path.DirectorySeparatorChar;
 
                 // Keep path to an acceptable length
-                if (pRipToPath.Length > 179)
-                    pRipToPath = pLibPath;
+                if (ripToPath.Length > 179)
+                    ripToPath = pLibPath;
             }
             catch (Exception ex)
             {
@@ -623,6 +623,7 @@ namespace MusicManager.BackgroundWorkers
             }
             finally
             {
+                pRipToPath = ripToPath;
                 if (!string.IsNullOrEmpty(pRipToPath) && (pMoveToLib || pFinishCurrentAndStop))
                     Directory.CreateDirectory(pRipToPath);
             }
