@@ -6,7 +6,8 @@
 // (Windows Media Player's CDRecordPath setting, else MM_RIP_FOLDER, else My Music) and adds them to the media
 // library, reporting each track's "RipProgress"; burning writes the burn playlist's files into the folder.
 // The burner answers getItemInfo for "FreeSpace", "TotalSpace", "UsedSpace" (bytes), "AvailableTime",
-// "TotalTime" (seconds) and "Erasable"; isAvailable answers true for any item while the folder is writable.
+// "TotalTime" (seconds) and "Erasable" (a missing folder: no disc, no space or time); isAvailable answers true for
+// any item while the folder is writable.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -345,8 +346,11 @@ namespace WMPLib
         {
             long usedBytes = 0;
             double usedSeconds = 0;
+            long capacityBytes = 0, capacitySeconds = 0;    // no folder: a drive with no disc in it
             if (Directory.Exists(pFolder))
             {
+                capacityBytes = CapacityBytes;
+                capacitySeconds = CapacitySeconds;
                 foreach (string file in Directory.GetFiles(pFolder, "*", SearchOption.AllDirectories))
                 {
                     usedBytes += new FileInfo(file).Length;
@@ -359,11 +363,11 @@ namespace WMPLib
 
             switch ((bstrItem ?? string.Empty).ToLowerInvariant())
             {
-                case "freespace": return Math.Max(0, CapacityBytes - usedBytes).ToString();
-                case "totalspace": return CapacityBytes.ToString();
+                case "freespace": return Math.Max(0, capacityBytes - usedBytes).ToString();
+                case "totalspace": return capacityBytes.ToString();
                 case "usedspace": return usedBytes.ToString();
-                case "availabletime": return Math.Max(0, CapacitySeconds - (long)Math.Ceiling(usedSeconds)).ToString();
-                case "totaltime": return CapacitySeconds.ToString();
+                case "availabletime": return Math.Max(0, capacitySeconds - (long)Math.Ceiling(usedSeconds)).ToString();
+                case "totaltime": return capacitySeconds.ToString();
                 case "erasable": return bool.FalseString;
                 default: return string.Empty;
             }

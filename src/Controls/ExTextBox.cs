@@ -116,7 +116,7 @@ namespace IxlaNex.Controls
                     return;
 
                 string text = this.Text.RemoveIllegalFileSystemCharacters();
-                if (this.Text == text)
+                if (this.Text.Trim() == text)    // spaces at the ends stay while the name is typed
                     return;
                 this.Text = text;
                 this.MoveCaretToTheEnd();

@@ -2439,6 +2439,7 @@ namespace IxlaNex.Controls
 
                 if (IsRenameItem(subItemName))
                 {
+                    e.AutoChangeItemText = false;    // the rename writes the file's name into the row itself
                     if (!this.RenameTrack(e.Item, enteredValue))
                     {
                         e.Cancel = true;

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using IxlaNex.Controls;
+using MusicManager.BackgroundWorkers;
 using MusicManager.Classes;
 using Xunit;
 using MM = global::MusicManager.MusicManager;
@@ -167,6 +168,23 @@ namespace MusicManager.Tests
 
             MM.Settings.pDB.DoNotShowDialogs.Remove(Caption.ToLower());
             MM.Settings.Save();
+        }
+
+        [Fact]
+        public void ANameWithSpacesIsTypedIntoATrackNameBoxWithoutItsIllegalCharacters()
+        {
+            // the Split tab's track name boxes
+            ResizableEqualTextFieldsCtrl names = new ResizableEqualTextFieldsCtrl();
+            names.Initialize(new List<string> { AuthorizationHelper.GetLabel(467), AuthorizationHelper.GetLabel(468) });
+            names.pRemoveInvalidPathCharacters = true;
+            Window.Controls.Add(names);
+            ExTextBox box = names.GetField(0);
+            MethodInfo wndProc = typeof(TextBox).GetMethod("WndProc", BindingFlags.Instance | BindingFlags.NonPublic);
+            foreach (char key in "Part A/ x")
+            {
+                wndProc.Invoke(box, new object[] { Message.Create(box.Handle, 0x0102, (IntPtr)key, IntPtr.Zero) });    // WM_CHAR: a key typed
+            }
+            Assert.Equal("Part A x", box.Text);
         }
     }
 }

@@ -221,6 +221,23 @@ namespace MusicManager.Tests
             Assert.Equal("No Tracks Found|none", TestProgram.AnswerMessageBox(() => Assert.False(list.FindDuplicates("none")), "btnOK"));
             Assert.Equal(4, list.Items.Count);
         }
+
+        [Fact]
+        public void ANameTypedInPlaceWithoutItsExtensionShowsAsTheFilesName()
+        {
+            string music = MusicFolder();
+            using (MusicWindow window = new MusicWindow(music))
+            {
+                ExListView list = window.Explorer.pLV;
+                ListViewItem beta = window.Select("Beta.mp3");
+                typeof(ExEditableListView).GetMethod("OnSubItemClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { new SubItemEventArgs(beta, 0) });
+                ((Control)typeof(MusicExplorerCtrl).GetField("txtEdit", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window.Explorer)).Text = "Beta Renamed";
+                Assert.Null(TestProgram.AnswerMessageBox(() => list.EndEditing(true), "btnOK"));
+
+                Assert.True(File.Exists(Path.Combine(music, "Beta Renamed.mp3")));
+                Assert.Equal("Alpha.mp3|Artist A,Alpha.mp3|Artist A,Beta Renamed.mp3|Artist B,Gamma.mp3|Artist C", window.Listed());
+            }
+        }
     }
 
     /// <summary>
