@@ -239,6 +239,39 @@ namespace MusicManager.Tests
                 global::MusicManager.MusicManager.Settings.Save();
             }
         }
+
+        /// <summary>
+        /// Issue 19: Advanced mode on the second capture device, saved by the last run, comes back at the next start (the
+        /// settings were loaded before the device list was filled: Easy mode checked, Advanced greyed out).
+        /// </summary>
+        [Fact]
+        public void TheSavedAdvancedModeAndDeviceComeBackAtTheStart()
+        {
+            global::MusicManager.Classes.SettingsDatabase settings = global::MusicManager.MusicManager.Settings;
+            object easyMode = settings.GetValue("rdbEasyMode", true), device = settings.GetValue("cmbAudioDevice", string.Empty);
+            string devices = Environment.GetEnvironmentVariable("MM_CAPTURE_DEVICES");
+            Environment.SetEnvironmentVariable("MM_CAPTURE_DEVICES", "Line 1 (Virtual Audio Cable);Microphone (Stand-in)");
+            try
+            {
+                settings.SetValue("rdbEasyMode", false);
+                settings.SetValue("cmbAudioDevice", "Microphone (Stand-in)");
+                settings.Save();    // as the last run's close saved them; the start reads the file
+                using (StartedWindow window = new StartedWindow())
+                {
+                    SoundRecorderSettingsCtrl recorder = window.MM.pSettingsCtr.pSoundRecorderCtrl;
+                    RadioButton advanced = (RadioButton)recorder.Controls.Find("rdbAdvancedMode", true).Single();
+                    Assert.True(advanced.Checked && advanced.Enabled);
+                    Assert.Equal("Microphone (Stand-in)", recorder.pSelectedDevice.Value.Description);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("MM_CAPTURE_DEVICES", devices);
+                settings.SetValue("rdbEasyMode", easyMode);
+                settings.SetValue("cmbAudioDevice", device);
+                settings.Save();
+            }
+        }
     }
 
     /// <summary>

@@ -154,5 +154,31 @@ namespace MusicManager.Tests
                 Assert.True(used, "the main window didn't load");
             }
         }
+
+        /// <summary>
+        /// Issue 19: Options > Send to Taskbar hides the shown main window, and the tray icon's Open shows it again. Mono's
+        /// Form.Visible says false either way: whether the X window is mapped is in Mono's own record of it (Hwnd).
+        /// </summary>
+        [Fact]
+        public void SendToTaskbarHidesTheWindowAndTheTrayIconsOpenShowsIt()
+        {
+            TestProgram.LoadSysFiles();
+            Type hwnd = typeof(Form).Assembly.GetType("System.Windows.Forms.Hwnd");
+            using (StartedWindow window = new StartedWindow())
+            {
+                Func<bool> mapped = () => (bool)hwnd.GetField("mapped", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(
+                    hwnd.GetMethod("ObjectFromHandle").Invoke(null, new object[] { window.MM.Handle }));
+                window.MM.Show();
+                Assert.True(Pump.Until(mapped, 10));
+
+                window.Call("tsmiTaskbar_Click", window.MM, EventArgs.Empty);
+                Application.DoEvents();
+                Assert.False(mapped());
+
+                NotifyIcon tray = (NotifyIcon)typeof(MM).GetField("NotifyIcon", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window.MM);
+                tray.ContextMenu.MenuItems[0].PerformClick();
+                Assert.True(Pump.Until(mapped, 10));
+            }
+        }
     }
 }

@@ -58,6 +58,7 @@ namespace MusicManager
 				F1Pressed += ExForm_HelpRequested;
 				UpdatePlayFavoriteOnStartDropdown();
 				UpdateSkinsMenu();
+				SettingsCtr.pSoundRecorderCtrl.Initialize();
 				LoadAllSettings();
 				InitPlaylistList();
 				InitRadioList();
@@ -67,7 +68,6 @@ namespace MusicManager
 				BurnCtr.Initialize(this);
 				SplitTracksCtrl.Initialize(this);
 				SoundRecorderCtr.Initialize(this);
-				SettingsCtr.pSoundRecorderCtrl.Initialize();
 				SetMusicExplorerParameters();
 				MusicExplorerCtr.Initialize(this);
 				LoadMusicList(false);

@@ -92,8 +92,8 @@ namespace MusicManager
                 {
                     this.mainTab.SelectedTab = this.tabMusic;
                 }
-                this.Visible = false;
                 this.ShowInTaskbar = false;
+                this.Visible = false;
                 this.NotifyIcon.Visible = true;
             }
             catch (Exception ee)
