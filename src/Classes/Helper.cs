@@ -134,15 +134,16 @@ namespace MusicManager.Classes
         }
 
         /// <summary>
-        /// Deletes the file, then each parent folder that is left empty.
+        /// Deletes the file, then each parent folder that is left empty inside the given folder (which stays).
         /// </summary>
-        internal static void DeleteFileAndParentEmptyFolders(FileInfo fi)
+        internal static void DeleteFileAndParentEmptyFolders(FileInfo fi, string rootFolder)
         {
             try
             {
                 fi.DeleteFile();
+                string root = Path.GetFullPath(rootFolder).TrimEnd(Path.DirectorySeparatorChar).ToLower() + Path.DirectorySeparatorChar;
                 DirectoryInfo di = fi.Directory;
-                while (di != null && di.Exists && di.GetFileSystemInfos().Length == 0)
+                while (di != null && di.FullName.ToLower().StartsWith(root) && di.Exists && di.GetFileSystemInfos().Length == 0)
                 {
                     di.Delete();
                     di = di.Parent;
@@ -824,6 +825,15 @@ namespace MusicManager.Classes
         {
             try
             {
+                if (Environment.OSVersion.Platform == PlatformID.Unix) //No user32 under Mono: the program's own top-level window there, as Mono knows its forms
+                {
+                    for (int i = Application.OpenForms.Count - 1; i >= 0; i--)
+                    {
+                        if (Application.OpenForms[i].Visible && Application.OpenForms[i].Bounds.Contains(point))
+                            return Application.OpenForms[i].Handle;
+                    }
+                    return IntPtr.Zero;
+                }
                 return WinAPI.WindowFromPoint(point);
             }
             catch (Exception ex)
