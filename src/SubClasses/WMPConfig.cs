@@ -161,6 +161,28 @@ namespace MusicManager.Classes
             }
         }
 
+        /// <summary>
+        /// The folder Windows Media Player rips a CD's tracks into (its CDRecordPath setting; My Music when it has none).
+        /// </summary>
+        internal string pRipFolder
+        {
+            get
+            {
+                try
+                {
+                    RegistryKey regKey = Registry.CurrentUser.OpenSubKey(WMPRegPath, false);
+                    string path = regKey == null ? null : (string)regKey.GetValue(CDRecordPathKey, null);
+                    if (!string.IsNullOrEmpty(path))
+                        return path;
+                }
+                catch (Exception ex)
+                {
+                    Logger.LogException("8b30c73b-e4e9-4173-b0ea-f320d9e53ec7", ex);
+                }
+                return Environment.GetFolderPath(Environment.SpecialFolder.MyMusic);
+            }
+        }
+
         internal void SetVisualizationSettings()
         {
             try

@@ -1241,7 +1241,7 @@ namespace MusicManager.Forms
                     return;
                 foreach (FileInfo FI in FilesToDeleteAfterRipFromCD)
                     if (FI.Exists == true && FI.FullName.ToLower().StartsWith(MusicManager.TempRipCDPath.ToLower()) == false)
-                        Helper.DeleteFileAndParentEmptyFolders(FI);
+                        Helper.DeleteFileAndParentEmptyFolders(FI, MusicManager.WMPConfigurator.pRipFolder);
                 FilesToDeleteAfterRipFromCD.Clear();
             }
             catch (Exception ex) { Logger.LogException("031694d3-0408-432e-a7ad-fc5b6f9d4e55", ex); }
