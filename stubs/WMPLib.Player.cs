@@ -543,7 +543,14 @@ namespace WMPLib
 
         private void OnLibraryMediaAdded(IWMPMedia media)
         {
-            Raise(() => { var h = MediaCollectionMediaAdded; if (h != null) h(media); });
+            try
+            {
+                Raise(() => { var h = MediaCollectionMediaAdded; if (h != null) h(media); });
+            }
+            catch (InvalidOperationException)
+            {
+                // a player left behind whose thread's context takes nothing more: the players after it still hear of the item
+            }
         }
 
         /// <summary>

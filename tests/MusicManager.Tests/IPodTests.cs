@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -8,6 +9,7 @@ using System.Threading;
 using System.Windows.Forms;
 using MusicManager.BackgroundWorkers;
 using MusicManager.Extensions.Sharepod;
+using MusicManager.Forms;
 using SharePodLib.Parsers.iTunesDB;
 using Xunit;
 using BurnLVI = MusicManager.Controls.BurnCtrl.BurnLVI;
@@ -181,6 +183,93 @@ namespace MusicManager.Tests
                 Assert.True(window.MM.pBurnCtr.AddFiles(new List<BurnLVI> { inBurnList }, false));
                 Assert.NotNull(window.EndEditing("LV_SubItemEndEditing", masterTracks, masterTracks.Items[0], 0, "Alpha Again.mp3"));
                 Assert.Equal("Alpha Renamed", alpha.Title);
+            }
+        }
+
+        [Fact]
+        public void TheDropWindowShowsOverTheIPodListWhileTheCursorIsOutsideTheMainWindow()
+        {
+            Point cursor = Cursor.Position;
+            using (MainWindow window = new MainWindow(true))
+            using (new ThreadContext())    // what the workers report comes back to this thread
+            {
+                DropTargetWindowHandler drop = window.Get<DropTargetWindowHandler>("DropHandler");
+                try
+                {
+                    window.Get<TabControl>("mainTab").SelectedTab = window.Get<TabPage>("tabIPod");
+                    window.MM.Location = new Point(100, 100);
+                    window.MM.Show();
+                    window.Call<object>("MusicManager_Deactivate", window.MM, EventArgs.Empty); // the user went to another program: the drop monitoring starts
+                    Assert.True(drop.IsBusy);
+
+                    // the cursor left the main window: the drop window stands over the iPod list
+                    Cursor.Position = new Point(50, 50);
+                    Assert.True(Pump.Until(() => drop.pDropTargetWindowVisible, 5));
+                    Control dropWindow = (Control)typeof(DropTargetWindowHandler).GetField("Window", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(drop);
+                    SplitContainer list = window.Get<SplitContainer>("scIPod");
+                    Assert.Equal(list.RectangleToScreen(list.ClientRectangle), new Rectangle(dropWindow.PointToScreen(Point.Empty), dropWindow.Size));
+
+                    // back over the main window: hidden, the tab's buttons under it can be clicked
+                    Cursor.Position = new Point(window.MM.Left + window.MM.Width / 2, window.MM.Top + window.MM.Height / 2);
+                    Assert.True(Pump.Until(() => !drop.pDropTargetWindowVisible, 5));
+                }
+                finally
+                {
+                    Cursor.Position = cursor;
+                    window.MM.Hide();   // hidden, the main window's deactivation does not start the monitoring again
+                    window.Call<object>("StopDragDropMonitoring");
+                    Pump.Until(() => !drop.IsBusy, 5);
+                }
+            }
+        }
+
+        [Fact]
+        public void ACDRippedToAPlaylistLeavesTheRipFolder()
+        {
+            string cd = TestProgram.NewFolder("cd");
+            TestMp3.Write(cd, "Rip One", "Artist C", 3);
+            TestMp3.Write(cd, "Rip Two", "Artist C", 3);
+            string rip = Path.Combine(TestProgram.NewFolder("rip"), "Ripped");
+            Directory.CreateDirectory(rip);
+            Environment.SetEnvironmentVariable("MM_CD_DRIVE", cd);
+            Environment.SetEnvironmentVariable("MM_RIP_FOLDER", rip);
+            string tempRipCDPath = MM.TempRipCDPath;
+            MM.TempRipCDPath = TestProgram.NewFolder("temp-rip-cd");    // the program's temp folder for a CD's rip, as its start sets it
+            System.Windows.Forms.Timer ripCD = new System.Windows.Forms.Timer { Interval = 100 };
+            ripCD.Tick += delegate
+            {
+                foreach (AddTracksSourcePromptForm prompt in Application.OpenForms.OfType<AddTracksSourcePromptForm>().Where(f => f.Visible).ToArray())
+                {
+                    ((Button)prompt.Controls.Find("btnCD", true).Single()).PerformClick();
+                }
+            };
+            try
+            {
+                using (MainWindow window = new MainWindow(false))
+                using (new ThreadContext())    // what the workers report comes back to this thread
+                {
+                    // Add Tracks on a playlist > Rip CD > Add: ripped into the rip folder, copied to the iPod, the copies cleaned up
+                    AddTracksForm form = new AddTracksForm(IPodHelper.iPod.GetMasterPlaylist().Name, window.MM);
+                    ripCD.Start();
+                    Assert.Equal(DialogResult.OK, form.PromptForFiles());
+                    ripCD.Stop();
+                    form.Show();
+                    ((Button)form.Controls.Find("btnOK", true).Single()).PerformClick();
+                    bool done = false;
+                    string shown = TestProgram.AnswerMessageBox(() => done = Pump.Until(() => IPodHelper.iPod.Tracks.Count() == 2
+                        && (!Directory.Exists(rip) || !Directory.EnumerateFiles(rip).Any()), 60), "btnOK");
+                    Assert.True(done);
+                    Assert.Contains("2 tracks added", shown);
+                    form.Close();
+
+                    Assert.True(Directory.Exists(rip), "the rip folder is still there");
+                }
+            }
+            finally
+            {
+                ripCD.Dispose();
+                MM.TempRipCDPath = tempRipCDPath;
+                Environment.SetEnvironmentVariable("MM_RIP_FOLDER", null);
             }
         }
 
