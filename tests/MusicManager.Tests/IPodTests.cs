@@ -352,10 +352,9 @@ namespace MusicManager.Tests
             /// <summary>Stops what the main window started, as its closing does, and lets the workers end.</summary>
             public void Dispose()
             {
-                MM.pIPodMonitor.StopMonitoring();
+                Call<object>("PreCloseApplication");    // as the program's close: its timers (the account check's) and workers stopped
                 MM.MemManager.CancelAsync();
                 BackgroundWorker authorization = Get<BackgroundWorker>("AuthorizeHelper");
-                authorization.CancelAsync();
                 Pump.Until(() => !MM.pIPodMonitor.IsBusy && !MM.MemManager.IsBusy && !authorization.IsBusy, 10);
                 if (IPodHelper.iPod != null) IPodHelper.iPod.ReleaseLock();
                 MM.Dispose();

@@ -86,11 +86,11 @@ namespace MusicManager.Tests
                 }
                 Assert.Contains("Beta Retitled.mp3|Edited Artist", window.Listed());
 
-                // renamed in place: the name clicked, a new name typed over the old one
+                // renamed in place: the name clicked, a new name typed over the old one (without the extension, which the file keeps)
                 ListViewItem gamma = window.Select("Gamma.mp3");
                 typeof(ExEditableListView).GetMethod("OnSubItemClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { new SubItemEventArgs(gamma, 0) });
                 Assert.Same(gamma, list.pEditItem);
-                ((Control)typeof(MusicExplorerCtrl).GetField("txtEdit", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window.Explorer)).Text = "Gamma Renamed.mp3";
+                ((Control)typeof(MusicExplorerCtrl).GetField("txtEdit", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window.Explorer)).Text = "Gamma Renamed";
                 Assert.Null(TestProgram.AnswerMessageBox(() => list.EndEditing(true), "btnOK"));
                 Assert.True(File.Exists(Path.Combine(music, "Sub Folder", "Gamma Renamed.mp3")));
                 Assert.False(File.Exists(Path.Combine(music, "Sub Folder", "Gamma.mp3")));
@@ -221,23 +221,6 @@ namespace MusicManager.Tests
             Assert.Equal("No Tracks Found|none", TestProgram.AnswerMessageBox(() => Assert.False(list.FindDuplicates("none")), "btnOK"));
             Assert.Equal(4, list.Items.Count);
         }
-
-        [Fact]
-        public void ANameTypedInPlaceWithoutItsExtensionShowsAsTheFilesName()
-        {
-            string music = MusicFolder();
-            using (MusicWindow window = new MusicWindow(music))
-            {
-                ExListView list = window.Explorer.pLV;
-                ListViewItem beta = window.Select("Beta.mp3");
-                typeof(ExEditableListView).GetMethod("OnSubItemClicked", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(list, new object[] { new SubItemEventArgs(beta, 0) });
-                ((Control)typeof(MusicExplorerCtrl).GetField("txtEdit", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window.Explorer)).Text = "Beta Renamed";
-                Assert.Null(TestProgram.AnswerMessageBox(() => list.EndEditing(true), "btnOK"));
-
-                Assert.True(File.Exists(Path.Combine(music, "Beta Renamed.mp3")));
-                Assert.Equal("Alpha.mp3|Artist A,Alpha.mp3|Artist A,Beta Renamed.mp3|Artist B,Gamma.mp3|Artist C", window.Listed());
-            }
-        }
     }
 
     /// <summary>
@@ -361,14 +344,9 @@ namespace MusicManager.Tests
 
         public void Dispose()
         {
-            if (SettingName == null)
+            Call("PreCloseApplication");    // as the program's close: its timers (the account check's) and workers stopped
+            if (SettingName != null)
             {
-                Explorer.CleanUp();
-                MM.pPlayerCtr.Exit();
-            }
-            else
-            {
-                Call("PreCloseApplication");
                 MM.Settings.SetValue(SettingName, SavedFolder);
             }
             MM.Dispose();

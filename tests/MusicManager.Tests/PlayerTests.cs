@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Windows.Forms;
 using IxlaNex.Controls;
@@ -16,14 +15,20 @@ namespace MusicManager.Tests
 {
     /// <summary>
     /// The player and the mini player (issue 7), in the main window set up as its start does (MusicWindow): the
-    /// buttons are clicked as a user clicks them (their MouseClick), the status read from what the players show.
+    /// buttons are clicked as a user clicks them (their MouseClick), the status read from what the players show. The
+    /// stations are the stand-in Shoutcast's on a port of their own (not the account service's, which the window's
+    /// account check calls meanwhile).
     /// </summary>
+    [Collection(StandInCollection.Name)]
     public class PlayerTests : IDisposable
     {
         private readonly List<FavoriteRadioStation> SavedFavorites;
 
-        public PlayerTests()
+        private readonly StandInFixture StandIn;
+
+        public PlayerTests(StandInFixture standIn)
         {
+            StandIn = standIn;
             TestProgram.LoadSysFiles();
             SavedFavorites = RadioPlaylistStore.Instance.ToList();
             RadioPlaylistStore.Instance.Clear();
@@ -122,38 +127,22 @@ namespace MusicManager.Tests
         [Fact]
         public void AFavoriteOfTheStandInServerPlaysAndNextPlaysTheNextFavorite()
         {
-            bool started = true;
-            try
+            using (MusicWindow window = new MusicWindow(OneTrack()))
             {
-                global::StandInServer.Program.Start(8765, 1);   // the shipped labels name 127.0.0.1:8765
-            }
-            catch (SocketException)
-            {
-                started = false;                                // the same stand-in already serves it
-            }
+                StandIn.Use();    // after the start, which loads the labels anew
+                PlayerCtrl player = window.MM.pPlayerCtr;
+                FavoriteRadioStation one = Favorite("Stand-in One", "1");
+                Favorite("Stand-in Three", "3");
 
-            try
-            {
-                using (MusicWindow window = new MusicWindow(OneTrack()))
-                {
-                    PlayerCtrl player = window.MM.pPlayerCtr;
-                    FavoriteRadioStation one = Favorite("Stand-in One", "1");
-                    Favorite("Stand-in Three", "3");
+                player.LaunchFavoriteWMP(one);
+                Assert.True(Pump.Until(() => player.pWMP.playState == WMPPlayState.wmppsPlaying, 15), player.pWMP.playState + " " + player.pWMP.URL + " " + Status(window));
+                Assert.StartsWith("http://", player.pWMP.URL);
+                Assert.Equal(PlayerCtrl.PlaybackMode.Favorite, player.pCurrentPlaybackMode);
+                Assert.Equal("|Stand-in One mini Stand-in One|", Status(window));
 
-                    player.LaunchFavoriteWMP(one);
-                    Assert.True(Pump.Until(() => player.pWMP.playState == WMPPlayState.wmppsPlaying, 15), player.pWMP.playState + " " + player.pWMP.URL + " " + Status(window));
-                    Assert.StartsWith("http://", player.pWMP.URL);
-                    Assert.Equal(PlayerCtrl.PlaybackMode.Favorite, player.pCurrentPlaybackMode);
-                    Assert.Equal("|Stand-in One mini Stand-in One|", Status(window));
-
-                    Click(player.pPlayerButtonsCtr.pBtnNext);
-                    Assert.True(Pump.Until(() => player.pWMP.playState == WMPPlayState.wmppsPlaying && Status(window).StartsWith("|Stand-in Three"), 15), player.pWMP.playState + " " + player.pWMP.URL + " " + Status(window));
-                    Assert.EndsWith("/stream/3", player.pWMP.URL);
-                }
-            }
-            finally
-            {
-                if (started) global::StandInServer.Program.Stop();
+                Click(player.pPlayerButtonsCtr.pBtnNext);
+                Assert.True(Pump.Until(() => player.pWMP.playState == WMPPlayState.wmppsPlaying && Status(window).StartsWith("|Stand-in Three"), 15), player.pWMP.playState + " " + player.pWMP.URL + " " + Status(window));
+                Assert.EndsWith("/stream/3", player.pWMP.URL);
             }
         }
 

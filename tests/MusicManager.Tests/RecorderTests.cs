@@ -319,8 +319,6 @@ namespace MusicManager.Tests
 
         public void Dispose()
         {
-            MM.pSoundRecorderCtr.CleanUp();
-            MM.pSplitTracksCtrl.Exit();
             Window.Dispose();
             NoTracksAnswer.Stop();
             NoTracksAnswer.Dispose();

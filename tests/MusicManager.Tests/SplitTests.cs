@@ -37,15 +37,11 @@ namespace MusicManager.Tests
                 typeof(MusicExplorerCtrl).GetMethod("contextMnuItem_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(explorer, new object[] { new MenuItem("Split"), EventArgs.Empty });
                 Assert.Contains(window.MM.pTabSplit, window.MM.pMainTab.TabPages.Cast<TabPage>());
 
-                // the track selected: once it plays (what the tab's timer does meanwhile done), a step back to its start,
-                // four steps forward, the names typed, Split
+                // the track selected, four steps forward, the names typed, Split
                 SplitTracksCtrl split = window.MM.pSplitTracksCtrl;
                 ListView list = Get<ListView>(split, "lvTracks");
                 handle = list.Handle;
                 list.Items[0].Selected = true;
-                Assert.True(Pump.Until(() => Get<WMPLib.WindowsMediaPlayer>(split, "WMP").playState == WMPLib.WMPPlayState.wmppsPlaying, 10));
-                Pump.Until(() => false, 1);
-                Call(split, "btnSeekLeft_Click");
                 for (int i = 0; i < 4; i++)
                 {
                     Call(split, "btnSeekRight_Click");

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
@@ -44,25 +45,28 @@ namespace MusicManager.Tests
             }
             string keyword = "jazz " + Guid.NewGuid().ToString("N").Substring(0, 6);
 
-            string output;
+            List<string> seen = new List<string>();
             ProcessStartInfo start = new ProcessStartInfo("mono", "\"" + typeof(ProgramRun).Assembly.Location + "\" \"" + track + "\" \"" + keyword + "\"")
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             };
-            using (Process run = Process.Start(start))
+            using (Process run = new Process { StartInfo = start })
             {
-                System.Threading.Tasks.Task<string> read = run.StandardOutput.ReadToEndAsync();
-                if (!run.WaitForExit(240000))
+                run.OutputDataReceived += (sender, line) =>
                 {
-                    run.Kill();
-                }
-                Assert.True(run.HasExited && read.Wait(10000), "the program didn't end");
-                output = read.Result;
+                    if (line.Data != null && line.Data.StartsWith(ProgramRun.Seen)) { lock (seen) seen.Add(line.Data.Substring(ProgramRun.Seen.Length)); }
+                };
+                run.Start();
+                run.BeginOutputReadLine();
+                bool ended = run.WaitForExit(240000);
+                if (!ended) { run.Kill(); }
+                Assert.True(ended, "the program didn't end");
+                run.WaitForExit();    // its output read to the end
             }
 
             Assert.Equal(new[] { "second start's exit code: 0", "listed: Handed.mp3", "temp folder made: True", "temp folder removed: True",
-                "keyword saved: " + keyword }, output.Split('\n').Where(line => line.StartsWith(ProgramRun.Seen)).Select(line => line.Substring(ProgramRun.Seen.Length)));
+                "keyword saved: " + keyword }, seen);
         }
 
         /// <summary>The program's run, in the process of its own that the test starts; says what it saw (or why it failed).</summary>
