@@ -4,7 +4,8 @@
 // (several folders separated by the path separator, ':' here, ';' on Windows); the disc's tracks are the audio
 // files in it. Ripping copies the tracks selected for it (item attribute "SelectedForRip") into the rip folder
 // (Windows Media Player's CDRecordPath setting, else MM_RIP_FOLDER, else My Music) and adds them to the media
-// library, reporting each track's "RipProgress"; burning writes the burn playlist's files into the folder.
+// library, reporting each track's "RipProgress"; burning writes the burn playlist's files into the folder, at the
+// speed of a 48x burner (a burn takes time, and can be stopped while it runs).
 // The burner answers getItemInfo for "FreeSpace", "TotalSpace", "UsedSpace" (bytes), "AvailableTime",
 // "TotalTime" (seconds) and "Erasable" (a missing folder: no disc, no space or time); isAvailable answers true for
 // any item while the folder is writable.
@@ -145,6 +146,7 @@ namespace WMPLib
 
         private const long CapacityBytes = 734003200; // a 700 MB disc
         private const long CapacitySeconds = 80 * 60; // an 80 minutes disc
+        private const long BurnBytesPerSecond = 48 * 176400; // a 48x burner: 48 times an audio CD's 176,400 bytes a second
         private const string PreferencesKey = @"Software\Microsoft\MediaPlayer\Preferences";
 
         private static readonly string[] AudioExtensions = { ".mp3", ".wma", ".wav", ".m4a", ".aac", ".ogg", ".flac" };
@@ -437,8 +439,10 @@ namespace WMPLib
                         : Path.GetFileName(files[i]);
                     string destination = FreeName(Path.Combine(pFolder, name));
                     int index = i;
+                    long bytes = new FileInfo(files[i]).Length;
                     CopyFile(files[i], destination, percent =>
                     {
+                        Thread.Sleep((int)(bytes * 100 / BurnBytesPerSecond));    // a tenth of the file written
                         lock (pSync)
                         {
                             pBurnProgress = (index * 100 + percent) / files.Count;

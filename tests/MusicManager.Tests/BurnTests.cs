@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using MusicManager.BackgroundWorkers;
 using Xunit;
 
@@ -116,6 +117,7 @@ namespace MusicManager.Tests
             Assert.True(burner.CanBurnSize(files.Sum(f => new FileInfo(f).Length), false));
             burner.pFilesToBurn = files;
             burner.pCDLabel = "Test Disc";
+            SynchronizationContext.SetSynchronizationContext(null); // its reports at once, on its threads (not when a window's thread gets to them)
             burner.RunWorkerAsync();
             Assert.True(Pump.Until(() => completed, 30));
 
