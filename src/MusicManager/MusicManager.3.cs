@@ -518,7 +518,7 @@ namespace MusicManager
                         return;
                     }
                     System.Windows.Forms.ListViewItem selectedItem = EListView.SelectedItems[0];
-                    RipperSettings rs = RadioPlaylistStore.Instance.HasStation(selectedItem.Name) ? CreateRipperSettings(RadioPlaylistStore.Instance[selectedItem.Name]) : CreateRipperSettings();
+                    RipperSettings rs = CreateRipperSettings(RadioPlaylistStore.Instance[selectedItem.Name]);
                     AddToDownloadList(selectedItem.Name, false, null, false, rs.MinTrackSize, rs.SmartReplace);
                 }
                 else if (mnuItm.Text.ToLower() == AuthorizationHelper.GetLabel(407).ToLower()) /*Rip and Add to Burn List*/
@@ -537,7 +537,7 @@ namespace MusicManager
                         return;
                     }
                     System.Windows.Forms.ListViewItem selectedItem = EListView.SelectedItems[0];
-                    RipperSettings rs = RadioPlaylistStore.Instance.HasStation(selectedItem.Name) ? CreateRipperSettings(RadioPlaylistStore.Instance[selectedItem.Name]) : CreateRipperSettings();
+                    RipperSettings rs = CreateRipperSettings(RadioPlaylistStore.Instance[selectedItem.Name]);
                     AddToDownloadList(selectedItem.Name, false, null, true, rs.MinTrackSize, rs.SmartReplace);
                     DisplayBurnTab(true);
                     BurnCtr.AddFilesComplete();                    
@@ -634,7 +634,7 @@ namespace MusicManager
                     }
                     if (NewPlaylist)
                     {
-                        RipperSettings rs = RadioPlaylistStore.Instance.HasStation(selectedItem.Name) ? CreateRipperSettings(RadioPlaylistStore.Instance[selectedItem.Name]) : CreateRipperSettings();
+                        RipperSettings rs = CreateRipperSettings(RadioPlaylistStore.Instance[selectedItem.Name]);
                         AddToDownloadList(selectedItem.Name, false, SelectedPlaylistName, false, rs.MinTrackSize, rs.SmartReplace);
                     }
                 }

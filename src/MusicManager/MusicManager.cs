@@ -490,7 +490,7 @@ namespace MusicManager
             RipperSettings rs = new RipperSettings();
             rs.MinTrackSize = SettingsCtr.pStreamRipperCtrl.pCmbMinTrackSize.SelectedIndex;
             rs.SmartReplace = SettingsCtr.pStreamRipperCtrl.pChbSmartReplace.Checked;
-            if (frs.OverrideDefaultRipperSettings)
+            if (frs != null && frs.OverrideDefaultRipperSettings) // not a favorite: the global settings
             {
                 rs.MinTrackSize = frs.MinTrackSize;
                 rs.SmartReplace = frs.SmartReplace;

@@ -191,7 +191,6 @@ namespace MusicManager.Tests
         {
             Point cursor = Cursor.Position;
             using (MainWindow window = new MainWindow(true))
-            using (new ThreadContext())    // what the workers report comes back to this thread
             {
                 DropTargetWindowHandler drop = window.Get<DropTargetWindowHandler>("DropHandler");
                 try
@@ -246,8 +245,7 @@ namespace MusicManager.Tests
             try
             {
                 using (MainWindow window = new MainWindow(false))
-                using (new ThreadContext())    // what the workers report comes back to this thread
-                {
+                    {
                     // Add Tracks on a playlist > Rip CD > Add: ripped into the rip folder, copied to the iPod, the copies cleaned up
                     AddTracksForm form = new AddTracksForm(IPodHelper.iPod.GetMasterPlaylist().Name, window.MM);
                     ripCD.Start();
