@@ -356,6 +356,7 @@ namespace MusicManager.Tests
                 Pump.Until(() => !MM.pIPodMonitor.IsBusy && !MM.MemManager.IsBusy && !authorization.IsBusy, 10);
                 if (IPodHelper.iPod != null) IPodHelper.iPod.ReleaseLock();
                 MM.Dispose();
+                MM.MemManager = new global::MusicManager.Classes.MemoryManager();    // stopped: its end, if still to come, is not run (the context is closed)
                 Context.Dispose();
             }
         }

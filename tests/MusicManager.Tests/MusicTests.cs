@@ -368,12 +368,15 @@ namespace MusicManager.Tests
     /// <summary>
     /// While it is used, what the program's background workers report comes back through this thread's window messages,
     /// as they come back to the program's one thread (Mono's WindowsFormsSynchronizationContext posts to the first thread
-    /// that made one; the tests may run on other threads).
+    /// that made one; the tests may run on other threads). Once disposed, what was posted and has not run yet is dropped,
+    /// as the program's messages are when its loop ends at its close (a post after that fails): a closed window's workers
+    /// (its file search, ...) don't report into a later test.
     /// </summary>
     internal sealed class ThreadContext : SynchronizationContext, IDisposable
     {
         private readonly Control Marshal = new Control();
         private readonly SynchronizationContext Saved = Current;
+        private volatile bool Closed;
 
         internal ThreadContext()
         {
@@ -384,7 +387,7 @@ namespace MusicManager.Tests
 
         public override void Post(SendOrPostCallback d, object state)
         {
-            Marshal.BeginInvoke(d, state);
+            Marshal.BeginInvoke(new MethodInvoker(delegate { if (!Closed) d(state); }));
         }
 
         public override void Send(SendOrPostCallback d, object state)
@@ -399,6 +402,7 @@ namespace MusicManager.Tests
 
         public void Dispose()
         {
+            Closed = true;
             WindowsFormsSynchronizationContext.AutoInstall = true;
             SetSynchronizationContext(Saved);
             Marshal.Dispose();

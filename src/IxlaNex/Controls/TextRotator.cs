@@ -145,6 +145,14 @@ namespace IxlaNex.Controls
 				Logger.LogException("3f93ed28-025b-4a90-8cc5-37354e00e3bd", ex);
 			}
 		}
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				ScrollTimer.Dispose();
+			}
+			base.Dispose(disposing);
+		}
 		private void ScrollTimer_Tick(object sender, EventArgs e)
 		{
 			try
