@@ -117,7 +117,7 @@ namespace MusicManager.Tests
             Assert.True(burner.CanBurnSize(files.Sum(f => new FileInfo(f).Length), false));
             burner.pFilesToBurn = files;
             burner.pCDLabel = "Test Disc";
-            SynchronizationContext.SetSynchronizationContext(null); // its reports at once, on its threads (not when a window's thread gets to them)
+            SynchronizationContext.SetSynchronizationContext(new AtOnceContext()); // its reports at once, on its thread (not when a window's or the pool's thread gets to them)
             burner.RunWorkerAsync();
             Assert.True(Pump.Until(() => completed, 30));
 
@@ -126,6 +126,20 @@ namespace MusicManager.Tests
                 Assert.NotEmpty(seen);
                 seen.Add(burner.pStatus);
                 return new List<Burner.BurnStatus>(seen);
+            }
+        }
+
+        /// <summary>Runs what is posted at once, on the thread that posts it (a null context queues it to the thread pool, which may be busy for seconds).</summary>
+        private sealed class AtOnceContext : SynchronizationContext
+        {
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                d(state);
+            }
+
+            public override SynchronizationContext CreateCopy()
+            {
+                return this;
             }
         }
     }
