@@ -118,15 +118,16 @@ namespace MusicManager.Tests
             string outside = TestMp3.Write(TestProgram.NewFolder("outside"), "Outside", "Artist O", 2);
             using (MusicWindow window = new MusicWindow(music))
             {
+                // the watcher's events, the monitor's check (every 5 s) and its report each wait for a pool's thread (see MusicWindow)
                 File.Copy(outside, Path.Combine(music, "Sub Folder", "Copied.mp3"));
-                Assert.True(Pump.Until(() => window.Listed().Contains("Copied.mp3|Artist O"), 20), window.Listed());
+                Assert.True(Pump.Until(() => window.Listed().Contains("Copied.mp3|Artist O"), 60), window.Listed());
 
                 // Mono's watcher reports a rename as deleted + created: the list shows the new name only, either way
                 File.Move(Path.Combine(music, "Beta.mp3"), Path.Combine(music, "Beta Moved.mp3"));
-                Assert.True(Pump.Until(() => window.Listed() == "Alpha.mp3|Artist A,Alpha.mp3|Artist A,Beta Moved.mp3|Artist B,Copied.mp3|Artist O,Gamma.mp3|Artist C", 20), window.Listed());
+                Assert.True(Pump.Until(() => window.Listed() == "Alpha.mp3|Artist A,Alpha.mp3|Artist A,Beta Moved.mp3|Artist B,Copied.mp3|Artist O,Gamma.mp3|Artist C", 60), window.Listed());
 
                 File.Delete(Path.Combine(music, "Sub Folder", "Gamma.mp3"));
-                Assert.True(Pump.Until(() => !window.Listed().Contains("Gamma.mp3"), 20), window.Listed());
+                Assert.True(Pump.Until(() => !window.Listed().Contains("Gamma.mp3"), 60), window.Listed());
                 Assert.StartsWith("Tracks: 4 ", window.Get<Label>("lblMusicInfo").Text);
             }
         }
@@ -268,16 +269,18 @@ namespace MusicManager.Tests
             MM.Settings.SetValue(SettingName, musicFolder);
             try
             {
-                Assert.True(Pump.Until(() => Get<bool>("FormLoaded"), 20));
+                // the start's workers, and their reports, wait for the thread pool's threads: under Mono, a main window's start
+                // keeps them busy for seconds (about two more a second), and more so when other programs run
+                Assert.True(Pump.Until(() => Get<bool>("FormLoaded"), 60));
                 IntPtr handle = Explorer.pLV.Handle;    // Mono's list gives its selection once it has its window, as the shown list has
                 CheckBox subfolders = Get<CheckBox>("chbSubfolders");
                 if (!subfolders.Checked)
                 {
-                    Assert.True(Pump.Until(() => !Explorer.pFileSearcher.IsBusy, 10));
+                    Assert.True(Pump.Until(() => !Explorer.pFileSearcher.IsBusy, 60));
                     subfolders.Checked = true;
                 }
                 Assert.True(Pump.Until(() => !Explorer.pFileSearcher.IsBusy && Explorer.pLV.Items.Count > 0 &&
-                    Explorer.pLV.Items.Cast<ListViewItem>().All(i => i.SubItems[AuthorizationHelper.GetLabel(471)].Text == true.ToString()), 20));   // tags read
+                    Explorer.pLV.Items.Cast<ListViewItem>().All(i => i.SubItems[AuthorizationHelper.GetLabel(471)].Text == true.ToString()), 60));   // tags read
             }
             catch
             {
