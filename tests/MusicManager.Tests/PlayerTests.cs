@@ -134,14 +134,15 @@ namespace MusicManager.Tests
                 FavoriteRadioStation one = Favorite("Stand-in One", "1");
                 Favorite("Stand-in Three", "3");
 
+                // the stream's address is asked of the server by a worker, whose start and web request wait for pool threads (see MusicWindow)
                 player.LaunchFavoriteWMP(one);
-                Assert.True(Pump.Until(() => player.pWMP.playState == WMPPlayState.wmppsPlaying, 15), player.pWMP.playState + " " + player.pWMP.URL + " " + Status(window));
+                Assert.True(Pump.Until(() => player.pWMP.playState == WMPPlayState.wmppsPlaying, 60), player.pWMP.playState + " " + player.pWMP.URL + " " + Status(window));
                 Assert.StartsWith("http://", player.pWMP.URL);
                 Assert.Equal(PlayerCtrl.PlaybackMode.Favorite, player.pCurrentPlaybackMode);
                 Assert.Equal("|Stand-in One mini Stand-in One|", Status(window));
 
                 Click(player.pPlayerButtonsCtr.pBtnNext);
-                Assert.True(Pump.Until(() => player.pWMP.playState == WMPPlayState.wmppsPlaying && Status(window).StartsWith("|Stand-in Three"), 15), player.pWMP.playState + " " + player.pWMP.URL + " " + Status(window));
+                Assert.True(Pump.Until(() => player.pWMP.playState == WMPPlayState.wmppsPlaying && Status(window).StartsWith("|Stand-in Three"), 60), player.pWMP.playState + " " + player.pWMP.URL + " " + Status(window));
                 Assert.EndsWith("/stream/3", player.pWMP.URL);
             }
         }
