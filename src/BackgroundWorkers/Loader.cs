@@ -346,7 +346,7 @@ namespace MusicManager.BackgroundWorkers
                     }
                     else
                     {
-                        currentPath = Path.Combine(currentPath, Paths.DefaultMusicPath);
+                        currentPath = Path.Combine(defaultPath, Paths.DefaultMusicPath);
                     }
                 }
 
