@@ -827,6 +827,7 @@ namespace MusicManager.BackgroundWorkers
         {
             try
             {
+                this.AccessSemaphore.WaitOne();
                 this.CustTimer.CancelAsync();
                 this.NothingToCopy = false;
                 this.CopyToIPodItems.Clear();
@@ -840,6 +841,10 @@ namespace MusicManager.BackgroundWorkers
             catch (Exception ex)
             {
                 Logger.LogException("8f5dd012-952b-4ebb-a08f-bc9721c65363", ex);
+            }
+            finally
+            {
+                this.AccessSemaphore.Release();
             }
         }
 
