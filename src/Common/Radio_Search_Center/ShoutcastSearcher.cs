@@ -157,7 +157,7 @@ namespace MusicManager.Classes
 
                 if (RadioSearchCancelled) return;
 
-                StationList = ExtractStations();
+                StationList = ExtractStations() ?? new Dictionary<string, RadioStation>();
 
                 if (eh != null) eh(WebBrowser, StationList, pSearchResult, CanShowMore());
             }
