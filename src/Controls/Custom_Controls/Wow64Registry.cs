@@ -72,7 +72,7 @@ namespace MusicManager.Classes {
 
             uint type = 0;
             uint intReturnValue = 0;
-            int len = 32;
+            int len = sizeof(uint);
 
             if (Wow64Registry.RegQueryValueEx(subkey, value, 0, out type, ref intReturnValue, ref len) != ERROR_SUCCESS) {
                 return 0;
