@@ -1010,10 +1010,10 @@ namespace IxlaNex.Controls
             {
                 MenuItem senderItem = (MenuItem)sender;    // Selected menu item
                 int selectedItemCount = this.lvTracks.SelectedItems.Count;
-                ListViewItem lvi = this.lvTracks.SelectedItems[0];
+                ListViewItem lvi = selectedItemCount > 0 ? this.lvTracks.SelectedItems[0] : null;
 
-                FileInfo fi = new FileInfo(lvi.SubItems[AuthorizationHelper.GetLabel(184)].Text);
-                string newName = Path.GetFileNameWithoutExtension(fi.FullName);
+                FileInfo fi = lvi != null ? new FileInfo(lvi.SubItems[AuthorizationHelper.GetLabel(184)].Text) : null;
+                string newName = fi != null ? Path.GetFileNameWithoutExtension(fi.FullName) : string.Empty;
 
                 if (senderItem.Text.ToLower() == AuthorizationHelper.GetLabel(414).ToLower())    // AuthorizationHelper.GetLabel("locate")
                 {

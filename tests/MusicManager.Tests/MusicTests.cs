@@ -58,6 +58,12 @@ namespace MusicManager.Tests
                 window.Call("btnFindLocalTracks_Click", null, EventArgs.Empty);
                 Assert.Equal(4, list.Items.Count);
 
+                // Find Duplicates, from the menu of the list's empty part (nothing selected)
+                window.ClickMenu(AuthorizationHelper.GetLabel(57));
+                Assert.Equal("Alpha.mp3|Artist A,Alpha.mp3|Artist A", window.Listed());
+                window.Call("btnFindLocalTracks_Click", null, EventArgs.Empty);     // Show All Tracks
+                Assert.Equal(4, list.Items.Count);
+
                 // Find Duplicates, from the list's menu
                 list.Items[0].Selected = true;
                 window.ClickMenu(AuthorizationHelper.GetLabel(57));     // Find Duplicates
