@@ -107,7 +107,7 @@ namespace Cryptography
             try 
             {
                 using (FileStream fsIn = new FileStream(fileIn, FileMode.Open, FileAccess.Read))
-                using (FileStream fsOut = new FileStream(fileOut, FileMode.OpenOrCreate, FileAccess.Write))
+                using (FileStream fsOut = new FileStream(fileOut, FileMode.Create, FileAccess.Write))
                 {
                     PasswordDeriveBytes PDB = new PasswordDeriveBytes(Password, salt);
                     Rijndael rijn = Rijndael.Create();
@@ -149,7 +149,7 @@ namespace Cryptography
             {
                 using (FileStream fsIn = new FileStream(fileIn, FileMode.Open, FileAccess.Read))
                 {
-                    FileStream fsOut = new FileStream(fileOut, FileMode.OpenOrCreate, FileAccess.Write);
+                    FileStream fsOut = new FileStream(fileOut, FileMode.Create, FileAccess.Write);
                     PasswordDeriveBytes PDB = new PasswordDeriveBytes(Password, salt);
                     Rijndael rijn = Rijndael.Create();
                     rijn.Key = PDB.GetBytes(Helper.CryptionGetBytes1);
@@ -188,7 +188,7 @@ namespace Cryptography
             
             try 
             {
-                using (FileStream fsOut = new FileStream(fileOut, FileMode.OpenOrCreate, FileAccess.Write))
+                using (FileStream fsOut = new FileStream(fileOut, FileMode.Create, FileAccess.Write))
                 {
                     PasswordDeriveBytes PDB = new PasswordDeriveBytes(Password, salt);
                     Rijndael rijn = Rijndael.Create();
