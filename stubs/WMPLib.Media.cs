@@ -19,6 +19,7 @@ namespace WMPLib
         string durationString { get; }
         string getItemInfo(string bstrItemName);
         void setItemInfo(string bstrItemName, string bstrVal);
+        bool get_isIdentical(IWMPMedia pIWMPMedia);
     }
 
     public interface IWMPPlaylist
@@ -177,6 +178,12 @@ namespace WMPLib
         public void setItemInfo(string bstrItemName, string bstrVal)
         {
             SetAttribute(Canonical(bstrItemName), bstrVal ?? string.Empty);
+        }
+
+        /// <summary>True where the other is this very item: the stand-in hands out its items themselves, not copies.</summary>
+        public bool get_isIdentical(IWMPMedia pIWMPMedia)
+        {
+            return ReferenceEquals(this, pIWMPMedia);
         }
 
         #endregion

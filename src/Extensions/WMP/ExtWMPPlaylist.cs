@@ -72,7 +72,7 @@ namespace MusicManager.Extensions.WMP
 
                 for (int i = 0; i < playlist.count; i++)
                 {
-                    if (object.ReferenceEquals(playlist[i], media))
+                    if (media.get_isIdentical(playlist[i]))
                     {
                         return i;
                     }
