@@ -294,6 +294,14 @@ namespace MusicManager.BackgroundWorkers
 				if (ExceededTreshold())
 				{
 					ChangeStatus = FileSystemChangeStatus.MajorChange;
+					if (MusicExplorerCtr.pCanAcceptMajorFileChangeEvent)
+					{
+						ChangedFiles.Clear();
+						RenamedFiles.Clear();
+						CreatedFiles.Clear();
+						DeletedItems.Clear();
+						ReportProgress(0);
+					}
 					return;
 				}
 
@@ -804,7 +812,7 @@ namespace MusicManager.BackgroundWorkers
 							}
 							RenamedFile item = new RenamedFile();
 							item.FullPath = file.FullName;
-							item.OldFullPath = Path.Combine(RenamedDirectories[directoryName].OldFullPath, file.Name);
+							item.OldFullPath = Path.Combine(RenamedDirectories[directoryName].OldFullPath, file.FullName.Substring(dir.FullName.Length).TrimStart(Path.DirectorySeparatorChar));
 							RenamedFiles.Add(hashKey, item);
 							if (ExceededTreshold())
 							{

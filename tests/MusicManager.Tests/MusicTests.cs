@@ -135,6 +135,12 @@ namespace MusicManager.Tests
                 File.Delete(Path.Combine(music, "Sub Folder", "Gamma.mp3"));
                 Assert.True(Pump.Until(() => !window.Listed().Contains("Gamma.mp3"), 60), window.Listed());
                 Assert.StartsWith("Tracks: 4 ", window.Get<Label>("lblMusicInfo").Text);
+
+                // an album of more tracks than the monitor follows one by one, moved in at once: the whole list is read again
+                string album = TestProgram.NewFolder("Album");
+                for (int i = 0; i <= FileSystemMonitor.MaxChangedFilesTreshold; i++) TestMp3.Write(album, "Track " + i, "Artist M", 1);
+                Directory.Move(album, Path.Combine(music, "Album"));
+                Assert.True(Pump.Until(() => window.Explorer.pLV.Items.Count == 105, 60), window.Listed());
             }
         }
 
