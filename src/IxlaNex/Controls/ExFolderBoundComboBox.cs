@@ -63,20 +63,25 @@ namespace IxlaNex.Controls
                 string text = this.Text;
 
                 this.BeginUpdate();
-                this.Items.Clear();
-
-                if (Directory.Exists(this.BaseFolder))
+                try
                 {
-                    string[] folders = Directory.GetDirectories(this.BaseFolder);
-                    Array.Sort(folders, StringComparer.CurrentCultureIgnoreCase);
+                    this.Items.Clear();
 
-                    foreach (string folder in folders)
+                    if (Directory.Exists(this.BaseFolder))
                     {
-                        this.Items.Add(Path.GetFileName(folder));
+                        string[] folders = Directory.GetDirectories(this.BaseFolder);
+                        Array.Sort(folders, StringComparer.CurrentCultureIgnoreCase);
+
+                        foreach (string folder in folders)
+                        {
+                            this.Items.Add(Path.GetFileName(folder));
+                        }
                     }
                 }
-
-                this.EndUpdate();
+                finally
+                {
+                    this.EndUpdate();
+                }
                 this.Text = text;
             }
             catch (Exception ex)
