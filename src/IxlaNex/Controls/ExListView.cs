@@ -903,7 +903,7 @@ namespace IxlaNex.Controls
 
                 if (this.AllItems.Contains(name))
                 {
-                    index = this.AllItems[name].Index;
+                    index = this.AllItems.IndexOf(this.AllItems[name]);
                     this.AllItems.Remove(name);
                     this.AllItems.Insert(index, newItem);
                 }
