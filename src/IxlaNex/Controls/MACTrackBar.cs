@@ -495,6 +495,16 @@ namespace IxlaNex.Controls
             }
         }
 
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && this.AutoColorCalibrate)
+            {
+                this.pAutoColorCalibrate = false;
+            }
+
+            base.Dispose(disposing);
+        }
+
         #endregion
     }
 }
