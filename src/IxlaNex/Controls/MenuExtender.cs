@@ -232,7 +232,7 @@ namespace IxlaNex.Controls
                 }
 
                 TextRenderer.DrawText(g, GetDisplayText(menuItem), this.ItemFont, textBounds, textColor,
-                                      TextFormatFlags.VerticalCenter | TextFormatFlags.Left | TextFormatFlags.SingleLine);
+                                      TextFormatFlags.VerticalCenter | TextFormatFlags.Left | TextFormatFlags.SingleLine | TextFormatFlags.ExpandTabs);
             }
             catch (Exception ex)
             {
