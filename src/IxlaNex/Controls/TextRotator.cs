@@ -53,6 +53,7 @@ namespace IxlaNex.Controls
 					return;
 
 				Lbl1.Location = StartLocation;
+				Lbl2.Visible = false;
 				PauseScrollUntil = DateTime.Now.AddMilliseconds(PauseScrollAfterTextChangeInMilliseconds);
 				
 				Lbl1.Text = value;
