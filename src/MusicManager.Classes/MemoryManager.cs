@@ -219,7 +219,7 @@ namespace MusicManager.Classes
                 long CurrentPlaylistSize = 0;
                 int i;
 
-                for (i = 0; i < (WMPTrackIndex - 2); i++)
+                for (i = WMPTrackIndex - 3; i >= 0; i--)
                 {
                     String currentFile = WMPPlaylist[i];
 
