@@ -1319,8 +1319,10 @@ namespace MusicManager.BackgroundWorkers
                 }
 
                 IPodAccessSemaphore.WaitOne();
+                AccessRegulationSemaphore.WaitOne();
                 iPodAccessHolder.Action = action;
                 iPodAccessHolder.WaitCount = 1;
+                AccessRegulationSemaphore.Release();
             }
             catch (Exception ex)
             {
@@ -1375,8 +1377,10 @@ namespace MusicManager.BackgroundWorkers
                 }
 
                 IPodAccessSemaphore.WaitOne();
+                AccessRegulationSemaphore.WaitOne();
                 iPodAccessHolder.Action = action;
                 iPodAccessHolder.WaitCount = 1;
+                AccessRegulationSemaphore.Release();
             }
             catch (Exception ex)
             {
