@@ -49,6 +49,8 @@ namespace MusicManager.BackgroundWorkers
         private string ConnectedIPodRoot = null;
         /// <summary>Root of the iPod ejected last: it isn't loaded again until it has gone.</summary>
         private string EjectedIPodRoot = null;
+        /// <summary>True if the iPod ejected last is an iPhone or iPod touch: it isn't loaded again until it has gone.</summary>
+        private volatile bool EjectedIPhoneITouch = false;
 
         #endregion
 
@@ -220,11 +222,17 @@ namespace MusicManager.BackgroundWorkers
                 try
                 {
                     iPod = IPod.GetConnectedIPod();
-                    iPod.AcquireLock();
+                    if (EjectedIPhoneITouch && string.IsNullOrEmpty(iPod.FileSystem.DriveLetter))
+                    {
+                        return; // the ejected iPhone or iPod touch is still plugged in
+                    }
+                    if (!Connected || LoadStatus != IPodLoadStatus.Loaded)
+                        iPod.AcquireLock();
                 }
                 catch (SharePodLib.Exceptions.IPodNotFoundException)
                 {
                     iPod = null;
+                    EjectedIPhoneITouch = false;
                 }
                 catch (SharePodLib.Exceptions.IPodLockedException ex)
                 {
@@ -366,6 +374,7 @@ namespace MusicManager.BackgroundWorkers
                 }
 
                 EjectedIPodRoot = ConnectedIPodRoot;
+                EjectedIPhoneITouch = IPhoneITouch;
                 IPodRemoved();
             }
             catch (Exception ex)
