@@ -37,6 +37,10 @@ namespace MusicManager.Classes
 			{
 				IComparable vx = PInfo.GetValue(x, null) as IComparable;
 				object vy = PInfo.GetValue(y, null);
+				if (vx == null)
+				{
+					return vy == null ? 0 : -1;
+				}
 				return vx.CompareTo(vy);
 			}
 		}
