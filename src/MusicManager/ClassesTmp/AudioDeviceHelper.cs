@@ -169,6 +169,10 @@ namespace MusicManager.Classes
             get
             {
                 RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\IxlaNex\\MusicManager", false);
+                if (key == null)
+                {
+                    key = Registry.CurrentUser.OpenSubKey("Software\\IxlaNex\\MusicManager", false);
+                }
 
                 if (key == null)
                 {
@@ -195,6 +199,10 @@ namespace MusicManager.Classes
             get
             {
                 RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\IxlaNex\\MusicManager", false);
+                if (key == null)
+                {
+                    key = Registry.CurrentUser.OpenSubKey("Software\\IxlaNex\\MusicManager", false);
+                }
 
                 if (key == null)
                 {
