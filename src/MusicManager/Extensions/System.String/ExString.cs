@@ -133,7 +133,7 @@ namespace MusicManager.Extensions.System
 			while ((index = sourceToLower.IndexOf(oldValueToLower, index + replacedValueLength)) >= 0)
 			{
 				source = source.Remove(index, oldValue.Length);
-				source = source.Insert(index, newValue);
+				source = source.Insert(index, newValue ?? string.Empty);
 				sourceToLower = source.ToLower();
 				replacedValueLength = string.IsNullOrEmpty(newValue) ? 0 : newValue.Length;
 			}
