@@ -470,6 +470,7 @@ namespace MusicManager.Forms
                 if (!this.txtName.Enabled)
                 {
                     this.lblRate.Enabled = this.cmbRate.Enabled = false;
+                    this.cmbRate.SelectedIndex = this.Rate;
                 }
                 else
                 {
