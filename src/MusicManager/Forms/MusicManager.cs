@@ -646,7 +646,7 @@ namespace MusicManager
             {
                 Tags = new ID3Tags
                 {
-                    Bitrate = uint.Parse(lvi.SubItems[BackgroundWorkers.AuthorizationHelper.GetLabel(294)].Text),
+                    Bitrate = string.IsNullOrEmpty(lvi.SubItems[BackgroundWorkers.AuthorizationHelper.GetLabel(294)].Text) ? 0u : uint.Parse(lvi.SubItems[BackgroundWorkers.AuthorizationHelper.GetLabel(294)].Text),
                     Genre = lvi.SubItems[BackgroundWorkers.AuthorizationHelper.GetLabel(389)].Text
                 },
                 PlaylistFileId = lvi.Name,
