@@ -985,6 +985,7 @@ namespace MusicManager.Controls
             catch (Exception exc)
             {
                 Logger.LogException("6d349956-8a63-4f05-97a3-cd30033cf205", exc);
+                files.Clear();
             }
             return files;
         }
