@@ -858,7 +858,10 @@ namespace MusicManager.Controls
                 {
                     ListViewItem lvi = this.lvTracks.SelectedItems[0];
 
-                    RemoveDeletedTrack(lvi, false);
+                    if (RemoveDeletedTrack(lvi, false))
+                    {
+                        return;
+                    }
 
                     SelectedTrack = new System.IO.FileInfo(lvi.Name);
                     RecalculateTrackNames();
