@@ -668,7 +668,7 @@ namespace MusicManager.Classes
 				}
 				else
 				{
-					if ((activityTime - this.DB.ReLoginTime).Hours >= 1)
+					if ((activityTime - this.DB.ReLoginTime).TotalHours >= 1)
 					{
 						this.DB.ReLoginCount = 1;
 						this.DB.ReLoginTime = activityTime;
@@ -761,8 +761,8 @@ namespace MusicManager.Classes
 
 				System.TimeSpan ts = serverTime - this.DB.ReLoginTime;
 
-				if (ts.Hours < 1)
-					return false;
+				if (ts.TotalHours >= 1)
+					return true;
 			}
 			catch
 			{ }
