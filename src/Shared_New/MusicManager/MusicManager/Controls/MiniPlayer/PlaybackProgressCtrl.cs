@@ -88,10 +88,10 @@ namespace IxlaNex.Controls.MiniPlayer
         {
             try
             {
-                if (e.Button != MouseButtons.Left || !ChangePosition)
+                if (e.Button != MouseButtons.Left)
                     return;
 
-                if (PositionChanged != null)
+                if (ChangePosition && PositionChanged != null)
                     PositionChanged(sender, tbSeek.Value);
 
                 if (PositionChanging != null)
