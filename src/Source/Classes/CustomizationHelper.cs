@@ -518,6 +518,8 @@ namespace MusicManager.Classes
                     
                     if (ctrl is ExListView)
                     {
+                        if (this.CustomizationDB.ContainsKey(uniqueID))
+                            this.CustomizationDB[uniqueID].CustData.ImageImp.OriginalImage = img;
                         this.ResizeListViewImage(((ExListView)ctrl));
                     }
                     else
