@@ -462,9 +462,9 @@ namespace MusicManager.BackgroundWorkers
                     filesSizesSum += track.FileSize.ByteCount;
                 }
 
-                DriveInfo destinationDriveInfo = new DriveInfo(destinationFolder.Root.FullName);
+                DriveInfo destinationDriveInfo = destinationFolder.Root.FullName.StartsWith(@"\\") ? null : new DriveInfo(destinationFolder.Root.FullName);
 
-                if (destinationDriveInfo.AvailableFreeSpace < filesSizesSum + this.pRemainingSizeToCopy)
+                if (destinationDriveInfo != null && destinationDriveInfo.AvailableFreeSpace < filesSizesSum + this.pRemainingSizeToCopy)
                 {
                     CustomMessageBox.Show(AuthorizationHelper.GetMessage(583, Helper.GetFileSizeString(destinationDriveInfo.AvailableFreeSpace),
                          Helper.GetFileSizeString(this.pRemainingSizeToCopy + filesSizesSum)),

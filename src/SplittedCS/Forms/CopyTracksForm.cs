@@ -455,8 +455,8 @@ namespace MusicManager.Forms
             try
             {
                 DirectoryInfo dInfo = new DirectoryInfo(txtDestinationPath.Text);
-                DriveInfo drive = new DriveInfo(dInfo.Root.FullName);
-                if (drive.AvailableFreeSpace < TotalSize)
+                DriveInfo drive = dInfo.Root.FullName.StartsWith(@"\\") ? null : new DriveInfo(dInfo.Root.FullName);
+                if (drive != null && drive.AvailableFreeSpace < TotalSize)
                 {
                     CustomMessageBox.Show(AuthorizationHelper.GetMessage(583, Helper.GetFileSizeString(drive.AvailableFreeSpace), Helper.GetFileSizeString(TotalSize)),
                         AuthorizationHelper.GetLabel(99), MessageBoxButtons.OK, MessageBoxIcon.Information);
