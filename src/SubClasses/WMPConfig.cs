@@ -145,6 +145,7 @@ namespace MusicManager.Classes
                 this.DefaultRipSettings.CDRecordPath = CDRecordPath;
                 this.DefaultRipSettings.MP3RecordRate = MP3RecordRate;
                 this.DefaultRipSettings.AutoCopyCD = AutoCopyCD;
+                this.DefaultRipSettings.CDRecordDRM = CDRecordDRM;
 
                 DefaultBurnSettings = new BurnSettings();
                 this.DefaultBurnSettings.CDBurnAutoEject = CDBurnAutoEject;
@@ -341,6 +342,8 @@ namespace MusicManager.Classes
                 {
                     if (settings.CDRecordPath != null)
                         regKey.SetValue(CDRecordPathKey, settings.CDRecordPath, RegistryValueKind.String);
+                    else
+                        regKey.DeleteValue(CDRecordPathKey, false);
                 }
                 if (settings.AutoEjectCD.HasValue)
                     regKey.SetValue(AutoEjectCDKey, settings.AutoEjectCD.Value, RegistryValueKind.DWord);
