@@ -265,7 +265,7 @@ namespace MusicManager.Forms {
 
 					ListViewItem newitem = new ListViewItem();
 					newitem.Name = drive.Name;
-					newitem.Text = drive.Name.Replace(Path.DirectorySeparatorChar.ToString(), string.Empty) + " " + drive.VolumeLabel;
+					newitem.Text = drive.Name.Replace(Path.DirectorySeparatorChar.ToString(), string.Empty) + " " + (drive.IsReady ? drive.VolumeLabel : string.Empty);
 
 					ListViewItem.ListViewSubItem newsubitem = new ListViewItem.ListViewSubItem();
 
