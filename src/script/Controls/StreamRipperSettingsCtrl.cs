@@ -3,6 +3,7 @@ namespace IxlaNex.Controls
     using System;
     using System.ComponentModel;
     using System.Drawing;
+    using System.Globalization;
     using System.Windows.Forms;
     using MusicManager;
     using MusicManager.BackgroundWorkers;
@@ -300,7 +301,7 @@ namespace IxlaNex.Controls
                 }
                 else
                 {
-                    return Convert.ToDouble(cmb.SelectedItem.ToString().ToLower().Replace("mb", string.Empty));
+                    return Convert.ToDouble(cmb.SelectedItem.ToString().ToLower().Replace("mb", string.Empty), CultureInfo.InvariantCulture);
                 }
             }
             catch (Exception ex)
@@ -335,7 +336,7 @@ namespace IxlaNex.Controls
         /// <returns>Returns number of bytes</returns>
         private double GetBytes(string input)
         {
-            return Convert.ToDouble(input.ToLower().Replace("mb", string.Empty)) * 1024 * 1024;
+            return Convert.ToDouble(input.ToLower().Replace("mb", string.Empty), CultureInfo.InvariantCulture) * 1024 * 1024;
         }
         #endregion
         #region Event Handler
