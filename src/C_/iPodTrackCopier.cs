@@ -462,9 +462,9 @@ namespace MusicManager.BackgroundWorkers
                     filesSizesSum += track.FileSize.ByteCount;
                 }
 
-                DriveInfo destinationDriveInfo = new DriveInfo(destinationFolder.Root.FullName);
+                DriveInfo destinationDriveInfo = destinationFolder.Root.FullName.StartsWith(@"\\") ? null : new DriveInfo(destinationFolder.Root.FullName);
 
-                if (destinationDriveInfo.AvailableFreeSpace < filesSizesSum + this.pRemainingSizeToCopy)
+                if (destinationDriveInfo != null && destinationDriveInfo.AvailableFreeSpace < filesSizesSum + this.pRemainingSizeToCopy)
                 {
                     CustomMessageBox.Show(AuthorizationHelper.GetMessage(583, Helper.GetFileSizeString(destinationDriveInfo.AvailableFreeSpace),
                          Helper.GetFileSizeString(this.pRemainingSizeToCopy + filesSizesSum)),
@@ -827,6 +827,7 @@ namespace MusicManager.BackgroundWorkers
         {
             try
             {
+                this.AccessSemaphore.WaitOne();
                 this.CustTimer.CancelAsync();
                 this.NothingToCopy = false;
                 this.CopyToIPodItems.Clear();
@@ -840,6 +841,10 @@ namespace MusicManager.BackgroundWorkers
             catch (Exception ex)
             {
                 Logger.LogException("8f5dd012-952b-4ebb-a08f-bc9721c65363", ex);
+            }
+            finally
+            {
+                this.AccessSemaphore.Release();
             }
         }
 
