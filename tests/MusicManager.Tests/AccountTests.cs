@@ -10,7 +10,7 @@ using MM = global::MusicManager.MusicManager;
 namespace MusicManager.Tests
 {
     /// <summary>
-    /// Issue 13: AuthorizationHelper's status rules against the refusing stand-in account service (the stand-in server,
+    /// AuthorizationHelper's status rules against the refusing stand-in account service (the stand-in server,
     /// started in this process by the test on a free port and stopped afterwards) and with no server; the licence key's shape.
     /// The account settings the tests change are put back.
     /// </summary>

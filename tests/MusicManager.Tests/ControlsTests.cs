@@ -12,7 +12,7 @@ using MM = global::MusicManager.MusicManager;
 namespace MusicManager.Tests
 {
     /// <summary>
-    /// Issue 3: the list of the Music, iPod and Rip tabs (ExListView, set up as the Music tab sets up its tracks):
+    /// The list of the Music, iPod and Rip tabs (ExListView, set up as the Music tab sets up its tracks):
     /// filtering through its search bar, sorting by a clicked column, the end of an in-place edit; and the message
     /// box's "do not show this message again".
     /// </summary>

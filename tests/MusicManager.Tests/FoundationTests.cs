@@ -4,7 +4,7 @@ using Xunit;
 namespace MusicManager.Tests
 {
     /// <summary>
-    /// Issue 2: the rules of Helper that the jobs rest on: the names a user gives to tracks and playlists, and the
+    /// The rules of Helper that the jobs rest on: the names a user gives to tracks and playlists, and the
     /// sizes and times the lists show (and sort by).
     /// </summary>
     public class FoundationTests

@@ -15,7 +15,7 @@ using MM = global::MusicManager.MusicManager;
 namespace MusicManager.Tests
 {
     /// <summary>
-    /// The Music tab (issue 8): the music explorer lists a folder of MP3 files through the main window's own calls,
+    /// The Music tab: the music explorer lists a folder of MP3 files through the main window's own calls,
     /// under the tests' data folder, whose path is mixed case ("Music Manager") as the default music folder is.
     /// </summary>
     public class MusicTests

@@ -14,7 +14,7 @@ using Xunit;
 namespace MusicManager.Tests
 {
     /// <summary>
-    /// The player and the mini player (issue 7), in the main window set up as its start does (MusicWindow): the
+    /// The player and the mini player, in the main window set up as its start does (MusicWindow): the
     /// buttons are clicked as a user clicks them (their MouseClick), the status read from what the players show. The
     /// stations are the stand-in Shoutcast's on a port of their own (not the account service's, which the window's
     /// account check calls meanwhile).

@@ -11,7 +11,7 @@ using Xunit;
 namespace MusicManager.Tests
 {
     /// <summary>
-    /// The Record tab (issue 11): the sound recorder records the stand-in capture device, whose input is the WAV file
+    /// The Record tab: the sound recorder records the stand-in capture device, whose input is the WAV file
     /// named by MM_CAPTURE_WAV, into MP3 tracks cut at silences, through the main window's own Record tab.
     /// </summary>
     public class RecorderTests
@@ -241,7 +241,7 @@ namespace MusicManager.Tests
         }
 
         /// <summary>
-        /// Issue 19: Advanced mode on the second capture device, saved by the last run, comes back at the next start (the
+        /// Advanced mode on the second capture device, saved by the last run, comes back at the next start (the
         /// settings were loaded before the device list was filled: Easy mode checked, Advanced greyed out).
         /// </summary>
         [Fact]

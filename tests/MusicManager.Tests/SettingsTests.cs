@@ -12,7 +12,7 @@ using MM = global::MusicManager.MusicManager;
 namespace MusicManager.Tests
 {
     /// <summary>
-    /// Settings and customization (issue 12): what the settings form and the Customize form change is kept by the program's
+    /// Settings and customization: what the settings form and the Customize form change is kept by the program's
     /// closing and read back by its next start; "reset all" brings the defaults back.
     /// </summary>
     public class SettingsTests

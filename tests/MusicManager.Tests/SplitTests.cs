@@ -11,7 +11,7 @@ using Xunit;
 namespace MusicManager.Tests
 {
     /// <summary>
-    /// The Split tab (issue 11): a track of the Music tab split at a position into two tracks (SplitTracksCtrl, TrackSplitter).
+    /// The Split tab: a track of the Music tab split at a position into two tracks (SplitTracksCtrl, TrackSplitter).
     /// </summary>
     public class SplitTests
     {

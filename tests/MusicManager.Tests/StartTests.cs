@@ -186,7 +186,7 @@ namespace MusicManager.Tests
         }
 
         /// <summary>
-        /// Issue 19: Options > Send to Taskbar hides the shown main window, and the tray icon's Open shows it again. Mono's
+        /// Options > Send to Taskbar hides the shown main window, and the tray icon's Open shows it again. Mono's
         /// Form.Visible says false either way: whether the X window is mapped is in Mono's own record of it (Hwnd).
         /// </summary>
         [Fact]
