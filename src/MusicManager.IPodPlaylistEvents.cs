@@ -50,64 +50,64 @@ namespace MusicManager
 
                 bool isEmptyPlaylist = IPodHelper.Playlists[lvPlaylist.SelectedItems[0].Name].LV.Items.Count == 0;
 
-                ContextMenu LVc = new ContextMenu();
-                LVc.Popup += mnuContextMenu_Popup;
+                ContextMenu contextMenu = new ContextMenu();
+                contextMenu.Popup += mnuContextMenu_Popup;
 
-                MenuItem mn_play = new MenuItem();
-                MenuExtender32x32.SetExtEnable(mn_play, true);
-                MenuExtender32x32.SetImageIndex(mn_play, 0);
-                mn_play.Text = AuthorizationHelper.GetLabel(156); //Play
-                mn_play.Click += contextMnuItem_Click;
+                MenuItem mnuItem = new MenuItem();
+                MenuExtender32x32.SetExtEnable(mnuItem, true);
+                MenuExtender32x32.SetImageIndex(mnuItem, 0);
+                mnuItem.Text = AuthorizationHelper.GetLabel(156); //Play
+                mnuItem.Click += contextMnuItem_Click;
                 if (!isEmptyPlaylist)
-                    LVc.MenuItems.Add(mn_play);
+                    contextMenu.MenuItems.Add(mnuItem);
 
                 if (isItMaster)
                 {
-                    mn_play = new MenuItem();
-                    MenuExtender32x32.SetExtEnable(mn_play, true);
-                    MenuExtender32x32.SetImageIndex(mn_play, 3);
-                    mn_play.Text = AuthorizationHelper.GetLabel(169); //Copy & Create playlist
-                    mn_play.Click += contextMnuItem_Click;
-                    LVc.MenuItems.Add(mn_play);
+                    mnuItem = new MenuItem();
+                    MenuExtender32x32.SetExtEnable(mnuItem, true);
+                    MenuExtender32x32.SetImageIndex(mnuItem, 3);
+                    mnuItem.Text = AuthorizationHelper.GetLabel(169); //Copy & Create playlist
+                    mnuItem.Click += contextMnuItem_Click;
+                    contextMenu.MenuItems.Add(mnuItem);
                 }
 
-                mn_play = new MenuItem();
-                MenuExtender32x32.SetExtEnable(mn_play, true);
-                MenuExtender32x32.SetImageIndex(mn_play, 1);
-                mn_play.Text = AuthorizationHelper.GetLabel(202); //Add tracks
-                mn_play.Click += contextMnuItem_Click;
-                LVc.MenuItems.Add(mn_play);
+                mnuItem = new MenuItem();
+                MenuExtender32x32.SetExtEnable(mnuItem, true);
+                MenuExtender32x32.SetImageIndex(mnuItem, 1);
+                mnuItem.Text = AuthorizationHelper.GetLabel(202); //Add tracks
+                mnuItem.Click += contextMnuItem_Click;
+                contextMenu.MenuItems.Add(mnuItem);
 
                 if (!isEmptyPlaylist)
                 {
-                    mn_play = new MenuItem();
-                    MenuExtender32x32.SetExtEnable(mn_play, true);
-                    MenuExtender32x32.SetImageIndex(mn_play, 2);
-                    mn_play.Text = AuthorizationHelper.GetLabel(158); //Copy to server
-                    mn_play.Click += contextMnuItem_Click;
-                    LVc.MenuItems.Add(mn_play);
+                    mnuItem = new MenuItem();
+                    MenuExtender32x32.SetExtEnable(mnuItem, true);
+                    MenuExtender32x32.SetImageIndex(mnuItem, 2);
+                    mnuItem.Text = AuthorizationHelper.GetLabel(158); //Copy to server
+                    mnuItem.Click += contextMnuItem_Click;
+                    contextMenu.MenuItems.Add(mnuItem);
 
-                    mn_play = new MenuItem();
-                    MenuExtender32x32.SetExtEnable(mn_play, true);
-                    MenuExtender32x32.SetImageIndex(mn_play, 4);
-                    mn_play.Text = AuthorizationHelper.GetLabel(157); //Burn audio CD
-                    mn_play.Click += contextMnuItem_Click;
-                    LVc.MenuItems.Add(mn_play);
+                    mnuItem = new MenuItem();
+                    MenuExtender32x32.SetExtEnable(mnuItem, true);
+                    MenuExtender32x32.SetImageIndex(mnuItem, 4);
+                    mnuItem.Text = AuthorizationHelper.GetLabel(157); //Burn audio CD
+                    mnuItem.Click += contextMnuItem_Click;
+                    contextMenu.MenuItems.Add(mnuItem);
                 }
 
-                mn_play = new MenuItem();
-                MenuExtender32x32.SetExtEnable(mn_play, true);
-                MenuExtender32x32.SetImageIndex(mn_play, 8);
-                mn_play.Text = AuthorizationHelper.GetLabel(180); //Edit info
-                mn_play.Click += contextMnuItem_Click;
-                LVc.MenuItems.Add(mn_play);
+                mnuItem = new MenuItem();
+                MenuExtender32x32.SetExtEnable(mnuItem, true);
+                MenuExtender32x32.SetImageIndex(mnuItem, 8);
+                mnuItem.Text = AuthorizationHelper.GetLabel(180); //Edit info
+                mnuItem.Click += contextMnuItem_Click;
+                contextMenu.MenuItems.Add(mnuItem);
 
                 MenuItem subItem = new MenuItem();
                 MenuExtender32x32.SetExtEnable(subItem, true);
                 MenuExtender32x32.SetImageIndex(subItem, 9);
                 subItem.Text = AuthorizationHelper.GetLabel(172); //Launch editor
                 subItem.Click += contextMnuItem_Click;
-                mn_play.MenuItems.Add(subItem);
+                mnuItem.MenuItems.Add(subItem);
 
                 subItem = new MenuItem();
 
@@ -117,7 +117,7 @@ namespace MusicManager
                     MenuExtender32x32.SetExtEnable(subItem, true);
                     MenuExtender32x32.SetImageIndex(subItem, 5); //Remove
                     subItem.Text = AuthorizationHelper.GetLabel(161);
-                    mn_play.MenuItems.Add(subItem);
+                    mnuItem.MenuItems.Add(subItem);
                     subItem.Click += contextMnuItem_Click;
 
                     if (!isEmptyPlaylist)
@@ -127,22 +127,22 @@ namespace MusicManager
                         MenuExtender32x32.SetImageIndex(subItem, 6); //Delete
                         subItem.Text = AuthorizationHelper.GetLabel(163);
                         subItem.Click += contextMnuItem_Click;
-                        mn_play.MenuItems.Add(subItem);
+                        mnuItem.MenuItems.Add(subItem);
                     }
                 }
 
 
                 if (pEnableCustomizationForLists)
                 {
-                    mn_play = new MenuItem();
-                    MenuExtender32x32.SetExtEnable(mn_play, true);
-                    MenuExtender32x32.SetImageIndex(mn_play, 7); //Customize
-                    mn_play.Text = AuthorizationHelper.GetLabel(155);
-                    LVc.MenuItems.Add(mn_play);
-                    mn_play.Click += contextMnuItem_Click;
+                    mnuItem = new MenuItem();
+                    MenuExtender32x32.SetExtEnable(mnuItem, true);
+                    MenuExtender32x32.SetImageIndex(mnuItem, 7); //Customize
+                    mnuItem.Text = AuthorizationHelper.GetLabel(155);
+                    contextMenu.MenuItems.Add(mnuItem);
+                    mnuItem.Click += contextMnuItem_Click;
                 }
 
-                LVc.Show((Control)sender, e.Location);
+                contextMenu.Show((Control)sender, e.Location);
             }
             catch (Exception ex) { Logger.LogException("35f9969e-c1dd-43b8-8b34-0642bf805a92", ex); }
         }
@@ -158,9 +158,9 @@ namespace MusicManager
             {
                 if (lvPlaylist.SelectedItems.Count == 0)
                     return;
-                string id = lvPlaylist.SelectedItems[0].Name;
+                string playlistName = lvPlaylist.SelectedItems[0].Name;
 
-                PlayerCtr.LaunchIPodTrackWMP(id);
+                PlayerCtr.LaunchIPodTrackWMP(playlistName);
             }
             catch (Exception ex) { Logger.LogException("058b2ff3-eb1a-425e-a95f-ab94bf89f118", ex); }
         }
@@ -171,9 +171,9 @@ namespace MusicManager
             {
                 if (lvPlaylist.SelectedItems.Count == 0)
                     return;
-                string iD = lvPlaylist.SelectedItems[0].Name;
+                string playlistName = lvPlaylist.SelectedItems[0].Name;
 
-                PlayerCtr.LaunchIPodPlaylistWMP(iD);
+                PlayerCtr.LaunchIPodPlaylistWMP(playlistName);
             }
             catch (Exception ex) { Logger.LogException("d251bec6-28e1-40c9-bd04-f53eb3bbdcce", ex); }
         }
@@ -452,13 +452,13 @@ namespace MusicManager
                                 return;
                             }
 
-                            string first = fileDataObj.ToString();
+                            string sourcePlaylist = fileDataObj.ToString();
                             string dest = item.Name;
 
-                            if (first == dest || IsMaster(item))
+                            if (sourcePlaylist == dest || IsMaster(item))
                                 return;
 
-                            LaunchCopyFromPlaylist(first, dest);
+                            LaunchCopyFromPlaylist(sourcePlaylist, dest);
                         }
                         else if (e.Data.GetDataPresent(DataFormats.FileDrop))
                         {
@@ -496,9 +496,9 @@ namespace MusicManager
                 else if (e.Data.GetDataPresent(DataFormats.StringFormat))
                 {
                     object fileDataObj = e.Data.GetData(DataFormats.StringFormat);
-                    string first = fileDataObj.ToString();
+                    string sourcePlaylist = fileDataObj.ToString();
 
-                    if (first == item.Name || IsMaster(item))
+                    if (sourcePlaylist == item.Name || IsMaster(item))
                         e.Effect = DragDropEffects.None;
                     else
                     {

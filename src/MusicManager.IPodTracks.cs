@@ -499,7 +499,7 @@ namespace MusicManager
                     mnuItem.MenuItems.Add(mnuItemSub);
 
                     mnuItemSub = new MenuItem();
-                    if (this.lvPlaylist.SelectedItems.Count > 0 && this.lvPlaylist.SelectedItems[0].SubItems[AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerPositionRealValueColumn)].Text == String.Empty)
+                    if (this.lvPlaylist.SelectedItems.Count > 0 && this.lvPlaylist.SelectedItems[0].SubItems[AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerMasterPlaylistColumn)].Text == String.Empty)
                     {
                         MenuExtender32x32.SetExtEnable(mnuItemSub, true);
                         MenuExtender32x32.SetImageIndex(mnuItemSub, 3);

@@ -425,28 +425,28 @@ namespace MusicManager
 				mnuRip.Text = AuthorizationHelper.GetLabel(431);
 				mnuRip.Name = AuthorizationHelper.GetLabel(431).ToLower();
 
-				var mnuAddToFavorite = new MenuItem();
-				MenuExtender32x32.SetExtEnable(mnuAddToFavorite, true);
-				MenuExtender32x32.SetImageIndex(mnuAddToFavorite, 8);
-				mnuAddToFavorite.Text = AuthorizationHelper.GetLabel(166); // "Add to favorite";
-				mnuAddToFavorite.Name = AuthorizationHelper.GetLabel(166).ToLower();
-				mnuAddToFavorite.Click += contextMnuItem_Click;
-				mnuRip.MenuItems.Add(mnuAddToFavorite);
+				var mnuRipToMusicFolder = new MenuItem();
+				MenuExtender32x32.SetExtEnable(mnuRipToMusicFolder, true);
+				MenuExtender32x32.SetImageIndex(mnuRipToMusicFolder, 8);
+				mnuRipToMusicFolder.Text = AuthorizationHelper.GetLabel(166); // "Rip to Music Folder";
+				mnuRipToMusicFolder.Name = AuthorizationHelper.GetLabel(166).ToLower();
+				mnuRipToMusicFolder.Click += contextMnuItem_Click;
+				mnuRip.MenuItems.Add(mnuRipToMusicFolder);
 
-				var mnuEditFavorite = new MenuItem();
-				MenuExtender32x32.SetExtEnable(mnuEditFavorite, true);
-				MenuExtender32x32.SetImageIndex(mnuEditFavorite, 7);
-				mnuEditFavorite.Text = AuthorizationHelper.GetLabel(407); // "Edit favorite";
-				mnuEditFavorite.Name = AuthorizationHelper.GetLabel(407).ToLower();
-				mnuEditFavorite.Click += contextMnuItem_Click;
-				mnuRip.MenuItems.Add(mnuEditFavorite);
+				var mnuRipToAudioCD = new MenuItem();
+				MenuExtender32x32.SetExtEnable(mnuRipToAudioCD, true);
+				MenuExtender32x32.SetImageIndex(mnuRipToAudioCD, 7);
+				mnuRipToAudioCD.Text = AuthorizationHelper.GetLabel(407); // "Rip to Audio CD";
+				mnuRipToAudioCD.Name = AuthorizationHelper.GetLabel(407).ToLower();
+				mnuRipToAudioCD.Click += contextMnuItem_Click;
+				mnuRip.MenuItems.Add(mnuRipToAudioCD);
 
-				var mnuAddToIpod = new MenuItem();
-				MenuExtender32x32.SetExtEnable(mnuAddToIpod, true);
-				MenuExtender32x32.SetImageIndex(mnuAddToIpod, 2);
-				mnuAddToIpod.Text = AuthorizationHelper.GetLabel(167); //"Add to iPod/iPhone";
-				mnuAddToIpod.Name = AuthorizationHelper.GetLabel(167).ToLower();
-				mnuAddToIpod.Click += contextMnuItem_Click;
+				var mnuRipToIPod = new MenuItem();
+				MenuExtender32x32.SetExtEnable(mnuRipToIPod, true);
+				MenuExtender32x32.SetImageIndex(mnuRipToIPod, 2);
+				mnuRipToIPod.Text = AuthorizationHelper.GetLabel(167); //"Rip to iPod";
+				mnuRipToIPod.Name = AuthorizationHelper.GetLabel(167).ToLower();
+				mnuRipToIPod.Click += contextMnuItem_Click;
 				if(CanDisplayIPodMenu())
 				{
 					MenuItem mnuAddToIpodPlaylist = null;
@@ -472,14 +472,14 @@ namespace MusicManager
 						mnuAddToIpodPlaylist.Text = Classes.Helper.EscapeMenuItemSpecialChars(key);
 						mnuAddToIpodPlaylist.Click += contextMnuItem_Click;
 
-						mnuAddToIpod.MenuItems.Add(mnuAddToIpodPlaylist);
+						mnuRipToIPod.MenuItems.Add(mnuAddToIpodPlaylist);
 					}
 
 					mnuAddToIpodPlaylist = new MenuItem();
 					MenuExtender16x16.SetExtEnable(mnuAddToIpodPlaylist, true);
 					MenuExtender16x16.SetImageIndex(mnuAddToIpodPlaylist, -1);
 					mnuAddToIpodPlaylist.Text = "-";
-					mnuAddToIpod.MenuItems.Add(mnuAddToIpodPlaylist);
+					mnuRipToIPod.MenuItems.Add(mnuAddToIpodPlaylist);
 
 					mnuAddToIpodPlaylist = new MenuItem();
 					MenuExtender16x16.SetExtEnable(mnuAddToIpodPlaylist, true);
@@ -488,13 +488,13 @@ namespace MusicManager
 					mnuAddToIpodPlaylist.Name = mnuAddToIpodPlaylist.Text =
 												AuthorizationHelper.GetLabel(168); //"New iPod playlist...";
 					mnuAddToIpodPlaylist.Click += contextMnuItem_Click;
-					mnuAddToIpod.MenuItems.Add(mnuAddToIpodPlaylist);
+					mnuRipToIPod.MenuItems.Add(mnuAddToIpodPlaylist);
 				}
 				else
 				{
-					mnuAddToIpod.Enabled = false;
+					mnuRipToIPod.Enabled = false;
 				}
-				mnuRip.MenuItems.Add(mnuAddToIpod);
+				mnuRip.MenuItems.Add(mnuRipToIPod);
 				contextMenu.MenuItems.Add(mnuRip);
 
 				var mnuRemove = new MenuItem();
@@ -506,18 +506,18 @@ namespace MusicManager
 					mnuRemove.Text = AuthorizationHelper.GetLabel(161); // "Remove";
 					contextMenu.MenuItems.Add(mnuRemove);
 
-					var mnuRemoveAll = new MenuItem();
-					mnuRemoveAll.Click += contextMnuItem_Click;
-					MenuExtender32x32.SetExtEnable(mnuRemoveAll, true);
-					MenuExtender32x32.SetImageIndex(mnuRemoveAll, 10);
-					mnuRemoveAll.Text = AuthorizationHelper.GetLabel(172); // "Remove All";
-					contextMenu.MenuItems.Add(mnuRemoveAll);
+					var mnuProperties = new MenuItem();
+					mnuProperties.Click += contextMnuItem_Click;
+					MenuExtender32x32.SetExtEnable(mnuProperties, true);
+					MenuExtender32x32.SetImageIndex(mnuProperties, 10);
+					mnuProperties.Text = AuthorizationHelper.GetLabel(172); // "Properties";
+					contextMenu.MenuItems.Add(mnuProperties);
 				}
 				else
 				{
 					MenuExtender32x32.SetExtEnable(mnuRemove, true);
 					MenuExtender32x32.SetImageIndex(mnuRemove, 3);
-					mnuRemove.Text = AuthorizationHelper.GetLabel(188); // "Delete tracks";
+					mnuRemove.Text = AuthorizationHelper.GetLabel(188); // "Add to Favorites...";
 					contextMenu.MenuItems.Add(mnuRemove);
 				}
 

@@ -163,9 +163,9 @@ namespace MusicManager
             {
                 DisplaySetUpMusicManagerOnDiskMessage();
 
-                DriveInfo driveC = new DriveInfo(Application.ExecutablePath.Substring(0, 1).ToUpper());
+                DriveInfo programDrive = new DriveInfo(Application.ExecutablePath.Substring(0, 1).ToUpper());
 
-                SelectDiskPromptForm form = new SelectDiskPromptForm(this, DriveType.Removable, Resources.iPodRed, driveC);
+                SelectDiskPromptForm form = new SelectDiskPromptForm(this, DriveType.Removable, Resources.iPodRed, programDrive);
 
                 if (!form.pRequestedDisksFound)
                 {
@@ -254,23 +254,23 @@ namespace MusicManager
                     return;
                 }
 
-                bool isResource = false;
+                bool applySkin = false;
                 ToolStripMenuItem child = (ToolStripMenuItem)sender;
                 if (child.Text == AuthorizationHelper.GetLabel(324))
                 {
-                    isResource = true;
+                    applySkin = true;
                 }
 
                 child = (ToolStripMenuItem)child.OwnerItem;
 
                 this.tsSkins.HideDropDown();
 
-                if (child.Checked && !isResource)
+                if (child.Checked && !applySkin)
                 {
                     return;
                 }
 
-                if (isResource)
+                if (applySkin)
                 {
                     Settings.SetValue(AuthorizationHelper.GetLabel(382), child.Text);
 
@@ -536,21 +536,21 @@ namespace MusicManager
         {
             try
             {
-                bool isResource = false;
+                bool applySkin = false;
                 MenuItem child = (MenuItem)sender;
                 if (child.Text == AuthorizationHelper.GetLabel(324))
                 {
-                    isResource = true;
+                    applySkin = true;
                 }
 
                 child = (MenuItem)child.Parent;
 
-                if (child.Checked && !isResource)
+                if (child.Checked && !applySkin)
                 {
                     return;
                 }
 
-                if (isResource)
+                if (applySkin)
                 {
                     Settings.SetValue(AuthorizationHelper.GetLabel(382), child.Text);
 
@@ -872,9 +872,9 @@ namespace MusicManager
 
                 lvRadioPlaylist.Initialize();
 
-                foreach (FavoriteRadioStation set in RadioPlaylistStore.Instance)
+                foreach (FavoriteRadioStation station in RadioPlaylistStore.Instance)
                 {
-                    ListViewItem lvi = CreateRadioPlaylistLvi(set);
+                    ListViewItem lvi = CreateRadioPlaylistLvi(station);
 
                     lvRadioPlaylist.Items.Add(lvi);
                 }

@@ -525,8 +525,8 @@ namespace MusicManager
                     return false;
 
                 // When the iPod gets mounted with Microsoft driver firmware v1.3.21, the iPod is mounted as read-only.
-                IPodNotWritableForm restartForm = new IPodNotWritableForm(this);
-                if (restartForm.ShowDialog() == DialogResult.OK)
+                IPodNotWritableForm notWritableForm = new IPodNotWritableForm(this);
+                if (notWritableForm.ShowDialog() == DialogResult.OK)
                 {
                     IPodHelper.iPod.IsWritable = true;
                     return true;
@@ -721,20 +721,20 @@ namespace MusicManager
             try
             {
                 if (lvPlaylist.Items.Count == 0) return;
-                string pSelected = String.Empty, labelStatus = String.Empty;
+                string selectedPlaylist = String.Empty, labelStatus = String.Empty;
                 if (lvPlaylist.SelectedItems.Count == 0)
                 {
                     // Select first list item
                     lvPlaylist.Items[0].Selected = true;
-                    pSelected = lvPlaylist.Items[0].Name;
+                    selectedPlaylist = lvPlaylist.Items[0].Name;
                 }
                 else
-                    pSelected = lvPlaylist.SelectedItems[0].Name;
+                    selectedPlaylist = lvPlaylist.SelectedItems[0].Name;
                 
                 if (!iPodMonitor.pCompatible)
                    return;
                 
-                if (!IPodHelper.Playlists.ContainsKey(pSelected))
+                if (!IPodHelper.Playlists.ContainsKey(selectedPlaylist))
                     return;
                 
                 lblAvailableSize.Text = "Free: " + Helper.GetFileSizeString(IPodHelper.iPod.FileSystem.AvailableFreeSpace);
@@ -742,7 +742,7 @@ namespace MusicManager
 
                 if (playlistSelected)
                 {
-                    Playlist pl = ExtIPod.GetPlaylistByName(IPodHelper.iPod, pSelected);
+                    Playlist pl = ExtIPod.GetPlaylistByName(IPodHelper.iPod, selectedPlaylist);
                     if (pl == null) return;
                     labelStatus = AuthorizationHelper.GetLabel(371) + pl.TrackCount;
                     labelStatus += "  " + AuthorizationHelper.GetLabel(391) + ": " + pl.LengthSummary;
@@ -751,7 +751,7 @@ namespace MusicManager
                 }
                 else
                 {
-                    ExListView lv = IPodHelper.Playlists[pSelected].LV;
+                    ExListView lv = IPodHelper.Playlists[selectedPlaylist].LV;
                     uint duration = 0;
                     long size = 0;
                     int count = 0;

@@ -40,8 +40,8 @@ namespace MusicManager
 				else if (mnu.Text.ToLower() == AuthorizationHelper.GetLabel(190).ToLower())		//"Rip This station again"
 				{
 					var selItem = listViewRip.SelectedItems[0];
-					int mints = Convert.ToInt32(selItem.SubItems[AuthorizationHelper.GetLabel(191)].Text);
-					bool sr = Convert.ToBoolean(selItem.SubItems[AuthorizationHelper.GetLabel(195)].Text);
+					int minTrackSize = Convert.ToInt32(selItem.SubItems[AuthorizationHelper.GetLabel(191)].Text);
+					bool smartReplace = Convert.ToBoolean(selItem.SubItems[AuthorizationHelper.GetLabel(195)].Text);
 					bool burn = Convert.ToBoolean(selItem.SubItems[AuthorizationHelper.GetLabel(266)].Text);
 					if (burn)	//Lets make sure we can burn if the user selected to do so
 					{
@@ -56,7 +56,7 @@ namespace MusicManager
 						}
 					}
 					UpdateRipperUI(false, selItem);
-					AddToDownloadList(selItem.Name, true, selItem.SubItems[AuthorizationHelper.GetLabel(197)].Text, burn, mints, sr);
+					AddToDownloadList(selItem.Name, true, selItem.SubItems[AuthorizationHelper.GetLabel(197)].Text, burn, minTrackSize, smartReplace);
 				}
 				else if (mnu.Text.ToLower() == AuthorizationHelper.GetLabel(198).ToLower())
 				{

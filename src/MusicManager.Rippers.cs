@@ -166,7 +166,7 @@ namespace MusicManager
 		
 		private void LockIPodPlaylist(string playlist, bool Lock)
 		{
-			global::MusicManager.BackgroundWorkers.IPodHelper.TrackListView Pitv;
+			global::MusicManager.BackgroundWorkers.IPodHelper.TrackListView trackListView;
 
 			try
 			{
@@ -185,9 +185,9 @@ namespace MusicManager
 
 				if (global::MusicManager.BackgroundWorkers.IPodHelper.Playlists.ContainsKey(playlist))
 				{
-					Pitv = global::MusicManager.BackgroundWorkers.IPodHelper.Playlists[playlist];
-					Pitv.ReadOnly = Lock;
-					global::MusicManager.BackgroundWorkers.IPodHelper.Playlists[playlist] = Pitv;
+					trackListView = global::MusicManager.BackgroundWorkers.IPodHelper.Playlists[playlist];
+					trackListView.ReadOnly = Lock;
+					global::MusicManager.BackgroundWorkers.IPodHelper.Playlists[playlist] = trackListView;
 				}
 			}
 			catch (Exception ex)
@@ -198,9 +198,9 @@ namespace MusicManager
 					Thread.CurrentThread.Join(300);
 					if (global::MusicManager.BackgroundWorkers.IPodHelper.Playlists.ContainsKey(playlist))
 					{
-						Pitv = global::MusicManager.BackgroundWorkers.IPodHelper.Playlists[playlist];
-						Pitv.ReadOnly = Lock;
-						global::MusicManager.BackgroundWorkers.IPodHelper.Playlists[playlist] = Pitv;
+						trackListView = global::MusicManager.BackgroundWorkers.IPodHelper.Playlists[playlist];
+						trackListView.ReadOnly = Lock;
+						global::MusicManager.BackgroundWorkers.IPodHelper.Playlists[playlist] = trackListView;
 					}
 				}
 				catch { }
@@ -246,7 +246,7 @@ namespace MusicManager
 			{
 				bool atLeastOneFinished = false;
 				bool atLeastOneRipping = false;
-				bool atLeastOneSelectedRipping = false;
+				bool atLeastOneActive = false;
 
 				foreach (ListViewItem current in this.listViewRip.Items)
 				{
@@ -272,11 +272,11 @@ namespace MusicManager
 							current.SubItems[AuthorizationHelper.GetLabel(270)].Text == global::MusicManager.BackgroundWorkers.Ripper.Status.Connected.ToString() ||
 							current.SubItems[AuthorizationHelper.GetLabel(270)].Text == global::MusicManager.BackgroundWorkers.Ripper.Status.Finishing.ToString())
 						{
-							atLeastOneSelectedRipping = true;
+							atLeastOneActive = true;
 						}
 					}
 				}
-				this.btnCancelAll.Enabled = atLeastOneSelectedRipping;
+				this.btnCancelAll.Enabled = atLeastOneActive;
 				this.btnFinishAll.Enabled = atLeastOneRipping;
 				if (!skipRestart)
 				{

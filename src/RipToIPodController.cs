@@ -115,15 +115,15 @@ namespace MusicManager
             AddSemaphore.WaitOne();
             try
             {
-                foreach (string removeCache in BufferToAdd.Keys)
+                foreach (string radioStation in BufferToAdd.Keys)
                 {
-                    if (!MonitoredRippers.ContainsKey(removeCache))
+                    if (!MonitoredRippers.ContainsKey(radioStation))
                     {
-                        MonitoredRippers.Add(removeCache, BufferToAdd[removeCache]);
+                        MonitoredRippers.Add(radioStation, BufferToAdd[radioStation]);
                     }
                     else
                     {
-                        MonitoredRippers[removeCache] = BufferToAdd[removeCache];
+                        MonitoredRippers[radioStation] = BufferToAdd[radioStation];
                     }
                 }
                 BufferToAdd.Clear();

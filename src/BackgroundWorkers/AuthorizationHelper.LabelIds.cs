@@ -15,7 +15,7 @@ namespace MusicManager.BackgroundWorkers
     internal const int MusicManagerFindDuplicatesMenu = 57;
     internal const int MusicManagerContextCustomize = 155;
     internal const int MusicManagerSearchPlaylistButtonLabel = 288;
-    internal const int MusicManagerPositionRealValueColumn = 403;
+    internal const int MusicManagerMasterPlaylistColumn = 403;
     internal const int MusicManagerSizeColumnRealValue = 185;
     internal const int MusicManagerAlbumColumn = 387;
     internal const int MusicManagerArtistColumn = 388;

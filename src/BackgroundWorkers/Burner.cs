@@ -13,12 +13,12 @@ namespace MusicManager.BackgroundWorkers
     class Burner : BackgroundWorker
     {
         private const long SevenHundredMBConst = 734003200; //bytes
-        private const long HundredTwentyMinutesConst = 4797; //seconds
+        private const long EightyMinutesConst = 4797; //seconds
 
         #region Properties
 
         long AvailableSpace = SevenHundredMBConst;
-        long AvailableTime = HundredTwentyMinutesConst;
+        long AvailableTime = EightyMinutesConst;
 
         WMPBurnFormat BurnFormat = WMPBurnFormat.wmpbfDataCD;
 
@@ -176,7 +176,7 @@ namespace MusicManager.BackgroundWorkers
 
                 try
                 { AvailableTime = Convert.ToUInt32(CDBurner.getItemInfo(AuthorizationHelper.GetLabel(380))); }
-                catch (Exception ex) { Logger.LogException("b55673a7-c526-4407-8271-d923ec86e1aa", ex); AvailableTime = HundredTwentyMinutesConst; }
+                catch (Exception ex) { Logger.LogException("b55673a7-c526-4407-8271-d923ec86e1aa", ex); AvailableTime = EightyMinutesConst; }
                 try
                 { AvailableSpace = Convert.ToInt64(CDBurner.getItemInfo(AuthorizationHelper.GetLabel(97))); }
                 catch (Exception ex) { Logger.LogException("f86c5aa9-fe87-489e-94ce-15519b83d94e", ex); AvailableSpace = SevenHundredMBConst; }

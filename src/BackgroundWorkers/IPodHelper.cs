@@ -164,10 +164,10 @@ namespace MusicManager.BackgroundWorkers
                 else if (this.Action == iPodAction.RemoveTracks)
                 {
                     string s = e.Argument.ToString();
-                    string play = s.Substring(0, s.IndexOf("@#%#@"));
+                    string playlist = s.Substring(0, s.IndexOf("@#%#@"));
                     s = s.Substring(s.IndexOf("@#%#@") + "@#%#@".Length);
                     List<int> trackIds = ExtractIds(s);
-                    RemoveTracks(play, trackIds);
+                    RemoveTracks(playlist, trackIds);
                 }
                 else if (this.Action == iPodAction.DeleteTracks)
                 {
@@ -405,7 +405,7 @@ namespace MusicManager.BackgroundWorkers
         {
             try
             {
-                int tfi = 1;
+                int fileNumber = 1;
                 foreach (int lvIndex in this.CopyToIPodFiles.Keys)
                 {
                     if (Helper.BackgroundWorkerExited(this)) break;
@@ -413,9 +413,9 @@ namespace MusicManager.BackgroundWorkers
                     this.CopiedFileIndex = lvIndex;
                     if (iPod.ContainsTrack(this.CopyToIPodFiles[lvIndex], true))
                     {
-                        this.ReportProgress(50, tfi);
+                        this.ReportProgress(50, fileNumber);
                         Thread.CurrentThread.Join(1000);
-                        tfi++;
+                        fileNumber++;
                         continue;
                     }
 
@@ -426,15 +426,15 @@ namespace MusicManager.BackgroundWorkers
                         if (DestinationPlaylist.IsMaster) iPod.Tracks.Add(nt);
                         else DestinationPlaylist.AddTrack(iPod.Tracks.Add(nt));
 
-                        this.ReportProgress(100, tfi);
+                        this.ReportProgress(100, fileNumber);
                         Thread.CurrentThread.Join(500);
                     }
                     catch (SharePodLib.Exceptions.TrackAlreadyExistsException)
                     {
-                        this.ReportProgress(50, tfi);
+                        this.ReportProgress(50, fileNumber);
                         Thread.CurrentThread.Join(1000);
                     }
-                    tfi++;
+                    fileNumber++;
                 }
             }
             catch (Exception ex)
@@ -1049,7 +1049,7 @@ namespace MusicManager.BackgroundWorkers
             {
                 Track tr = null;
                 NewTrack nt = null;
-                int itemIndexToReplace = -1;
+                int trackIdToReplace = -1;
                 if (smartReplace)
                 {
                     List<Track> tracks = iPod.FindTracksByTitle(fi);
@@ -1070,7 +1070,7 @@ namespace MusicManager.BackgroundWorkers
                         else // delete this version and add the new version from the disc
                         {
                             iPod.Tracks.Remove(tr);
-                            itemIndexToReplace = tr.Id;
+                            trackIdToReplace = tr.Id;
                         }
                     }
                 }
@@ -1106,9 +1106,9 @@ namespace MusicManager.BackgroundWorkers
                 catch (SharePodLib.Exceptions.TrackAlreadyExistsException) { return LoadRippedTrackStatus.TrackExists; }
                 catch (SharePodLib.Exceptions.OutOfDiskSpaceException) { return LoadRippedTrackStatus.iPodFull; }
 
-                InsertNewLVI(tr, playlist, itemIndexToReplace);
+                InsertNewLVI(tr, playlist, trackIdToReplace);
                 if (!pl.IsMaster) // add it to master as well - it seems that no all track get there - shareiPod API issue?!
-                    InsertNewLVI(tr, iPod.GetMasterPlaylist().Name, itemIndexToReplace);
+                    InsertNewLVI(tr, iPod.GetMasterPlaylist().Name, trackIdToReplace);
             }
             catch (Exception ex)
             {
@@ -1124,7 +1124,7 @@ namespace MusicManager.BackgroundWorkers
             {
                 Track tr = null;
                 NewTrack nt = null;
-                int itemIndexToReplace = -1;
+                int trackIdToReplace = -1;
                 if (smartReplace)
                 {
                     List<Track> tracks = iPod.FindTracksByTitle(fi);
@@ -1145,7 +1145,7 @@ namespace MusicManager.BackgroundWorkers
                         else // delete this version and add the new version from the disc
                         {
                             iPod.Tracks.Remove(tr);
-                            itemIndexToReplace = tr.Id;
+                            trackIdToReplace = tr.Id;
                         }
                     }
                 }
@@ -1168,9 +1168,9 @@ namespace MusicManager.BackgroundWorkers
                 }
                 catch (SharePodLib.Exceptions.OutOfDiskSpaceException) { return LoadRippedTrackStatus.iPodFull; }
                 catch (SharePodLib.Exceptions.TrackAlreadyExistsException) { return LoadRippedTrackStatus.TrackExists; }
-                InsertNewLVI(tr, playlist.Name, itemIndexToReplace);
+                InsertNewLVI(tr, playlist.Name, trackIdToReplace);
                 if (!playlist.IsMaster) // add it to master as well - it seems that no all track get there - shareiPod API issue?!
-                    InsertNewLVI(tr, iPod.GetMasterPlaylist().Name, itemIndexToReplace);
+                    InsertNewLVI(tr, iPod.GetMasterPlaylist().Name, trackIdToReplace);
             }
             catch (Exception ex)
             {

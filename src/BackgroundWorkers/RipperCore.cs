@@ -324,7 +324,7 @@ namespace MusicManager.BackgroundWorkers
                 if (String.IsNullOrEmpty(songName)) songName = StationName;
                 var newFileName = CreateNewFileName(songName);
 
-                if (CustomRule(newFileName))
+                if (IsCurrentTrackFile(newFileName))
                 {
                   lastSentMetadata = sb.ToString();
                   sb = new StringBuilder();
@@ -458,7 +458,7 @@ namespace MusicManager.BackgroundWorkers
       }
     }
 
-    private bool CustomRule(string newName)
+    private bool IsCurrentTrackFile(string newName)
     {
       try
       {

@@ -113,32 +113,32 @@ namespace MusicManager.Classes
 
         #region Events Declarations
 
-        private DocumentCompletedEventHandler eh;
+        private DocumentCompletedEventHandler DocumentCompletedHandler;
         internal event DocumentCompletedEventHandler DocumentCompleted
         {
-            add { eh += value; }
-            remove { eh -= value; }
+            add { DocumentCompletedHandler += value; }
+            remove { DocumentCompletedHandler -= value; }
         }
 
-        private NavigateErrorEventHandler ei;
+        private NavigateErrorEventHandler NavigateErrorHandler;
         internal event NavigateErrorEventHandler NavigateError
         {
-            add { ei += value; }
-            remove { ei -= value; }
+            add { NavigateErrorHandler += value; }
+            remove { NavigateErrorHandler -= value; }
         }
 
-        private ShowMoreCompletedEventHandler ej;
+        private ShowMoreCompletedEventHandler ShowMoreCompletedHandler;
         internal event ShowMoreCompletedEventHandler ShowMoreCompleted
         {
-            add { ej += value; }
-            remove { ej -= value; }
+            add { ShowMoreCompletedHandler += value; }
+            remove { ShowMoreCompletedHandler -= value; }
         }
 
-        private SortOrderChangedEventHandler ek;
+        private SortOrderChangedEventHandler SortOrderChangedHandler;
         internal event SortOrderChangedEventHandler SortOrderChanged
         {
-            add { ek += value; }
-            remove { ek -= value; }
+            add { SortOrderChangedHandler += value; }
+            remove { SortOrderChangedHandler -= value; }
         }
 
         #endregion
@@ -159,7 +159,7 @@ namespace MusicManager.Classes
 
                 StationList = ExtractStations() ?? new Dictionary<string, RadioStation>();
 
-                if (eh != null) eh(WebBrowser, StationList, pSearchResult, CanShowMore());
+                if (DocumentCompletedHandler != null) DocumentCompletedHandler(WebBrowser, StationList, pSearchResult, CanShowMore());
             }
             catch (Exception ex)
             {
@@ -171,7 +171,7 @@ namespace MusicManager.Classes
         {
             try
             {
-                if (ei != null) ei(sender, e);
+                if (NavigateErrorHandler != null) NavigateErrorHandler(sender, e);
 
                 // We are not able to connect to Shoutcast
                 if (e.StatusCode >= 500)
@@ -594,7 +594,7 @@ namespace MusicManager.Classes
                     if (!StationList.ContainsKey(key)) newTracks[key] = newList[key];
                 }
                 StationList = newList;
-                if (ej != null) ej(this, newTracks, CanShowMore());
+                if (ShowMoreCompletedHandler != null) ShowMoreCompletedHandler(this, newTracks, CanShowMore());
             }
             catch (Exception ex)
             {
@@ -613,7 +613,7 @@ namespace MusicManager.Classes
 
                 SortInProgress = false;
                 StationList = newList;
-                if (ek != null) ek(this, StationList, SortType);
+                if (SortOrderChangedHandler != null) SortOrderChangedHandler(this, StationList, SortType);
             }
             catch (Exception ex)
             {

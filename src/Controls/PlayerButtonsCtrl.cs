@@ -19,7 +19,7 @@ namespace MusicManager.Controls
     {
         #region Types
 
-        internal delegate void ActionChangedChangedEventHandler(object sender, PlayerCtrl.Action action);
+        internal delegate void ActionChangedEventHandler(object sender, PlayerCtrl.Action action);
         internal delegate void ShuffleStateChangedEventHandler(object sender, bool turnOn);
         internal delegate void OnUpdateTooltipsEventHandler(object sender, PlayerCtrl.Action action, bool shuffleOn);
         internal delegate void VolumeChangedEventHandler(object sender, int newValue);
@@ -32,7 +32,7 @@ namespace MusicManager.Controls
         #region Events
 
         /// <summary>The player played, paused (or stopped), or went to the next or previous track.</summary>
-        internal event ActionChangedChangedEventHandler ActionChanged;
+        internal event ActionChangedEventHandler ActionChanged;
         internal event ShuffleStateChangedEventHandler ShuffleStateChanged;
         /// <summary>The tooltips are to be updated: action is the state the player is in (Play or Pause).</summary>
         internal event OnUpdateTooltipsEventHandler OnUpdateTooltips;

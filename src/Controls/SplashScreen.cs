@@ -81,11 +81,11 @@ namespace MusicManager.Controls
         internal void IncrementProgress()
         {
             if(this.Effect == ProgressEffect.ExpandCollapse)
-                this.IncrementProgress1();
-            else this.IncrementProgress2();
+                this.IncrementProgressExpandCollapse();
+            else this.IncrementProgressExpandReverseCollapse();
         }
 
-        internal void IncrementProgress1()
+        internal void IncrementProgressExpandCollapse()
         {
             if (this.DisplayedNumOfSideDots >= MaxNumOfSideDots)
             {
@@ -101,7 +101,7 @@ namespace MusicManager.Controls
             this.Invalidate();
         }
 
-        internal void IncrementProgress2()
+        internal void IncrementProgressExpandReverseCollapse()
         {
             if (this.DisplayedNumOfSideDots >= MaxNumOfSideDots)
             {

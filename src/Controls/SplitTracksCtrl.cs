@@ -1158,8 +1158,8 @@ namespace MusicManager.Controls
                 MM.pImageList.Images.Add(global::MusicManager.Properties.Resources.Customize);
                 MM.pImageList.Images.Add(global::MusicManager.Properties.Resources.Delete);
 
-                ContextMenu info = new ContextMenu();
-                info.Popup += new EventHandler(MM.mnuContextMenu_Popup);
+                ContextMenu contextMenu = new ContextMenu();
+                contextMenu.Popup += new EventHandler(MM.mnuContextMenu_Popup);
 
                 MenuItem mi = new MenuItem();
                 if (this.lvTracks.SelectedItems.Count == 1)
@@ -1168,20 +1168,20 @@ namespace MusicManager.Controls
                     MM.pMenuExtender32x32.SetImageIndex(mi, 0);           // Play Track
                     mi.Text = AuthorizationHelper.GetLabel(156);
                     mi.Click += new EventHandler(mnuItem_Click);
-                    info.MenuItems.Add(mi);
+                    contextMenu.MenuItems.Add(mi);
                 }
                 mi = new MenuItem();
                 MM.pMenuExtender32x32.SetExtEnable(mi, true);
                 MM.pMenuExtender32x32.SetImageIndex(mi, 1);               // Remove Selected Tracks From List
                 mi.Text = AuthorizationHelper.GetLabel(161);
                 mi.Click += new EventHandler(mnuItem_Click);
-                info.MenuItems.Add(mi);
+                contextMenu.MenuItems.Add(mi);
                 mi = new MenuItem();
                 MM.pMenuExtender32x32.SetExtEnable(mi, true);
                 MM.pMenuExtender32x32.SetImageIndex(mi, 4);               // Delete Selected Tracks
                 mi.Text = AuthorizationHelper.GetLabel(163);
                 mi.Click += new EventHandler(mnuItem_Click);
-                info.MenuItems.Add(mi);
+                contextMenu.MenuItems.Add(mi);
                 if (this.lvTracks.SelectedItems.Count == 1)
                 {
                     mi = new MenuItem();
@@ -1189,7 +1189,7 @@ namespace MusicManager.Controls
                     MM.pMenuExtender32x32.SetImageIndex(mi, 2);             // Locate on Disk
                     mi.Text = AuthorizationHelper.GetLabel(414);
                     mi.Click += new EventHandler(mnuItem_Click);
-                    info.MenuItems.Add(mi);
+                    contextMenu.MenuItems.Add(mi);
                 }
                 if (MM.pEnableCustomizationForLists)
                 {
@@ -1198,10 +1198,10 @@ namespace MusicManager.Controls
                     MM.pMenuExtender32x32.SetImageIndex(mi, 3);             // Show Customization Form
                     mi.Text = AuthorizationHelper.GetLabel(155);
                     mi.Click += new EventHandler(mnuItem_Click);
-                    info.MenuItems.Add(mi);
+                    contextMenu.MenuItems.Add(mi);
                 }
 
-                info.Show(sender as Control, e.Location);
+                contextMenu.Show(sender as Control, e.Location);
             }
             catch (Exception exc)
             {

@@ -366,7 +366,7 @@ namespace MusicManager.Forms
                 this.InitializeComponent();
                 this.MM = (MusicManager)parentForm;
                 this.txtName.MaxLength = 35;
-                this.MouseWheel += new MouseEventHandler(this.MyForm_MouseWheel);
+                this.MouseWheel += new MouseEventHandler(this.AddToFavoriteForm_MouseWheel);
                 this.Icon = icon;
 
                 this.SetTooltips();
@@ -569,7 +569,7 @@ namespace MusicManager.Forms
         }
 #endregion
 
-        private void MyForm_MouseWheel(object sender, MouseEventArgs e)
+        private void AddToFavoriteForm_MouseWheel(object sender, MouseEventArgs e)
         {
             try
             {

@@ -251,7 +251,7 @@ namespace MusicManager.Forms
                 if ((e.Button != MouseButtons.Right) || (lvADsDB.SelectedItems.Count == 0))
                     return;
                 
-                ListView.SelectedListViewItemCollection oReport = lvADsDB.SelectedItems;
+                ListView.SelectedListViewItemCollection oSelectedItems = lvADsDB.SelectedItems;
 
                 MM.pImageList.Images.Clear();
                 MM.pImageList.Images.Add(Properties.Resources.Play);
@@ -269,7 +269,7 @@ namespace MusicManager.Forms
                 MenuItem oMenuItem = new MenuItem();
 
                 // Content
-                if (oReport.Count == 1)
+                if (oSelectedItems.Count == 1)
                 {
                     if (File.Exists(lvADsDB.SelectedItems[0].SubItems[AuthorizationHelper.GetLabel(184)].Text))
                         EnablePlay = true;
@@ -287,7 +287,7 @@ namespace MusicManager.Forms
 
                 // Enable/Disable
                 bool HasCustomTracks = false;
-                foreach (ListViewItem oListViewItem in oReport)
+                foreach (ListViewItem oListViewItem in oSelectedItems)
                 {
                     if((Color)oListViewItem.Tag == Color.Blue)
                     {
@@ -296,7 +296,7 @@ namespace MusicManager.Forms
                     }
                 }
 
-                if ((oReport.Count > 1) && (!HasCustomTracks))
+                if ((oSelectedItems.Count > 1) && (!HasCustomTracks))
                 {
                     MM.pMenuExtender32x32.SetExtEnable(oMenuItem, true);
                     MM.pMenuExtender32x32.SetImageIndex(oMenuItem, 2);
@@ -311,9 +311,9 @@ namespace MusicManager.Forms
                     oMenuItem.Click += new EventHandler(mnuItem_Click);
                     oContextMenu.MenuItems.Add(oMenuItem);
                 }
-                else if (oReport.Count == 1)
+                else if (oSelectedItems.Count == 1)
                 {
-                    if ((Color)oReport[0].Tag == Color.Green)
+                    if ((Color)oSelectedItems[0].Tag == Color.Green)
                     {
                         MM.pMenuExtender32x32.SetExtEnable(oMenuItem, true);
                         MM.pMenuExtender32x32.SetImageIndex(oMenuItem, 1);
@@ -322,7 +322,7 @@ namespace MusicManager.Forms
                         oContextMenu.MenuItems.Add(oMenuItem);
 
                     }
-                    else if ((Color)oReport[0].Tag == Color.Blue)
+                    else if ((Color)oSelectedItems[0].Tag == Color.Blue)
                     { 
                         // no Enable/Disable if it is custom track...
                     }
@@ -345,7 +345,7 @@ namespace MusicManager.Forms
                 oContextMenu.MenuItems.Add(oMenuItem);
 
                 // Locate on disk
-                if (oReport.Count == 1)
+                if (oSelectedItems.Count == 1)
                 {
                     oMenuItem = new MenuItem();
                     MM.pMenuExtender32x32.SetExtEnable(oMenuItem, true);
@@ -380,25 +380,25 @@ namespace MusicManager.Forms
         {
             try
             {
-                String temp = ((MenuItem)sender).Text.ToLower();
+                String menuText = ((MenuItem)sender).Text.ToLower();
 
                 bool isDBChanged = false;
 
                 // Locate on disk
-                if (temp == AuthorizationHelper.GetLabel(414).ToLower())
+                if (menuText == AuthorizationHelper.GetLabel(414).ToLower())
                 {
                     Helper.LocateOnDisk(lvADsDB.SelectedItems[0].SubItems[AuthorizationHelper.GetLabel(184)].Text);
                 }
 
                 // Play
-                else if (temp == AuthorizationHelper.GetLabel(156).ToLower())
+                else if (menuText == AuthorizationHelper.GetLabel(156).ToLower())
                 {
                     // Play
                     PlayFile(lvADsDB.SelectedItems[0].SubItems[AuthorizationHelper.GetLabel(184)].Text);
                 }
 
                 // Allow to Play Ads - Unblacklist
-                else if (temp == AuthorizationHelper.GetLabel(480).ToLower())
+                else if (menuText == AuthorizationHelper.GetLabel(480).ToLower())
                 {
                     isDBChanged = true;
 
@@ -414,7 +414,7 @@ namespace MusicManager.Forms
                 }
 
                 // Dont Allow to Play Ads - Blacklist
-                else if (temp == AuthorizationHelper.GetLabel(479).ToLower())
+                else if (menuText == AuthorizationHelper.GetLabel(479).ToLower())
                 {
                     isDBChanged = true;
 
@@ -430,7 +430,7 @@ namespace MusicManager.Forms
                 }
                 
                 // Delete
-                else if (temp == AuthorizationHelper.GetLabel(163).ToLower())
+                else if (menuText == AuthorizationHelper.GetLabel(163).ToLower())
                 {
                     // Confirm deletion
                     string message = String.Empty;
@@ -461,7 +461,7 @@ namespace MusicManager.Forms
                 }
 
                 // Customize
-                else if (temp == AuthorizationHelper.GetLabel(155).ToLower())
+                else if (menuText == AuthorizationHelper.GetLabel(155).ToLower())
                 {
                     lvADsDB.ShowCustomizationForm();
                 }

@@ -60,17 +60,17 @@ namespace MusicManager.Forms {
 		internal SelectDiskPromptForm(Form parentForm, List<IWMPCdrom> availableCDRoms)
 			: this(parentForm, DriveType.CDRom, null, null, availableCDRoms) {
 		}
-		internal SelectDiskPromptForm(Form parentForm, DriveType diskType, System.Drawing.Icon icon, DriveInfo diskTypeToExclude)
-			: this(parentForm, diskType, icon, diskTypeToExclude, null) {
+		internal SelectDiskPromptForm(Form parentForm, DriveType diskType, System.Drawing.Icon icon, DriveInfo diskToExclude)
+			: this(parentForm, diskType, icon, diskToExclude, null) {
 		}
-		internal SelectDiskPromptForm(Form parentForm, DriveType diskType, System.Drawing.Icon icon, DriveInfo diskTypeToExclude, List<IWMPCdrom> cdRoms)
+		internal SelectDiskPromptForm(Form parentForm, DriveType diskType, System.Drawing.Icon icon, DriveInfo diskToExclude, List<IWMPCdrom> cdRoms)
 			: base(parentForm) {
 
 			try {
 				InitializeComponent();
 
 				DiskType = diskType;
-				DiskToExclude = diskTypeToExclude;
+				DiskToExclude = diskToExclude;
 
 				if (icon != null) {
 					this.ShowIcon = true;

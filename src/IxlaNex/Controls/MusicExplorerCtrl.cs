@@ -742,7 +742,7 @@ namespace IxlaNex.Controls
                 }
 
                 string artistString = lvi.SubItems[AuthorizationHelper.GetLabel(388)].Text;    // AuthorizationHelper.GetLabel("ID3Tag_Artist")
-                string itemNameString = lvi.SubItems[AuthorizationHelper.GetLabel(387)].Text;    // AuthorizationHelper.GetLabel("ID3Tag_Album")
+                string albumString = lvi.SubItems[AuthorizationHelper.GetLabel(387)].Text;    // AuthorizationHelper.GetLabel("ID3Tag_Album")
                 string genreString = lvi.SubItems[AuthorizationHelper.GetLabel(389)].Text;    // AuthorizationHelper.GetLabel("ID3Tag_Genre")
                 string yearString = lvi.SubItems[AuthorizationHelper.GetLabel(390)].Text;    // AuthorizationHelper.GetLabel("ID3Tag_Year")
                 string durationString = Helper.GetTimeStringFromSeconds(tags.Value.Duration);
@@ -759,7 +759,7 @@ namespace IxlaNex.Controls
 
                 lvi.ToolTipText = lvi.Text + Environment.NewLine +    // ListView item tip
                     AuthorizationHelper.GetLabel(388) + ": " + artistString + Environment.NewLine +    // AuthorizationHelper.GetLabel("ID3Tag_Artist") + ": "
-                    AuthorizationHelper.GetLabel(387) + ": " + itemNameString + Environment.NewLine +    // AuthorizationHelper.GetLabel("ID3Tag_Album") + ": "
+                    AuthorizationHelper.GetLabel(387) + ": " + albumString + Environment.NewLine +    // AuthorizationHelper.GetLabel("ID3Tag_Album") + ": "
                     AuthorizationHelper.GetLabel(294) + ": " + bitrateString + Environment.NewLine +    // AuthorizationHelper.GetLabel("ID3Tag_Bitrate") + ": "
                     AuthorizationHelper.GetLabel(389) + ": " + genreString + Environment.NewLine +    // AuthorizationHelper.GetLabel("ID3Tag_Genre") + ": "
                     AuthorizationHelper.GetLabel(390) + ": " + yearString + Environment.NewLine +    // AuthorizationHelper.GetLabel("ID3Tag_Year") + ": "
@@ -1424,7 +1424,7 @@ namespace IxlaNex.Controls
             try
             {
                 string artistString = tags.Artist;
-                string itemNameString = tags.Album;
+                string albumString = tags.Album;
                 string genreString = tags.Genre;
                 string durationString = Helper.GetTimeStringFromSeconds(tags.Duration);
                 string bitrateString = tags.Bitrate.ToString();
@@ -1445,7 +1445,7 @@ namespace IxlaNex.Controls
                 lvi.SubItems[AuthorizationHelper.GetLabel(391)].Text = tags.Duration.ToString();    // AuthorizationHelper.GetLabel("ID3Tag_DurationInSeconds")
                 lvi.SubItems[AuthorizationHelper.GetLabel(433)].Text = durationString;    // AuthorizationHelper.GetLabel("Track_DurationString")
                 lvi.SubItems[AuthorizationHelper.GetLabel(388)].Text = artistString;    // AuthorizationHelper.GetLabel("ID3Tag_Artist")
-                lvi.SubItems[AuthorizationHelper.GetLabel(387)].Text = itemNameString;    // AuthorizationHelper.GetLabel("ID3Tag_Album")
+                lvi.SubItems[AuthorizationHelper.GetLabel(387)].Text = albumString;    // AuthorizationHelper.GetLabel("ID3Tag_Album")
                 lvi.SubItems[AuthorizationHelper.GetLabel(294)].Text = bitrateString;    // AuthorizationHelper.GetLabel("ID3Tag_Bitrate")
                 lvi.SubItems[AuthorizationHelper.GetLabel(389)].Text = genreString;    // AuthorizationHelper.GetLabel("ID3Tag_Genre")
                 lvi.SubItems[AuthorizationHelper.GetLabel(390)].Text = yearString;    // AuthorizationHelper.GetLabel("ID3Tag_Year")
@@ -1454,7 +1454,7 @@ namespace IxlaNex.Controls
                 lvi.ToolTipText =
                     fi.Name + Environment.NewLine +
                     AuthorizationHelper.GetLabel(388) + ": " + artistString + Environment.NewLine +
-                    AuthorizationHelper.GetLabel(387) + ": " + itemNameString + Environment.NewLine +
+                    AuthorizationHelper.GetLabel(387) + ": " + albumString + Environment.NewLine +
                     AuthorizationHelper.GetLabel(294) + ": " + bitrateString + Environment.NewLine +
                     AuthorizationHelper.GetLabel(389) + ": " + genreString + Environment.NewLine +
                     AuthorizationHelper.GetLabel(390) + ": " + yearString + Environment.NewLine +

@@ -176,11 +176,11 @@ namespace IxlaNex.Controls
                 if (this.FolderBrowser.ShowDialog(this.ParentForm) == DialogResult.OK)
                 {
                     //Refire event only if a different folder has been selected
-                    Boolean OldFolderSelected = (txtOutputFolder.Text != this.FolderBrowser.SelectedPath);
+                    Boolean NewFolderSelected = (txtOutputFolder.Text != this.FolderBrowser.SelectedPath);
 
                     txtOutputFolder.Text = this.FolderBrowser.SelectedPath;
 
-                    if (OldFolderSelected && this.RecordToFolderChanged != null)
+                    if (NewFolderSelected && this.RecordToFolderChanged != null)
                         this.RecordToFolderChanged(this, e);
                 }
             }

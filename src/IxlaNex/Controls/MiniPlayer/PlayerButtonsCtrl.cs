@@ -195,7 +195,7 @@ namespace IxlaNex.Controls.MiniPlayer
         {
             PlayerCtr = playerCtrl;
             MiniPlayerCtr = miniPlayerCtrl;
-            PlayerCtr.pPlayerButtonsCtr.ActionChanged += new MusicManager.Controls.PlayerButtonsCtrl.ActionChangedChangedEventHandler(pPlayerButtonsCtr_ActionChanged);
+            PlayerCtr.pPlayerButtonsCtr.ActionChanged += new MusicManager.Controls.PlayerButtonsCtrl.ActionChangedEventHandler(pPlayerButtonsCtr_ActionChanged);
             PlayerCtr.pPlayerButtonsCtr.ShuffleStateChanged += new MusicManager.Controls.PlayerButtonsCtrl.ShuffleStateChangedEventHandler(pPlayerButtonsCtr_ShuffleStateChanged);
             PlayerCtr.pPlayerButtonsCtr.OnUpdateTooltips += new MusicManager.Controls.PlayerButtonsCtrl.OnUpdateTooltipsEventHandler(pPlayerButtonsCtr_OnUpdateTooltips);
             PlayerCtr.pPlayerButtonsCtr.pBtnPrevious.EnabledChanged += new EventHandler(pBtnPrevious_EnabledChanged);

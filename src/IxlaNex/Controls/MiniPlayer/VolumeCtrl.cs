@@ -13,19 +13,19 @@ namespace IxlaNex.Controls.MiniPlayer
     {
         public delegate void OnVolumeChangedHandler(object sender, Int32 newValue);
 
-        private OnVolumeChangedHandler em;
+        private OnVolumeChangedHandler VolumeChangedHandler;
 
         public event OnVolumeChangedHandler VolumeChanged
         {
             [MethodImpl(MethodImplOptions.Synchronized)]
             add
             {
-                this.em = (OnVolumeChangedHandler)Delegate.Combine(this.em, value); 
+                this.VolumeChangedHandler = (OnVolumeChangedHandler)Delegate.Combine(this.VolumeChangedHandler, value); 
             }
             [MethodImpl(MethodImplOptions.Synchronized)]
             remove 
             { 
-                this.em = (OnVolumeChangedHandler)Delegate.Remove(this.em, value); 
+                this.VolumeChangedHandler = (OnVolumeChangedHandler)Delegate.Remove(this.VolumeChangedHandler, value); 
             }
         }
 
@@ -97,8 +97,8 @@ namespace IxlaNex.Controls.MiniPlayer
 
         private void tbVolume_ValueChanged(object sender, decimal value)
         {
-            if (this.em != null)
-                this.em(sender, this.tbVolume.Value);
+            if (this.VolumeChangedHandler != null)
+                this.VolumeChangedHandler(sender, this.tbVolume.Value);
         }
 
         void btnMute_MouseClick(object sender, MouseEventArgs e)
