@@ -286,10 +286,10 @@ namespace MusicManager
         //only these items are editable
         private bool CanEditIPodItem(string key)
         {
-            if (key == AuthorizationHelper.GetLabel(387) ||
-                key == AuthorizationHelper.GetLabel(388) ||
-                key == AuthorizationHelper.GetLabel(389) ||
-                key == AuthorizationHelper.GetLabel(390) ||
+            if (key == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerAlbumColumn) ||
+                key == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerArtistColumn) ||
+                key == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerGenreColumn) ||
+                key == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerYearColumn) ||
                 RenameIPodTrackKey(key) == true)
             { return true; }
 
@@ -298,7 +298,7 @@ namespace MusicManager
 
         private Control GetIPodEditControl(string key)
         {
-            if (key == AuthorizationHelper.GetLabel(390))
+            if (key == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerYearColumn))
             { return numIPodEdit; }
 
             return txtIPodEdit;
@@ -692,7 +692,7 @@ namespace MusicManager
             builder.Append('<' + "License.rtf");
             builder.Append('<' + "Icons by FastIcon.com.url");
             //the directory on the app data level
-            builder.Append('<' + "BIN");
+            builder.Append('<' + FolderConstants.BinFolder);
 
             return builder.ToString();
         }

@@ -56,7 +56,7 @@ namespace MusicManager
                 MenuItem mnuItem = new MenuItem();
                 MenuExtender32x32.SetExtEnable(mnuItem, true);
                 MenuExtender32x32.SetImageIndex(mnuItem, 0);
-                mnuItem.Text = AuthorizationHelper.GetLabel(156); //Play
+                mnuItem.Text = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextPlayLabel); //Play
                 mnuItem.Click += contextMnuItem_Click;
                 if (!isEmptyPlaylist)
                     contextMenu.MenuItems.Add(mnuItem);
@@ -83,14 +83,14 @@ namespace MusicManager
                     mnuItem = new MenuItem();
                     MenuExtender32x32.SetExtEnable(mnuItem, true);
                     MenuExtender32x32.SetImageIndex(mnuItem, 2);
-                    mnuItem.Text = AuthorizationHelper.GetLabel(158); //Copy to server
+                    mnuItem.Text = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextSendTransferQueueLabel); //Copy to server
                     mnuItem.Click += contextMnuItem_Click;
                     contextMenu.MenuItems.Add(mnuItem);
 
                     mnuItem = new MenuItem();
                     MenuExtender32x32.SetExtEnable(mnuItem, true);
                     MenuExtender32x32.SetImageIndex(mnuItem, 4);
-                    mnuItem.Text = AuthorizationHelper.GetLabel(157); //Burn audio CD
+                    mnuItem.Text = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextSendToBurnerLabel); //Burn audio CD
                     mnuItem.Click += contextMnuItem_Click;
                     contextMenu.MenuItems.Add(mnuItem);
                 }
@@ -98,14 +98,14 @@ namespace MusicManager
                 mnuItem = new MenuItem();
                 MenuExtender32x32.SetExtEnable(mnuItem, true);
                 MenuExtender32x32.SetImageIndex(mnuItem, 8);
-                mnuItem.Text = AuthorizationHelper.GetLabel(180); //Edit info
+                mnuItem.Text = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerEditMenu); //Edit info
                 mnuItem.Click += contextMnuItem_Click;
                 contextMenu.MenuItems.Add(mnuItem);
 
                 MenuItem subItem = new MenuItem();
                 MenuExtender32x32.SetExtEnable(subItem, true);
                 MenuExtender32x32.SetImageIndex(subItem, 9);
-                subItem.Text = AuthorizationHelper.GetLabel(172); //Launch editor
+                subItem.Text = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextEditTags); //Launch editor
                 subItem.Click += contextMnuItem_Click;
                 mnuItem.MenuItems.Add(subItem);
 
@@ -116,7 +116,7 @@ namespace MusicManager
                     subItem = new MenuItem();
                     MenuExtender32x32.SetExtEnable(subItem, true);
                     MenuExtender32x32.SetImageIndex(subItem, 5); //Remove
-                    subItem.Text = AuthorizationHelper.GetLabel(161);
+                    subItem.Text = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerRemoveFromPlaylistContextMenuItemLabel);
                     mnuItem.MenuItems.Add(subItem);
                     subItem.Click += contextMnuItem_Click;
 
@@ -125,7 +125,7 @@ namespace MusicManager
                         subItem = new MenuItem();
                         MenuExtender32x32.SetExtEnable(subItem, true);
                         MenuExtender32x32.SetImageIndex(subItem, 6); //Delete
-                        subItem.Text = AuthorizationHelper.GetLabel(163);
+                        subItem.Text = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextDeleteLabel);
                         subItem.Click += contextMnuItem_Click;
                         mnuItem.MenuItems.Add(subItem);
                     }
@@ -137,7 +137,7 @@ namespace MusicManager
                     mnuItem = new MenuItem();
                     MenuExtender32x32.SetExtEnable(mnuItem, true);
                     MenuExtender32x32.SetImageIndex(mnuItem, 7); //Customize
-                    mnuItem.Text = AuthorizationHelper.GetLabel(155);
+                    mnuItem.Text = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextCustomize);
                     contextMenu.MenuItems.Add(mnuItem);
                     mnuItem.Click += contextMnuItem_Click;
                 }
@@ -202,7 +202,7 @@ namespace MusicManager
                 foreach (ListViewItem item in lv.Items)
                 {
                     totalSeconds += Convert.ToUInt32(item.SubItems[AuthorizationHelper.GetLabel(391)].Text);
-                    totalFileSize += Convert.ToInt64(item.SubItems[AuthorizationHelper.GetLabel(185)].Text);
+                    totalFileSize += Convert.ToInt64(item.SubItems[AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerSizeColumnRealValue)].Text);
                     counter++;
                 }
 

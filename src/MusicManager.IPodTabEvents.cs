@@ -34,7 +34,7 @@ namespace MusicManager
                 if (this.iPodMonitor.pCompatible == false ||
                     this.lvPlaylist.SelectedItems.Count == 0 || IPodHelper.Playlists.ContainsKey(EditedIPodPlaylist.Name) == false)
                         return;
-				if (ControlSelectedForEdit != lvPlaylist && mi.Text.ToLower() == AuthorizationHelper.GetLabel(57).ToLower())
+				if (ControlSelectedForEdit != lvPlaylist && mi.Text.ToLower() == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerFindDuplicatesMenu).ToLower())
 				{
 					ExListView lv = this.GetSelectedTrackListView();
 					if (lv.FindDuplicates(AuthorizationHelper.GetMessage(123, lv.Name)) == true)
@@ -43,7 +43,7 @@ namespace MusicManager
 					}
 					return;
 				}
-				else if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(156).ToLower())
+				else if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextPlayLabel).ToLower())
 				{
 					if (ControlSelectedForEdit == lvPlaylist)
 						lvPlaylist_DoubleClick(lvPlaylist, new EventArgs());
@@ -58,7 +58,7 @@ namespace MusicManager
                     bUIAccessObtained = true;
 				else
 					return;
-				if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(158).ToLower() || mi.Text.ToLower().Contains(AuthorizationHelper.GetLabel(157).ToLower()))
+				if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextSendTransferQueueLabel).ToLower() || mi.Text.ToLower().Contains(AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextSendToBurnerLabel).ToLower()))
 				{
 					ListView.ListViewItemCollection lvItems = null;
 					ListView.SelectedListViewItemCollection selectedListViewItems = null;
@@ -75,7 +75,7 @@ namespace MusicManager
 					}
 					if ((lvItems == null || lvItems.Count == 0) && (selectedListViewItems == null || selectedListViewItems.Count == 0))
 						return;
-					if (mi.Text.ToLower().Contains(AuthorizationHelper.GetLabel(157).ToLower()))
+					if (mi.Text.ToLower().Contains(AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextSendToBurnerLabel).ToLower()))
 					{
 						if (BurnCtr.pBurnInProgress == true)
 						{
@@ -126,11 +126,11 @@ namespace MusicManager
 					{
                         if (IPodWritable(true) == false)
                             return;
-						if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(161).ToLower() || mi.Text.ToLower() == AuthorizationHelper.GetLabel(172).ToLower() || mi.Text.ToLower() == AuthorizationHelper.GetLabel(163).ToLower())
+						if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerRemoveFromPlaylistContextMenuItemLabel).ToLower() || mi.Text.ToLower() == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextEditTags).ToLower() || mi.Text.ToLower() == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextDeleteLabel).ToLower())
 						{
 							if (IPodHelper.Playlists[EditedIPodPlaylist.Name].ReadOnly == true)
 							{
-								CustomMessageBox.Show(AuthorizationHelper.GetLabel(164), AuthorizationHelper.GetLabel(165), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+								CustomMessageBox.Show(AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerIPodPlaylistReadOnlyText), AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerReadOnlyDialogTitle), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 								return;
 							}
 						}
@@ -153,7 +153,7 @@ namespace MusicManager
 							}
 							UpdateIPodUI(true);						
 						}
-						else if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(161).ToLower())
+						else if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerRemoveFromPlaylistContextMenuItemLabel).ToLower())
 						{
 							string sPlaylistName = EditedIPodPlaylist.Name;
 							if (CustomMessageBox.Show(AuthorizationHelper.GetMessage(201, sPlaylistName), AuthorizationHelper.GetLabel(47), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
@@ -167,7 +167,7 @@ namespace MusicManager
 								EnableIPodUI(false);
 							}
 						}
-						else if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(163).ToLower())
+						else if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextDeleteLabel).ToLower())
 						{
                             Playlist playlistAtiPod = ExtIPod.GetPlaylistByName(IPodHelper.iPod, EditedIPodPlaylist.Name);
                             if (this.mainTab.Contains(this.tabBurn) == true && playlistAtiPod != null)
@@ -200,7 +200,7 @@ namespace MusicManager
 							{
 								if (IPodHelper.Playlists.ContainsKey(NewName) == true)
 								{
-									CustomMessageBox.Show(AuthorizationHelper.GetLabel(68), AuthorizationHelper.GetLabel(69), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+									CustomMessageBox.Show(AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerPlaylistAlreadyExistsText), AuthorizationHelper.GetLabel(69), MessageBoxButtons.OK, MessageBoxIcon.Warning);
 									return;
 								}
 								EditedIPodPlaylist.Text = AuthorizationHelper.GetLabel(207);
@@ -210,7 +210,7 @@ namespace MusicManager
 								EnableIPodUI(false);
 							}
 						}
-                        else if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(172).ToLower())
+                        else if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextEditTags).ToLower())
                         {
                             
                             IPodTrackPropertiesForm ipodtPropertiesForm = new IPodTrackPropertiesForm(this, IPodHelper.Playlists[EditedIPodPlaylist.Name].LV.Items.Count, EditedIPodPlaylist.Name, true);
@@ -222,10 +222,10 @@ namespace MusicManager
                                 //BEGIN [MM-711]
                                 ListViewItem mediaLVI = IPodHelper.Playlists[EditedIPodPlaylist.Name].LV.Items[0];
                                 ID3Base.ID3Tags id3Tags = new ID3Base.ID3Tags ( );
-                                id3Tags.Artist = mediaLVI.SubItems[AuthorizationHelper.GetLabel(388)].Text;
-                                id3Tags.Album = mediaLVI.SubItems[AuthorizationHelper.GetLabel(387)].Text;
-                                id3Tags.Genre = mediaLVI.SubItems[AuthorizationHelper.GetLabel(389)].Text;
-                                string yearStr = mediaLVI.SubItems[AuthorizationHelper.GetLabel(390)].Text;
+                                id3Tags.Artist = mediaLVI.SubItems[AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerArtistColumn)].Text;
+                                id3Tags.Album = mediaLVI.SubItems[AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerAlbumColumn)].Text;
+                                id3Tags.Genre = mediaLVI.SubItems[AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerGenreColumn)].Text;
+                                string yearStr = mediaLVI.SubItems[AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerYearColumn)].Text;
                                 if ( !String.IsNullOrEmpty(yearStr) )
                                     id3Tags.Year = Convert.ToInt16(yearStr);
                                 ipodtPropertiesForm.pTags = id3Tags;
@@ -263,7 +263,7 @@ namespace MusicManager
 							return;
 						if (IPodWritable(true) == false)
 							return;
-						if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(161).ToLower())
+						if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerRemoveFromPlaylistContextMenuItemLabel).ToLower())
 						{
 							string message = string.Empty;
 							int tracksCount = lv.SelectedItems.Count;
@@ -291,7 +291,7 @@ namespace MusicManager
 								EnableIPodUI(false);
 							}											
 						}
-						else if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(172).ToLower())
+						else if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextEditTags).ToLower())
 						{
 							string trackLabel = string.Empty;
 							ListViewItem mediaLVI = lv.SelectedItems[0];
@@ -304,10 +304,10 @@ namespace MusicManager
 							if (lv.SelectedItems.Count == 1)
 							{
 								ID3Base.ID3Tags id3Tags = new ID3Base.ID3Tags ( );
-								id3Tags.Artist = mediaLVI.SubItems[AuthorizationHelper.GetLabel(388)].Text;
-								id3Tags.Album = mediaLVI.SubItems[AuthorizationHelper.GetLabel(387)].Text;
-								id3Tags.Genre = mediaLVI.SubItems[AuthorizationHelper.GetLabel(389)].Text;
-								string yearStr = mediaLVI.SubItems[AuthorizationHelper.GetLabel(390)].Text;
+								id3Tags.Artist = mediaLVI.SubItems[AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerArtistColumn)].Text;
+								id3Tags.Album = mediaLVI.SubItems[AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerAlbumColumn)].Text;
+								id3Tags.Genre = mediaLVI.SubItems[AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerGenreColumn)].Text;
+								string yearStr = mediaLVI.SubItems[AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerYearColumn)].Text;
 								if ( !String.IsNullOrEmpty(yearStr) )
                                     id3Tags.Year = Convert.ToInt16(yearStr);
 								ipodtPropertiesForm.pTags = id3Tags;
@@ -361,7 +361,7 @@ namespace MusicManager
 							EditedIPodPlaylist.Text = AuthorizationHelper.GetLabel(297);
 							EnableIPodUI(false);
 						}
-						else if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(163).ToLower())
+						else if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextDeleteLabel).ToLower())
 						{
                             // MM-618 - MUST: Prevent Removal of a File that is In Use (Player)
                             foreach (ListViewItem mediaLVI in lv.SelectedItems)

@@ -210,7 +210,7 @@ namespace MusicManager
                     ExListView lv = GetSelectedTrackListView();
                     if (lv != null)
                     {
-                        btnFindIPodTracks.RestoreCustomText(AuthorizationHelper.GetLabel(288));
+                        btnFindIPodTracks.RestoreCustomText(AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerSearchPlaylistButtonLabel));
                         lv.RemoveFilter();
                     }
                 }

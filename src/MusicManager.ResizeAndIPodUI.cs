@@ -758,7 +758,7 @@ namespace MusicManager
                     foreach (ListViewItem lvi in lv.SelectedItems)
                     {
                         duration += Convert.ToUInt32(lvi.SubItems[AuthorizationHelper.GetLabel(391)].Text); // duration in seconds
-                        size += Convert.ToInt64(lvi.SubItems[AuthorizationHelper.GetLabel(185)].Text); // size in Bytes
+                        size += Convert.ToInt64(lvi.SubItems[AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerSizeColumnRealValue)].Text); // size in Bytes
                         count++;
                     }
                     if (count > 1)

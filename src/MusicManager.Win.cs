@@ -794,9 +794,9 @@ namespace MusicManager
             {
                 var includeDirectories = new List<string>
                                              {
-                                                 "IncludedSkins",
-                                                 "UPDATE",
-                                                 "CustomImages"
+                                                 FolderConstants.IncludedSkinsFolder,
+                                                 FolderConstants.UpdateFolder,
+                                                 FolderConstants.CustomImagesFolder
                                              };
                 var skipFiles = new List<string>
                                     {
@@ -811,7 +811,7 @@ namespace MusicManager
                 dir.Copy(Helper.GetMusicManagerSetupPathOnDisk(disk), skipFiles, includeDirectories);
 
                 Helper.CreateLaunchMMBatchFile(disk);
-                Helper.HideSystemFolders(Path.Combine(diskDirectory, "BIN"));
+                Helper.HideSystemFolders(Path.Combine(diskDirectory, FolderConstants.BinFolder));
             }
             catch (Exception ex)
             {

@@ -455,7 +455,7 @@ namespace MusicManager
         {
             try
             {
-                TempPath = Path.Combine(Path.GetTempPath(), "IxlaNex") + Path.DirectorySeparatorChar;
+                TempPath = Path.Combine(Path.GetTempPath(), Paths.TempFolder) + Path.DirectorySeparatorChar;
                 List<string> TempFolders = global::MusicManager.Classes.Helper.GetTempFolders(TempPath, 5, 5);
                 TempRipperPath = TempFolders[0] + Path.DirectorySeparatorChar;
                 TempPlayerPath = TempFolders[1];

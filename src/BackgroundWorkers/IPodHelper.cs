@@ -558,7 +558,7 @@ namespace MusicManager.BackgroundWorkers
             try
             {
                 if (Playlists.ContainsKey(newPlaylistName))
-                    CustomMessageBox.Show(AuthorizationHelper.GetLabel(68), AuthorizationHelper.GetLabel(69), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    CustomMessageBox.Show(AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerPlaylistAlreadyExistsText), AuthorizationHelper.GetLabel(69), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 else CreateTLV(newPlaylistName);
             }
             catch (Exception ex)
@@ -829,7 +829,7 @@ namespace MusicManager.BackgroundWorkers
             ExListView lv = new ExListView();
             try
             {
-                lv.pID = "f12177a4-3501-4bea-8a6f-58642746b8ad";
+                lv.pID = KeyConstants.IPodListViewID;
                 lv.View = System.Windows.Forms.View.Details;
                 lv.Editable = true;
                 lv.LabelEdit = false;
@@ -840,11 +840,11 @@ namespace MusicManager.BackgroundWorkers
                 lv.ShowItemToolTips = true;
                 lv.BackgroundImageTiled = true;
                 lv.Columns.Add(AuthorizationHelper.GetLabel(253), 236, HorizontalAlignment.Left);
-                lv.Columns.Add(AuthorizationHelper.GetLabel(387), 100, HorizontalAlignment.Left);
-                lv.Columns.Add(AuthorizationHelper.GetLabel(388), 100, HorizontalAlignment.Left);
-                lv.Columns.Add(AuthorizationHelper.GetLabel(389), 70, HorizontalAlignment.Center);
-                lv.Columns.Add(AuthorizationHelper.GetLabel(390), 70, HorizontalAlignment.Center);
-                lv.Columns.Add(AuthorizationHelper.GetLabel(185), 70, HorizontalAlignment.Center);
+                lv.Columns.Add(AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerAlbumColumn), 100, HorizontalAlignment.Left);
+                lv.Columns.Add(AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerArtistColumn), 100, HorizontalAlignment.Left);
+                lv.Columns.Add(AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerGenreColumn), 70, HorizontalAlignment.Center);
+                lv.Columns.Add(AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerYearColumn), 70, HorizontalAlignment.Center);
+                lv.Columns.Add(AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerSizeColumnRealValue), 70, HorizontalAlignment.Center);
                 lv.Columns.Add(AuthorizationHelper.GetLabel(391), 70, HorizontalAlignment.Center);
                 lv.Columns.Add(AuthorizationHelper.GetLabel(294), 60, HorizontalAlignment.Center);
                 lv.Columns.Add(AuthorizationHelper.GetLabel(347), 65, HorizontalAlignment.Center);
@@ -904,25 +904,25 @@ namespace MusicManager.BackgroundWorkers
 
                 //1 
                 ListViewItem.ListViewSubItem sli = new ListViewItem.ListViewSubItem();
-                sli.Name = AuthorizationHelper.GetLabel(387);
+                sli.Name = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerAlbumColumn);
                 sli.Text = tr.Album;
                 lvi.SubItems.Add(sli);
 
                 //2
                 sli = new ListViewItem.ListViewSubItem();
-                sli.Name = AuthorizationHelper.GetLabel(388);
+                sli.Name = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerArtistColumn);
                 sli.Text = tr.Artist;
                 lvi.SubItems.Add(sli);
 
                 //3
                 sli = new ListViewItem.ListViewSubItem();
-                sli.Name = AuthorizationHelper.GetLabel(389);
+                sli.Name = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerGenreColumn);
                 sli.Text = tr.Genre;
                 lvi.SubItems.Add(sli);
 
                 //4
                 sli = new ListViewItem.ListViewSubItem();
-                sli.Name = AuthorizationHelper.GetLabel(390);
+                sli.Name = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerYearColumn);
                 sli.Text = strYear;
                 lvi.SubItems.Add(sli);
 
@@ -952,7 +952,7 @@ namespace MusicManager.BackgroundWorkers
 
                 //9
                 sli = new ListViewItem.ListViewSubItem();
-                sli.Name = AuthorizationHelper.GetLabel(185);
+                sli.Name = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerSizeColumnRealValue);
                 sli.Text = tr.FileSize.ByteCount.ToString();
                 lvi.SubItems.Add(sli);
 

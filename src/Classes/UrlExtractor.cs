@@ -401,7 +401,7 @@ namespace MusicManager.Classes
                 URLParse.Headers.Add("GET", ssPath + " HTTP/1.0");
                 URLParse.Headers.Add(AuthorizationHelper.GetLabel(264), "1");
                 URLParse.UserAgent = AuthorizationHelper.GetLabel(263);
-                URLParse.Timeout = 10000;
+                URLParse.Timeout = RipperCore.ReadSocketTimeout;
                 using (HttpWebResponse responseP = (HttpWebResponse)URLParse.GetResponse())
                 {
                     metaInt = Convert.ToInt32(responseP.GetResponseHeader(AuthorizationHelper.GetLabel(258)));
@@ -416,7 +416,7 @@ namespace MusicManager.Classes
                     Stream receiveStreamP = responseP.GetResponseStream();
                     try
                     {
-                        receiveStreamP.ReadTimeout = 10000;
+                        receiveStreamP.ReadTimeout = RipperCore.ReadSocketTimeout;
                         int count;
                         while (true)
                         {

@@ -867,7 +867,7 @@ namespace MusicManager.Controls
                     RecalculateTrackNames();
 
                     TrackDuration = GetItemDuration(lvi);
-                    tbSeek.Maximum = Convert.ToInt32(Math.Round(TrackDuration * 10));
+                    tbSeek.Maximum = Convert.ToInt32(Math.Round(TrackDuration * ProgressBarMultiplier));
                     WMP.URL = lvi.Name;
                 }
             }
@@ -1102,7 +1102,7 @@ namespace MusicManager.Controls
                 WMP.controls.currentPosition += adder;
                 TrackTimeSeconds = Convert.ToInt64(Math.Round(WMP.controls.currentPosition));
                 txtTime.Text = Helper.GetTimeStringFromSeconds(TrackTimeSeconds);
-                tbSeek.Value = Convert.ToInt32(Math.Round(WMP.controls.currentPosition * 10));
+                tbSeek.Value = Convert.ToInt32(Math.Round(WMP.controls.currentPosition * ProgressBarMultiplier));
             }
             catch (Exception exc)
             {
@@ -1448,7 +1448,7 @@ namespace MusicManager.Controls
                     ChangePosition = true;
                 }
 
-                txtTime.Text = Helper.GetTimeStringFromSeconds((long)Math.Round(Convert.ToDouble(tbSeek.Value) / 10));
+                txtTime.Text = Helper.GetTimeStringFromSeconds((long)Math.Round(Convert.ToDouble(tbSeek.Value) / ProgressBarMultiplier));
 
                 if (tbSeek.Value == tbSeek.Minimum || tbSeek.Value == tbSeek.Maximum)
                 {
@@ -1474,7 +1474,7 @@ namespace MusicManager.Controls
                     return;
                 }
 
-                WMP.controls.currentPosition = Convert.ToDouble(tbSeek.Value) / 10;
+                WMP.controls.currentPosition = Convert.ToDouble(tbSeek.Value) / ProgressBarMultiplier;
                 this.TrackTimeSeconds = (long)Math.Round(WMP.controls.currentPosition);
                 txtTime.Text = Helper.GetTimeStringFromSeconds(this.TrackTimeSeconds);
 
@@ -1542,7 +1542,7 @@ namespace MusicManager.Controls
                     {
                         return;
                     }
-                    tbSeek.Value = Convert.ToInt32(Math.Round(WMP.controls.currentPosition * 10));
+                    tbSeek.Value = Convert.ToInt32(Math.Round(WMP.controls.currentPosition * ProgressBarMultiplier));
                 }
             }
             catch (Exception exc)

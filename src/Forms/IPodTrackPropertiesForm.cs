@@ -636,7 +636,7 @@ namespace MusicManager.Forms
                     {
                         if (IsPlaylist && IPodHelper.Playlists.ContainsKey(newName))
                         {
-                            CustomMessageBox.Show(AuthorizationHelper.GetLabel(68), AuthorizationHelper.GetLabel(69), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                            CustomMessageBox.Show(AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerPlaylistAlreadyExistsText), AuthorizationHelper.GetLabel(69), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                             return;
                         }
 

@@ -1697,7 +1697,7 @@ namespace IxlaNex.Controls
                 ListViewItem lvi = this.lvTracks.GetItemByName(fullpath);
                 if (lvi == null)
                 {
-                    if (this.pID == "c0b527ea-177b-450d-b197-e0174cf8a003")
+                    if (this.pID == KeyConstants.RecentlyRecordedTracksCtrlID)
                     {
                         return;
                     }
@@ -1735,7 +1735,7 @@ namespace IxlaNex.Controls
                 ListViewItem lvi = this.lvTracks.GetItemByName(renamedFile.OldFullPath.ToLower());
                 if (lvi == null)
                 {
-                    if (this.pID == "c0b527ea-177b-450d-b197-e0174cf8a003")
+                    if (this.pID == KeyConstants.RecentlyRecordedTracksCtrlID)
                     {
                         return;
                     }

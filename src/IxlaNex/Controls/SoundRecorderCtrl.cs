@@ -95,7 +95,7 @@
           viewTipsCtrl.pTips = Tips.GetRecorderTabTips();
 
           AllRecordedTracksMusicExplorerCtr.pID = "bb5a223d-80c5-44d8-b166-cc37f8d457f4";
-          RecentlyRecordedTracksMusicExplorerCtr.pID = "c0b527ea-177b-450d-b197-e0174cf8a003";
+          RecentlyRecordedTracksMusicExplorerCtr.pID = KeyConstants.RecentlyRecordedTracksCtrlID;
 
           MusicManager.MusicManager.CalibrationPart1Completed += new MusicManager.MusicManager.OnCalibrationPart1CompletedHanlder(MusicManager_CalibrationPart1Completed);
           MusicManager.MusicManager.OnSetToolTips += new EventHandler(MusicManager_OnSetToolTips);
