@@ -642,7 +642,7 @@ namespace MusicManager
             else
                 stationName = lvi.Text;
 
-            FavoriteRadioStation fav = new FavoriteRadioStation
+            return new FavoriteRadioStation
             {
                 Tags = new ID3Tags
                 {
@@ -655,7 +655,6 @@ namespace MusicManager
                 SmartReplace = SettingsCtr.pStreamRipperCtrl.pChbSmartReplace.Checked,
                 OverrideDefaultRipperSettings = false
             };
-            return fav;
         }
 
         private void UpdatePlayFavoriteOnStartDropdown()

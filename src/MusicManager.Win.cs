@@ -368,9 +368,7 @@ namespace MusicManager
             {
                 var cm = (ContextMenu)sender;
 
-                var w = PerformPart2Calibration(cm.SourceControl);
-
-                if (w)
+                if (PerformPart2Calibration(cm.SourceControl))
                 {
                     SetMenuExtenderColors(MenuExtender32x32);
                     SetMenuExtenderColors(MenuExtender16x16);
@@ -670,8 +668,7 @@ namespace MusicManager
                 }
 
                 var msg = new MessageBoxForm(this);
-                var s2 = AuthorizationHelper.GetLabel(232);
-                msg.Show(s2, s1, MessageBoxButtons.OK, Resources.iPodRedMsg.ToBitmap());
+                msg.Show(AuthorizationHelper.GetLabel(232), s1, MessageBoxButtons.OK, Resources.iPodRedMsg.ToBitmap());
             }
             catch (Exception ex)
             {
@@ -690,15 +687,12 @@ namespace MusicManager
                 totalSizeRequired = totalSizeRequired - d.GetSize();
                 d = new DirectoryInfo(Paths.ProgramFilesUpdate);
                 totalSizeRequired = totalSizeRequired - d.GetSize();
-                var ff = destinationDisk.TotalFreeSpace - totalSizeRequired;
-
-                if (ff <= 0)
+                if (destinationDisk.TotalFreeSpace - totalSizeRequired <= 0)
                 {
                     if (showMessage)
                     {
-                        var s1 = AuthorizationHelper.GetMessage(583, Helper.GetFileSizeString(destinationDisk.TotalFreeSpace), Helper.GetFileSizeString(totalSizeRequired));
-                        var s2 = AuthorizationHelper.GetLabel(99);
-                        CustomMessageBox.Show(s1, s2, MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                        CustomMessageBox.Show(AuthorizationHelper.GetMessage(583, Helper.GetFileSizeString(destinationDisk.TotalFreeSpace), Helper.GetFileSizeString(totalSizeRequired)),
+                            AuthorizationHelper.GetLabel(99), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                     }
                     return false;
                 }

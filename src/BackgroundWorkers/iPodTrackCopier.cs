@@ -483,8 +483,8 @@ namespace MusicManager.BackgroundWorkers
                 item.DestinationFolder = destinationFolder;
                 this.AddCopyFromIPodItems.Add(item);
 
-                this.pRemainingTracksToCopyCount += (int)tracks.Count;
-                this.pTotalTracksCount += (int)tracks.Count;
+                this.pRemainingTracksToCopyCount += tracks.Count;
+                this.pTotalTracksCount += tracks.Count;
                 this.pRemainingSizeToCopy += filesSizesSum;
 
                 if (!this.IsBusy)

@@ -70,7 +70,7 @@ namespace MusicManager.Classes
             public System.Int16 wMid;
             public System.Int16 wPid;
             public System.Int32 vDriverVersion;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (System.Int32)32)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
             public char[] szPname;
             public System.UInt32 dwFormats;
             public System.Int16 wChannels;
@@ -90,7 +90,7 @@ namespace MusicManager.Classes
             public System.Int16 wMid;
             public System.Int16 wPid;
             public System.Int32 vDriverVersion;
-            [MarshalAs(UnmanagedType.ByValArray, SizeConst = (System.Int32)32)]
+            [MarshalAs(UnmanagedType.ByValArray, SizeConst = 32)]
             public char[] szPname;
             public System.UInt32 dwFormats;
             public System.Int16 wChannels;
@@ -480,8 +480,7 @@ namespace MusicManager.Classes
                     return true;
                 }
 
-                String defautDevice = pSavedPlaybackDevice;
-                DeviceInformation? device = GetPlaybackDeviceByName(defautDevice);
+                DeviceInformation? device = GetPlaybackDeviceByName(pSavedPlaybackDevice);
                 if (device == null)
                 {
                     device = GetPlaybackDeviceByName(AuthorizationHelper.GetLabel(361));
@@ -540,9 +539,7 @@ namespace MusicManager.Classes
         {
             try
             {
-                String defaultDevice = pSavedPlaybackDevice;
-
-                return AudioDeviceHelper.GetPlaybackDeviceByName(defaultDevice);
+                return AudioDeviceHelper.GetPlaybackDeviceByName(pSavedPlaybackDevice);
             }
             catch (Exception ex)
             {
@@ -1095,8 +1092,7 @@ namespace MusicManager.Classes
                     return null;
                 }
 
-                DeviceInfo result = new DeviceInfo() { DeviceId = di.ModuleName, DefaultConsole = IsDefaultDevice(pDefAudioKey, di.ModuleName, (int)flow, (int)DeviceRole.Console), DefaultMultimedia = IsDefaultDevice(pDefAudioKey, di.ModuleName, (int)flow, (int)DeviceRole.Multimedia), DefaultCommunicatons = IsDefaultDevice(pDefAudioKey, di.ModuleName, (int)flow, (int)DeviceRole.Communications) };
-                return result;
+                return new DeviceInfo() { DeviceId = di.ModuleName, DefaultConsole = IsDefaultDevice(pDefAudioKey, di.ModuleName, (int)flow, (int)DeviceRole.Console), DefaultMultimedia = IsDefaultDevice(pDefAudioKey, di.ModuleName, (int)flow, (int)DeviceRole.Multimedia), DefaultCommunicatons = IsDefaultDevice(pDefAudioKey, di.ModuleName, (int)flow, (int)DeviceRole.Communications) };
             }
             catch (Exception ex)
             {

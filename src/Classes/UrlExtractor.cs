@@ -197,8 +197,7 @@ namespace MusicManager.Classes
                         return;
                     }
 
-                    string s1 = AuthorizationHelper.GetLabel(345) + PlaylistFileId;
-                    Url = ExtractRadioURLs(s1);
+                    Url = ExtractRadioURLs(AuthorizationHelper.GetLabel(345) + PlaylistFileId);
 
                     if (!string.IsNullOrEmpty(Url))
                     {

@@ -279,7 +279,7 @@ namespace MusicManager.Classes
                 if (regKey == null)
                     return;
 
-                regKey.SetValue(MetadataRetrievalKey, (uint)MetadataRetrieval, RegistryValueKind.DWord);
+                regKey.SetValue(MetadataRetrievalKey, MetadataRetrieval, RegistryValueKind.DWord);
             }
             catch(Exception ex)
             {

@@ -629,7 +629,7 @@ namespace MusicManager.Forms
                     return;
                 }
 
-                ListViewItem lvItem = (ListViewItem)((ExListView)sender).Items[e.Index];
+                ListViewItem lvItem = ((ExListView)sender).Items[e.Index];
                 if ((lvItem.Tag == ItalicFont) || (lvItem.Tag == StrickeoutFont))
                 {
                     e.NewValue = CheckState.Unchecked;    

@@ -190,9 +190,7 @@ namespace MusicManager.Forms
             {
                 lvBackups.ClearItems();
 
-                FileInfo[] backups = SharePodLib.IPodBackup.GetBackups();
-
-                foreach (FileInfo backup in backups)
+                foreach (FileInfo backup in SharePodLib.IPodBackup.GetBackups())
                 {
                     ListViewItem lvi = new ListViewItem(backup.LastWriteTime.ToString());
                     lvi.Name = backup.FullName;

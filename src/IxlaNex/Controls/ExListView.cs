@@ -611,8 +611,7 @@ namespace IxlaNex.Controls
 
                 foreach (ListViewItem lvi in this.AllItems)
                 {
-                    bool matches = this.ItemMatchesCriteria(lvi);
-                    if (matches)
+                    if (this.ItemMatchesCriteria(lvi))
                     {
                         filteredItems.Add(lvi);
                     }

@@ -751,8 +751,7 @@
           System.IO.FileInfo fi = new System.IO.FileInfo(OutputFilePath);
           if (fi.Length >= MM.pSettingsCtr.pSoundRecorderCtrl.pMinTrackSize)
             return;
-          double nSize = (double)MM.pSettingsCtr.pSoundRecorderCtrl.pMinTrackSize;
-          string sSize = Helper.GetFileSizeString(nSize);
+          string sSize = Helper.GetFileSizeString(MM.pSettingsCtr.pSoundRecorderCtrl.pMinTrackSize);
 
           MessageBoxForm msgFrm = new MessageBoxForm(this.ParentForm);
           DialogResult dlg = msgFrm.Show(AuthorizationHelper.GetMessage(363, sSize), AuthorizationHelper.GetLabel(358), MessageBoxButtons.YesNo, MusicManager.Properties.Resources.Info, DialogResult.Cancel, true);

@@ -89,8 +89,7 @@ namespace IxlaNex.Controls
                 double FractionSec = ((double)rsSilenceSeconds.Value) / 10.0 - Seconds;
                 FractionSec *= 1000;
 
-                TimeSpan AutoSplitSilenceLevelTime = new TimeSpan(0, 0, 0, Seconds, (int)FractionSec);
-                return AutoSplitSilenceLevelTime;
+                return new TimeSpan(0, 0, 0, Seconds, (int)FractionSec);
             }
         }
 

@@ -67,10 +67,7 @@ namespace IxlaNex.Controls
                 if (pTips == null || pTips.Count == 0)
                     return;
 
-                var form=this.GetParentForm();
-                var tipsForm = new TipsForm(form, pTips);
-
-                tipsForm.ShowDialog();
+                new TipsForm(this.GetParentForm(), pTips).ShowDialog();
             }
             catch (Exception e)
             {
