@@ -83,7 +83,7 @@ namespace MusicManager
                     mnuItem = new MenuItem();
                     MenuExtender32x32.SetExtEnable(mnuItem, true);
                     MenuExtender32x32.SetImageIndex(mnuItem, 2);
-                    mnuItem.Text = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextSendTransferQueueLabel); //Copy to server
+                    mnuItem.Text = AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextSendTransferQueueLabel); //Copy to PC
                     mnuItem.Click += contextMnuItem_Click;
                     contextMenu.MenuItems.Add(mnuItem);
 

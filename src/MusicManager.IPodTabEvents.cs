@@ -174,7 +174,7 @@ namespace MusicManager
                             {
                                 foreach (Track iPodTrack in playlistAtiPod.Tracks)
                                 {
-                                    // MM-978 - MUST: Prevent Removal of a File that is In Use
+                                    // Prevent Removal of a File that is In Use
                                     if (FileInUseByBurner(Convert.ToInt32(iPodTrack.Id)) == true)
                                     {
                                         CustomMessageBox.Show(AuthorizationHelper.GetMessage(424, iPodTrack.GetTrackNameWithExtension()), AuthorizationHelper.GetLabel(421), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -219,7 +219,6 @@ namespace MusicManager
                             if (IPodHelper.Playlists[EditedIPodPlaylist.Name].LV.Items.Count == 1)
                             {
                                 ipodtPropertiesForm.pArtworkImage = FindLargestArtworkImage(IPodHelper.Playlists[EditedIPodPlaylist.Name].LV);
-                                //BEGIN [MM-711]
                                 ListViewItem mediaLVI = IPodHelper.Playlists[EditedIPodPlaylist.Name].LV.Items[0];
                                 ID3Base.ID3Tags id3Tags = new ID3Base.ID3Tags ( );
                                 id3Tags.Artist = mediaLVI.SubItems[AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerArtistColumn)].Text;
@@ -229,7 +228,6 @@ namespace MusicManager
                                 if ( !String.IsNullOrEmpty(yearStr) )
                                     id3Tags.Year = Convert.ToInt16(yearStr);
                                 ipodtPropertiesForm.pTags = id3Tags;
-                                //END [MM-711]
                             }
                             #endregion TAG_LOAD
 
@@ -300,7 +298,6 @@ namespace MusicManager
 							IPodTrackPropertiesForm ipodtPropertiesForm = new IPodTrackPropertiesForm(this, lv.SelectedItems.Count, trackLabel, false);
 							
 							#region TAG_LOAD
-							//BEGIN [MM-711]
 							if (lv.SelectedItems.Count == 1)
 							{
 								ID3Base.ID3Tags id3Tags = new ID3Base.ID3Tags ( );
@@ -314,7 +311,6 @@ namespace MusicManager
 							}
 							else
 								ipodtPropertiesForm.pTags = null;
-							//END [MM-711]
 							ipodtPropertiesForm.pArtworkImage = FindLargestArtworkImage(lv);
 							#endregion TAG_LOAD
 
@@ -327,7 +323,7 @@ namespace MusicManager
 								return;
 							if (ipodtPropertiesForm.pItemNameChanged == true)
 							{
-                                // MM-618 - MUST: Prevent Removal of a File that is In Use (Player)
+                                // Prevent Removal of a File that is In Use (Player)
 								if (FileInUseByBurner(Convert.ToInt32(mediaLVI.Name)) == true)
 								{
 									CustomMessageBox.Show(AuthorizationHelper.GetLabel(425), AuthorizationHelper.GetLabel(421), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
@@ -363,7 +359,7 @@ namespace MusicManager
 						}
 						else if (mi.Text.ToLower() == AuthorizationHelper.GetLabel(AuthorizationHelper.MusicManagerContextDeleteLabel).ToLower())
 						{
-                            // MM-618 - MUST: Prevent Removal of a File that is In Use (Player)
+                            // Prevent Removal of a File that is In Use (Player)
                             foreach (ListViewItem mediaLVI in lv.SelectedItems)
                             {
                                 if (FileInUseByBurner(Convert.ToInt32(mediaLVI.Name)) == true)

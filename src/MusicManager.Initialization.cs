@@ -298,7 +298,7 @@ namespace MusicManager
 							chbSubfolders_CheckedChanged;
 					}
 
-					btnFindLocalTracks.Text = AuthorizationHelper.GetLabel(74);// "Find local tracks";
+					btnFindLocalTracks.Text = AuthorizationHelper.GetLabel(74);// "Show All Tracks";
 
 					if (MusicExplorerCtr.pLV.Items.Count == 0)
 					{
@@ -309,7 +309,7 @@ namespace MusicManager
 				}
 				else
 				{
-					btnFindLocalTracks.RestoreCustomText(AuthorizationHelper.GetLabel(288)); // "Duplicate review";
+					btnFindLocalTracks.RestoreCustomText(AuthorizationHelper.GetLabel(288)); // "Find";
 				}
 			}
 			catch (Exception exception)
@@ -317,7 +317,7 @@ namespace MusicManager
 				chbSubfolders.Enabled = lblMusicSource.Enabled = cmbMusicSource.Enabled = btnFindLocalTracks.Enabled =
 					true;
 				btnFindLocalTracks.RestoreCustomText(AuthorizationHelper.GetLabel(288));
-				// "Duplicate review";
+				// "Find";
 				Logger.LogException("75092bfe-8a83-44ae-a09c-8375f6beda68", exception);
 			}
 		}

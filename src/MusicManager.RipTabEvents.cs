@@ -25,7 +25,7 @@ namespace MusicManager
 			try
 			{
 				MenuItem mnu = (MenuItem)sender;
-				if (mnu.Text.ToLower() == AuthorizationHelper.GetLabel(156).ToLower())		// Edit Genre
+				if (mnu.Text.ToLower() == AuthorizationHelper.GetLabel(156).ToLower())		// Play
 				{
 					if (ControlSelectedForEdit == listViewRip)
 						listViewRip_MouseDoubleClick(null, null);
@@ -82,7 +82,7 @@ namespace MusicManager
 					DialogResult dr = DialogResult.No;
 					if (DownloadList[selItem.Name].pProgress.DownloadedSize > DownloadList[selItem.Name].pMinTrackSize)
 					{
-						dr = CustomMessageBox.Show(AuthorizationHelper.GetMessage(200, String.Empty),//"Delete Tracks?",
+						dr = CustomMessageBox.Show(AuthorizationHelper.GetMessage(200, String.Empty),//"Keep the partially ripped track?",
 							AuthorizationHelper.GetLabel(47), MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question);
 					}
 					if (dr == DialogResult.Cancel) return;

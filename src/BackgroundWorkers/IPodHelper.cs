@@ -1107,7 +1107,7 @@ namespace MusicManager.BackgroundWorkers
                 catch (SharePodLib.Exceptions.OutOfDiskSpaceException) { return LoadRippedTrackStatus.iPodFull; }
 
                 InsertNewLVI(tr, playlist, trackIdToReplace);
-                if (!pl.IsMaster) // add it to master as well - it seems that no all track get there - shareiPod API issue?!
+                if (!pl.IsMaster) // add it to master as well - it seems that no all track get there - SharePodLib API issue?!
                     InsertNewLVI(tr, iPod.GetMasterPlaylist().Name, trackIdToReplace);
             }
             catch (Exception ex)
@@ -1169,7 +1169,7 @@ namespace MusicManager.BackgroundWorkers
                 catch (SharePodLib.Exceptions.OutOfDiskSpaceException) { return LoadRippedTrackStatus.iPodFull; }
                 catch (SharePodLib.Exceptions.TrackAlreadyExistsException) { return LoadRippedTrackStatus.TrackExists; }
                 InsertNewLVI(tr, playlist.Name, trackIdToReplace);
-                if (!playlist.IsMaster) // add it to master as well - it seems that no all track get there - shareiPod API issue?!
+                if (!playlist.IsMaster) // add it to master as well - it seems that no all track get there - SharePodLib API issue?!
                     InsertNewLVI(tr, iPod.GetMasterPlaylist().Name, trackIdToReplace);
             }
             catch (Exception ex)

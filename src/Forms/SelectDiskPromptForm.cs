@@ -11,7 +11,7 @@ namespace MusicManager.Forms {
 
 	#region SelectDiskPromptForm
 	/// <summary>
-	/// Form to let the user select a disk that they would like to apply renaming/retagging to
+	/// Form to let the user select a disk: a removable disk to set Music Manager up on, a CD burner or a CD to rip
 	/// </summary>
 	internal class SelectDiskPromptForm : ExForm {
 		#region Designer Variables

@@ -2032,10 +2032,10 @@ namespace IxlaNex.Controls
         
         #region IMPLEMENTS : IBaseControl
         /// <summary>
-        /// Sets the ToolTip value of the button dynamically.
+        /// Sets the ToolTip value of the list dynamically.
         /// </summary>
         /// <param name="caption">
-        /// The button's ToolTip value.
+        /// The list's ToolTip value.
         /// </param>
         public void SetToolTip(string caption)
         {

@@ -1020,9 +1020,9 @@ namespace IxlaNex.Controls
                     //[locate]
                     Helper.LocateOnDisk(fi.FullName);
                 }
-                else if (senderItem.Text.ToLower() == AuthorizationHelper.GetLabel(156).ToLower())    // AuthorizationHelper.GetLabel("rename")
+                else if (senderItem.Text.ToLower() == AuthorizationHelper.GetLabel(156).ToLower())    // AuthorizationHelper.GetLabel("play")
                 {
-                    //[rename]
+                    //[play]
                     if ((object)this.MM.pControlSelectedForEdit == (object)this.lvTracks)
                     {
                         this.lvTracks_DoubleClick(lvTracks, new MouseEventArgs(MouseButtons.Left, 1, 0, 0, 0));
@@ -1989,7 +1989,7 @@ namespace IxlaNex.Controls
                 {
                     this.MM.pMenuExtender32x32.SetExtEnable(mnuItem, true);
                     this.MM.pMenuExtender32x32.SetImageIndex(mnuItem, 0);
-                    mnuItem.Text = AuthorizationHelper.GetLabel(156);   // AuthorizationHelper.GetLabel("rename")
+                    mnuItem.Text = AuthorizationHelper.GetLabel(156);   // AuthorizationHelper.GetLabel("play")
                     mnuItem.Click += this.contextMnuItem_Click;
                     mnuContextMenu.MenuItems.Add(mnuItem);
                     mnuItem = new MenuItem();
