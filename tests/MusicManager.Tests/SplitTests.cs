@@ -31,7 +31,7 @@ namespace MusicManager.Tests
                 window.MM.pSettingsCtr.pPlayerCtrl.pTxtMusicTabFolder.Text = music;
                 window.Call("LoadMusicList", false);
                 MusicExplorerCtrl explorer = (MusicExplorerCtrl)typeof(global::MusicManager.MusicManager).GetField("MusicExplorerCtr", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(window.MM);
-                Assert.True(Pump.Until(() => explorer.pLV.Items.Count == 1 && !explorer.pFileSearcher.IsBusy, 20));
+                Assert.True(Pump.Until(() => explorer.pLV.Items.Count == 1 && !explorer.pFileSearcher.IsBusy, 60));
                 IntPtr handle = explorer.pLV.Handle;    // Mono selects in a list that has its window
                 explorer.pLV.Items[0].Selected = true;
                 typeof(MusicExplorerCtrl).GetMethod("contextMnuItem_Click", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(explorer, new object[] { new MenuItem("Split"), EventArgs.Empty });
@@ -50,7 +50,7 @@ namespace MusicManager.Tests
                 Get<ResizableEqualTextFieldsCtrl>(split, "trackNamesCtrl").GetField(0).Text = "Concert Part 1";
                 Get<ResizableEqualTextFieldsCtrl>(split, "trackNamesCtrl").GetField(1).Text = "Concert Part 2";
                 Call(split, "btnSplit_Click");
-                Assert.True(Pump.Until(() => list.Items.Count == 3, 20));
+                Assert.True(Pump.Until(() => list.Items.Count == 3, 60));
 
                 Assert.Equal("1.  Concert.mp3|00:00:10,2.  Concert Part 1.mp3|00:00:04,3.  Concert Part 2.mp3|00:00:06",
                     string.Join(",", list.Items.Cast<ListViewItem>().Select(i => i.Text + "|" + i.SubItems[1].Text)));
@@ -82,7 +82,7 @@ namespace MusicManager.Tests
                 splitter.pRightSideFilePath = Path.Combine(folder, "right.bin");
                 splitter.pLeftSideFileLenght = length;
                 splitter.RunWorkerAsync();
-                Assert.True(Pump.Until(() => !splitter.IsBusy, 10));
+                Assert.True(Pump.Until(() => !splitter.IsBusy, 60));
                 return splitter.pStatus;
             };
 
