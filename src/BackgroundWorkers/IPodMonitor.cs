@@ -226,8 +226,11 @@ namespace MusicManager.BackgroundWorkers
                     {
                         return; // the ejected iPhone or iPod touch is still plugged in
                     }
-                    if (!Connected || LoadStatus != IPodLoadStatus.Loaded)
-                        iPod.AcquireLock();
+                    if (Connected && LoadStatus == IPodLoadStatus.Loaded)
+                    {
+                        return; // still the same device (one without a drive of its own)
+                    }
+                    iPod.AcquireLock();
                 }
                 catch (SharePodLib.Exceptions.IPodNotFoundException)
                 {
@@ -259,11 +262,6 @@ namespace MusicManager.BackgroundWorkers
                         IPodRemoved();
                     }
                     return;
-                }
-
-                if (Connected && LoadStatus == IPodLoadStatus.Loaded)
-                {
-                    return; // still the same device (one without a drive of its own)
                 }
 
                 IPodArrived(iPod, IPodLoadStatus.Loaded, string.Empty);
